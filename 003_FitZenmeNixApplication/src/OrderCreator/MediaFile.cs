@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Immutable;
+using System.IO;
+
+namespace Fit.ZenmeNix.Application.OrderCreator {
+    public record class MediaFile : MediaEntry {
+
+        public MediaFile(string ParentId, string Id, string Name, string SortableName) : base(ParentId, Id, Name) {
+            this.SortableName = SortableName;
+            // Starts with no renditions, so a freshly built file always reports IsLoading until
+            // Files is replaced through a with-expression.
+            Files = ImmutableDictionary<int, FileInfo>.Empty;
+        }
+        public string SortableName { get; init; }
+        public string? OriginalFileName { get; init; }
+        public override string DisplayName => OriginalFileName ?? Name;
+        public FileInfo? OriginalFile { get; init; }
+        /// <summary>
+        /// Loading is judged only by whether any rendition exists, so an entry whose load failed
+        /// with no files stays loading; check HasError separately.
+        /// </summary>
+        public bool IsLoading => Files.Count == 0;
+        public ImmutableDictionary<int, FileInfo> Files { get; init; }
+        public uint Width { get; init; }
+        public uint Height { get; init; }
+        public DateTime CreationTime { get; init; }
+        public Exception? LoadingException { get; init; }
+        public string? LocalFileExtension { get; init; }
+        public DateTime? TakenDate { get; init; }
+        public int RotationAngle { get; init; }
+        public int Version { get; init; }
+
+        /// <summary>
+        /// Zero width is taken to mean the image size has not been read yet; Height is not
+        /// consulted.
+        /// </summary>
+        public bool HasInformation => Width != 0;
+        public bool HasError => LoadingException != null;
+
+        public void Deconstruct(out string ParentId, out string Id, out string Name, out string SortableName) {
+            ParentId = this.ParentId;
+            Id = this.Id;
+            Name = this.Name;
+            SortableName = this.SortableName;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Fit.ZenmeNix.Application.UserInterface.Steps;
+
+namespace Fit.ZenmeNix.Application.UserInterface.Flows;
+
+/// <summary>
+/// Yields no steps of its own here.
+/// </summary>
+public class ShutdownFlow : Flow {
+}

@@ -1,0 +1,11 @@
+namespace Fit.ZenmeNix.Domain.Orders
+{
+    public enum OrderEnvelopeStatus
+    {
+        /// <summary>
+        /// Confirmed is zero, so an unset envelope status means Confirmed.
+        /// </summary>
+        Confirmed = 0,
+        Processed = 1
+    }
+}

@@ -1,0 +1,26 @@
+using Fit.ZenmeNix.Application;
+using Fit.ZenmeNix.Shared;
+using Microsoft.AspNetCore.Mvc;
+using System.Text.Json;
+
+namespace Fit.ZenmeNix.BlazorApp.Controllers;
+
+[Route("api/[controller]")]
+[ApiController]
+public class HostMessageController : Controller
+{
+    private readonly AppFacade facade;
+
+    public HostMessageController(AppFacade facade)
+    {
+        this.facade = facade;
+    }
+    [HttpPost("[action]")]
+    public IActionResult Post(HostMessage message)
+    {
+        var messageType = Type.GetType(message.PayloadType);
+        var messagePayload = JsonSerializer.Deserialize(message.Payload, messageType!);
+        facade.HostMessageManager.Receive(messagePayload!);
+        return Ok();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Fit.Base.Utils;
+
+public static class EnumerableUtils
+{
+    public static bool HasContent<T>(this IEnumerable<T>? source)
+    {
+        return !source.IsNullOrEmpty();
+    }
+
+    public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source)
+    {
+        return source == null || !source.Any();
+    }
+}

@@ -1,0 +1,16 @@
+namespace Fit.Base.Utils;
+public static class SupportFunctions
+{
+    public static List<Font> Fonts { get; private set; } = new();
+
+    /// <summary>
+    /// Always uses a dot as the decimal separator, whatever the current culture, as CSS requires.
+    /// </summary>
+    public static string CssNumberString(double n)
+    {
+
+        var ns = new System.Globalization.NumberFormatInfo();
+        ns.NumberDecimalSeparator = ".";
+        return n.ToString(ns);
+    }
+}
