@@ -71,7 +71,8 @@ namespace Fit.Flazor
         }
         /// <summary>
         /// Lazily creates a state: the first public constructor is called with each parameter's
-        /// declared default value, so a parameter without one yields a missing value.
+        /// declared default value, so a parameter without one yields a missing value; a type
+        /// without a public constructor starts as null.
         /// </summary>
         private void DoEnsureState(Type stateType)
         {
@@ -85,7 +86,8 @@ namespace Fit.Flazor
                 }
                 else
                 {
-                    states[stateType] = Activator.CreateInstance(stateType);
+                    // No public constructor: nothing can be built, so the first transition gets null.
+                    states[stateType] = null;
                 }
             }
         }
@@ -126,7 +128,7 @@ namespace Fit.Flazor
                     foreach (var stateAndType in states)
                     {
                         var property = listener.GetType().GetProperties()
-                            .Where(x => x.CanRead && x.CanWrite && x.PropertyType == stateAndType.Value.GetType())
+                            .Where(x => x.CanRead && x.CanWrite && x.PropertyType == stateAndType.Value?.GetType())
                             .FirstOrDefault();
                         if (property != null && states.TryGetValue(property.PropertyType, out var state))
                         {

@@ -22,7 +22,7 @@ public class StateManagerTest
         /// Ignores its input, which lets it serve as the first transition when no state of this
         /// type is stored yet.
         /// </summary>
-        public static TestState New() => new(0);
+        public static TestState New(TestState _) => new(0);
         /// <summary>
         /// Dereferences its input, so it must run after a state of this type exists or it throws.
         /// </summary>
@@ -40,8 +40,8 @@ public class StateManagerTest
                 .GetGrain<IStateManagerGrain>(0);
             // First transition seeds Count at 0; the grain passes null here because nothing is
             // stored for TestState yet.
-            await manager.ChangeState(TestState.New);
-            await manager.ChangeState(TestState.Inc);
+            await manager.ChangeState<TestState>(TestState.New);
+            await manager.ChangeState<TestState>(TestState.Inc);
             TestState state = await manager.GetState<TestState>();
             // One increment after the seed gives 0 + 1 = 1.
             Assert.Equal(1, state.Count);

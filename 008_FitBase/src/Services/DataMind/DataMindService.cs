@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using Fit.Base.Utils;
-using Fit.Base.Utils.ImageModification;
+using static Fit.Base.Utils.ImageModification;
 using ImageMagick;
 using NLog;
 using Parallel = System.Threading.Tasks.Parallel;

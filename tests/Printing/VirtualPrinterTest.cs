@@ -1,0 +1,57 @@
+using Fit.ZenmeNix.Base.Printing.Ixvono;
+using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.Virtual;
+using ImageMagick;
+using static Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoPrinter;
+using static Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSystemOptions;
+
+namespace Fit.Test.Printing;
+
+public class VirtualPrinterTest
+{
+    /// <summary>
+    /// One model, one 4x6 media size, one glossy finish and the two statuses that every table has.
+    /// </summary>
+    public static IxvonoSystemOptions Options()
+    {
+        var options = new IxvonoSystemOptions
+        {
+            DerivedMediaSizes = [],
+            DuplexRules = [],
+            RewindRules = [],
+            ExtensionStatuses = [new ExtensionStatus { Value = 0, Description = "None" }],
+            MediaClasses = [new MediaClass { Id = "Normal", MediaLotNo = "" }],
+            MediaSizes = [new MediaSize { Id = "PC", Media = "4x6", SetMediaSize = 1, Width = 4, Length = 6, ProductFormat = "10x15" }],
+            Models = [new Model { Id = "DS620", DeviceID = 620 }],
+            OvercoatFinishes = [new OvercoatFinish { Id = "Glossy", SetOvercoatFinish = 0 }],
+            Rules = [new Rule { Models = "DS620", MediaSize = "PC", Width = 120, Height = 180, TransmissionDataArea = "0,0,120,180" }],
+            Statuses =
+            [
+                new Status { Code = "STATUS_BASE", Value = "10000" },
+                new Status { Code = "STATUS_USUALLY_IDLE", BaseCode = "STATUS_BASE", Value = "1", ActivityType = "I" },
+                new Status { Code = "STATUS_SYSTEM_ERR01", BaseCode = "STATUS_BASE", Value = "2", ActivityType = "E" },
+            ],
+        };
+        options.Load(false);
+        return options;
+    }
+
+    [Fact]
+    public async Task PrintingAnImageWritesItsSheetAsAJpegInThePrintersFolder()
+    {
+        var options = Options();
+        var output = Directory.CreateTempSubdirectory();
+        var printers = new List<VirtualIxvonoSdkPrinter> { new() { SerialNo = "V1", DeviceID = 620, Media = "4x6", Status = 0x10001 } };
+        var service = new IxvonoService(new VirtualIxvonoSdkInterface(() => printers, options, output), options);
+        var photo = new FileInfo(Path.Combine(output.FullName, "photo.png"));
+        new MagickImage(MagickColors.Red, 60, 90).Write(photo.FullName);
+
+        var printer = service.GetPrinters().Single();
+        printer.VerifyPrinterRestart();
+        var printed = await printer.Print([new PrintImage { Id = "p1", MediaSize = printer.MediaSize, OvercoatFinish = "Glossy", Dpi = 300, Compose = () => Task.FromResult(photo) }]);
+
+        Assert.Equal(("DS620", "PC", 101L), (printer.Model, printer.MediaSize, printed.Single().ExpectedCounterP));
+        var sheet = Assert.Single(output.GetDirectories("V1").Single().GetFiles());
+        Assert.EndsWith("---PC---Glossy.jpg", sheet.Name);
+        Assert.Equal(101, printer.GetCounterP());
+    }
+}
