@@ -579,7 +579,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                 foreach (var flexyImage in newFlexyPage.GetAllFlexyImages())
                 {
                     flexyImage.Id = IdGenerator.GenerateId();
-                    if (flexyImage.Source == FlexyImageSource.Photo)
+                    if (flexyImage.Source == FlexyImageSource.User)
                         flexyImage.ClearContent();
                 }
                 var pos = 0;
@@ -687,7 +687,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                 clonedFlexyPageItem.Opacity = 0.5;
                 clonedFlexyPageItem.ZIndex = -1;
                 clonedFlexyPageItem.IsLayoutSpecific = false;
-                result.FlexyPage.ApplyBackground(clonedFlexyPageItem, FlexyPageItemKnownType.OrderImage);
+                result.FlexyPage.ApplyBackground(clonedFlexyPageItem, FlexyPageItemKnownType.SheetBackground);
                 break;
             }
         }

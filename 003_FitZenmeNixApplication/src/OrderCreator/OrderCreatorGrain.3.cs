@@ -173,7 +173,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
             {
                 // Only gallery images with a source id are re-encoded; other images are rendered
                 // from their current files.
-                if (fImage.Source != FlexyImageSource.Gallery || fImage.SourceId.HasNoContent()) continue;
+                if (fImage.Source != FlexyImageSource.User || fImage.SourceId.HasNoContent()) continue;
 
                 var finalFile = fImage.OriginalFile;
 

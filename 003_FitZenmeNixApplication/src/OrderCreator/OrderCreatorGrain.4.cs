@@ -607,7 +607,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
       {        
         // Catalog files are filled in only for images with a defined source that have no files
         // yet, so files that are already set are never overwritten.
-        if (fFlexyImage.Source != FlexyImageSource.Undefined && fFlexyImage.Files.Count == 0 && pCatalogState!.CatalogAssets.TryGetValue(fFlexyImage.SourceId, out var fFilesById))
+        if (fFlexyImage.Source != FlexyImageSource.User && fFlexyImage.Files.Count == 0 && pCatalogState!.CatalogAssets.TryGetValue(fFlexyImage.SourceId, out var fFilesById))
         {
           // The entry with key 0 of the asset files is used as the original file and must exist.
           fFlexyImage.OriginalFile = fFilesById[0];

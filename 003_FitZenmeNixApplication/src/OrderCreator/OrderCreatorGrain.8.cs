@@ -45,7 +45,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
                          Id = fState.CurrentOrderId,
                          Name = fState.CurrentOrderName,
                          DateTime = pOldOrder?.DateTime ?? DateTime.Now,
-                         ProcessStatus = process ? OrderProcessStatus.Ok : OrderProcessStatus.NotReady
+                         ProcessStatus = process ? OrderProcessStatus.Confirmed : OrderProcessStatus.Completed
                      };
 
         // A set, so a photo used on several pages or by several images is copied and listed only

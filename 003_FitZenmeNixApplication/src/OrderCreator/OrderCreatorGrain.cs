@@ -171,7 +171,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 		{
 			foreach (var flexyImage in item.GetAllFlexyImages())
 			{
-				if (flexyImage.Source != FlexyImageSource.Photo)
+				if (flexyImage.Source != FlexyImageSource.User)
 				{
 					continue;
 				}
@@ -242,7 +242,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 			var flexyImages = clonedFlexyPage.GetAllFlexyImages(); // get detached copy of flexy images
 			foreach (var flexyImage in flexyImages)
 			{
-				if (flexyImage.Source != FlexyImageSource.Photo || !StringUtils.HasContent(flexyImage.SourceId))
+				if (flexyImage.Source != FlexyImageSource.User || !StringUtils.HasContent(flexyImage.SourceId))
 				{
 					continue;
 				}

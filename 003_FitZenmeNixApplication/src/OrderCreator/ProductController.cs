@@ -34,8 +34,8 @@ public abstract class ProductController
             GetAsync = true,
             SvgProvider = x.GetSvgProvider(null),
             OnApply = (AppFacade facade) => facade.OrderCreator.ModifyFlexyPage(
-                StateExtensions.GetCurrentFlexyPageId(state), flexyPage => flexyPage.ApplyBackground(x.GetPageItem(), FlexyPageItemKnownType.Background)),
-            IsSelected = (state.GetCurrentFlexyPage()?.Items.FirstOrDefault(l => l.KnownType == FlexyPageItemKnownType.Background))?.KnownTypeId == x.Id,
+                StateExtensions.GetCurrentFlexyPageId(state), flexyPage => flexyPage.ApplyBackground(x.GetPageItem(), FlexyPageItemKnownType.SheetBackground)),
+            IsSelected = (state.GetCurrentFlexyPage()?.Items.FirstOrDefault(l => l.KnownType == FlexyPageItemKnownType.SheetBackground))?.KnownTypeId == x.Id,
             DragBehavior = new BackgroundDragBehavior(x)
         });
     }
@@ -124,7 +124,7 @@ public abstract class ProductController
         state.Catalog.ApplyAssetsTo(flexyPage);
         // The item list is copied first because items are removed and added while it is walked.
         foreach (var item in flexyPage.Items.ToList())
-            if (item is FlexyImage { Source: FlexyImageSource.System, KnownType: FlexyPageItemKnownType.None } img &&
+            if (item is FlexyImage { Source: FlexyImageSource.User, KnownType: FlexyPageItemKnownType.None } img &&
                 img.SourceId.IsNullOrEmpty())
             {
                 flexyPage.Items.Remove(item);

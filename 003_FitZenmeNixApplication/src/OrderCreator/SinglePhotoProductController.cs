@@ -366,7 +366,7 @@ public class BackgroundDragBehavior : DragBehavior
     {
         if (target is FlexyPage fl)
         {
-            fl.ApplyBackground(_background.GetPageItem(), FlexyPageItemKnownType.Background);
+            fl.ApplyBackground(_background.GetPageItem(), FlexyPageItemKnownType.SheetBackground);
             return true;
         }
 
@@ -423,7 +423,7 @@ public sealed class FlexyPageItemDragBehavior : DragBehavior
         yield return "flexy-page-drop-area";
         // Only user-image slots can take another image dropped onto them, so only user images may
         // target image drop areas.
-        if (_dragSource is FlexyImage fl && fl.Source == FlexyImageSource.UserImage)
+        if (_dragSource is FlexyImage fl && fl.Source == FlexyImageSource.User)
             yield return "flexy-image-drop-area";
     }
 
@@ -499,7 +499,7 @@ public class MediaFileDragBehavior : DragBehavior
         {
             // Slots filled with other sources refuse the drop, so the caller can treat the drop as
             // not handled.
-            if (f.Source == FlexyImageSource.UserImage)
+            if (f.Source == FlexyImageSource.User)
             {
                 f.SourceId = _mediaFile.Id;
                 f.SourceWidth = _mediaFile.Width;

@@ -67,11 +67,11 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
                     addedPageIds = true;
                 }
 
-                if (action == ModifyPrintingStatusAction.Set)
+                if (action == ModifyPrintingStatusAction.Print)
                 {
-                    if (order.ProcessStatus == OrderProcessStatus.New && orderPageIds.IsNullOrEmpty())
+                    if (order.ProcessStatus == OrderProcessStatus.Completed && orderPageIds.IsNullOrEmpty())
                     {
-                        order.ProcessStatus = OrderProcessStatus.Ready;
+                        order.ProcessStatus = OrderProcessStatus.Confirmed;
                         db.GetCollection<Order>().Update(order);
                     }
                     else
@@ -115,7 +115,7 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
                 }
                 else if (action == ModifyPrintingStatusAction.Stop)
                 {
-                    UpdatePrintingPages(new[] { PrinterQueueDocumentPageStatus.NotPrinted, PrinterQueueDocumentPageStatus.Paused }, x => x.Status = PrinterQueueDocumentPageStatus.Archived);
+                    UpdatePrintingPages(new[] { PrinterQueueDocumentPageStatus.NotPrinted, PrinterQueueDocumentPageStatus.Paused }, x => x.Status = PrinterQueueDocumentPageStatus.Deleted);
                 }
 
                 else if (action == ModifyPrintingStatusAction.Printed)
@@ -155,9 +155,9 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
                 }
             }
 
-            // Once every queue page of the order is Printed or Archived, all of them get the
+            // Once every queue page of the order is Printed or Deleted, all of them get the
             // Archived flag. This check uses the page list loaded before the updates above.
-            if (printingPages.All(x => x.Status == PrinterQueueDocumentPageStatus.Printed || x.Status == PrinterQueueDocumentPageStatus.Archived))
+            if (printingPages.All(x => x.Status == PrinterQueueDocumentPageStatus.Printed || x.Status == PrinterQueueDocumentPageStatus.Deleted))
             {
                 foreach (var page in printingPages)
                 {
@@ -196,7 +196,7 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
                         var collectionOrder = this.databaseContext.Database.GetCollection<Order>();
                         var collectionOrderEnvelope = this.databaseContext.Database.GetCollection<OrderEnvelope>();
 
-                        var order = collectionOrder.Find(x => x.ProcessStatus == OrderProcessStatus.Ready).ToList();
+                        var order = collectionOrder.Find(x => x.ProcessStatus == OrderProcessStatus.Confirmed).ToList();
 
                         foreach (var item in order)
                         {
@@ -204,7 +204,7 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
 
                             // Marking the order Processing before building envelopes keeps the
                             // next one-second pass from picking it up again.
-                            item.ProcessStatus = OrderProcessStatus.Processing;
+                            item.ProcessStatus = OrderProcessStatus.Processed;
                             collectionOrder.Upsert(item.Id, item);
 
                             var directory = this.databaseContext.OrdersDirectory.GetChildDirectory(item.Id, true);
@@ -243,7 +243,7 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
                     // One grain is started per distinct output profile that has envelopes ready to
                     // print. Start is called again on every pass.
                     var outputProfileIds = this.databaseContext.Database.GetCollection<OrderEnvelope>()
-                        .Find(x => x.Status == OrderEnvelopeStatus.ReadyToPrint)
+                        .Find(x => x.Status == OrderEnvelopeStatus.Confirmed)
                         .Select(x => x.OutputProfileId)
                         .Distinct()
                         .ToList();
@@ -298,11 +298,11 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
         // These two queries run without taking the database lock.
         var orders = this.databaseContext.Database
             .GetCollection<Order>()
-            .Find(x => x.ProcessStatus == OrderProcessStatus.Ready)
+            .Find(x => x.ProcessStatus == OrderProcessStatus.Confirmed)
             .ToList();
         var envelopes = this.databaseContext.Database
             .GetCollection<OrderEnvelope>()
-            .Find(x => x.Status == OrderEnvelopeStatus.ReadyToPrint)
+            .Find(x => x.Status == OrderEnvelopeStatus.Confirmed)
             .ToList();
 
         // Collects the ids of pages of Ready orders and of pages in envelopes ready to print.

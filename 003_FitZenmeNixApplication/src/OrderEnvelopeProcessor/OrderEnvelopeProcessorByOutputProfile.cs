@@ -46,7 +46,7 @@ namespace Fit.ZenmeNix.Application.OrderEnvelopeProcessor
                             var outputProfileAvailability = await facade.GetState<Domain.Catalog.Entities.OutputProfileAvailability>();
 
                             var col = databaseContext.Database.GetCollection<Domain.Orders.OrderEnvelope>();
-                            var envelopes = col.Find(x => x.OutputProfileId == thisOutputProfileId && x.Status == Domain.Orders.OrderEnvelopeStatus.WAITING).ToList();
+                            var envelopes = col.Find(x => x.OutputProfileId == thisOutputProfileId && x.Status == Domain.Orders.OrderEnvelopeStatus.Confirmed).ToList();
 
                             foreach (var envelope in envelopes)
                             {
@@ -56,7 +56,7 @@ namespace Fit.ZenmeNix.Application.OrderEnvelopeProcessor
                                     // that is caught below and stored as the batch's error.
                                     catalog.OutputProfiles.First(x => StringUtils.SafeEquals(x.Id, envelope.OutputProfileId, StringComparison.OrdinalIgnoreCase)).GetOrderEnvelopeProcessor(sp)
                                         .Process(envelope, catalog, outputProfileAvailability);
-                                    envelope.Status = Domain.Orders.OrderEnvelopeStatus.PROCESSED;
+                                    envelope.Status = Domain.Orders.OrderEnvelopeStatus.Processed;
                                 }
                                 catch (Exception ex)
                                 {

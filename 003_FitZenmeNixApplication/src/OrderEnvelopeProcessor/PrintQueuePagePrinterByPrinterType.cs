@@ -16,7 +16,7 @@ namespace Fit.ZenmeNix.Application.OrderEnvelopeProcessor;
 
 /// <summary>
 /// Keeps one background polling loop per grain activation that moves pages for a single printer
-/// type and printer id through Printing and WaitingForPrint.
+/// type and printer id through SentToThePrinter and NotPrinted.
 /// </summary>
 public class PrintQueuePagePrinterByPrinterType : FlazorGrain, IPrintQueuePagePrinterByPrinterType
 {
@@ -41,7 +41,7 @@ public class PrintQueuePagePrinterByPrinterType : FlazorGrain, IPrintQueuePagePr
 		{
 			var _ = Task.Run(async () =>
 			{
-				// Pages left in Printing by an interrupted run go back to WaitingForPrint before
+				// Pages left sent by an interrupted run go back to NotPrinted before
 				// polling begins, so the loop sends them again.
 				this.ResetSentPrints(printQueuePagePrinterType, printerId);
 
@@ -57,7 +57,7 @@ public class PrintQueuePagePrinterByPrinterType : FlazorGrain, IPrintQueuePagePr
 						var sentPages = printerQueueCollection.Find(x =>
 						x.PrintQueuePagePrinterType == printQueuePagePrinterType &&
 						x.PrinterId == printerId &&
-						x.Status == PrinterQueueDocumentPageStatus.Printing).ToList();
+						x.Status == PrinterQueueDocumentPageStatus.SentToThePrinter).ToList();
 
 						if (sentPages.Count > 0)
 						{
@@ -80,7 +80,7 @@ public class PrintQueuePagePrinterByPrinterType : FlazorGrain, IPrintQueuePagePr
 						var pagesToPrint = printerQueueCollection.Find(x =>
 						x.PrintQueuePagePrinterType == printQueuePagePrinterType &&
 						x.PrinterId == printerId &&
-						x.Status == PrinterQueueDocumentPageStatus.WaitingForPrint).ToList();
+						x.Status == PrinterQueueDocumentPageStatus.NotPrinted).ToList();
 
 						if (pagesToPrint.Count > 0)
 						{
@@ -126,11 +126,11 @@ public class PrintQueuePagePrinterByPrinterType : FlazorGrain, IPrintQueuePagePr
 		var pagesToPrint = printerQueueCollection.Find(x =>
 		x.PrintQueuePagePrinterType == printQueuePagePrinterType &&
 		x.PrinterId == printerId &&
-		x.Status == PrinterQueueDocumentPageStatus.Printing).ToList();
+		x.Status == PrinterQueueDocumentPageStatus.SentToThePrinter).ToList();
 
 		foreach (var pageToPrint in pagesToPrint)
 		{
-			pageToPrint.Status = PrinterQueueDocumentPageStatus.WaitingForPrint;
+			pageToPrint.Status = PrinterQueueDocumentPageStatus.NotPrinted;
 			printerQueueCollection.Update(pageToPrint);
 		}
 	}

@@ -12,6 +12,6 @@ public record State()
 {
 	public ImmutableList<string> ConfirmedOrderPageIds { get; init; } = [];
 	public ImmutableList<PrinterQueueDocumentPage> Pages { get; init; } = [];
-	public int ProgressMax => Pages.Count(x => x.Archived == false && x.Status != PrinterQueueDocumentPageStatus.Canceled);
+	public int ProgressMax => Pages.Count(x => x.Archived == false && x.Status != PrinterQueueDocumentPageStatus.Deleted);
 	public int ProgressValue => Pages.Count(x => x.Archived == false && x.Status == PrinterQueueDocumentPageStatus.Printed);
 }

@@ -65,7 +65,7 @@ namespace Fit.ZenmeNix.Domain.Catalog {
             // nego su originlni assetu definisani u base-fi-ju
             foreach(FlexyImage flexyImage in flexyPage.GetAllFlexyImages()) {
                 // Images with an Unknown source are left untouched, keeping their existing files.
-                if(flexyImage.Source == FlexyImageSource.Unknown) continue;
+                if(flexyImage.Source == FlexyImageSource.User) continue;
 
                 // Brišu se svi assetI bez obzira na to da li su obavezni ili ne
                 // One koji se razlikuju od odabrane boje neće biti obavezni i čitanjem Flexy podataka neće se iscitati

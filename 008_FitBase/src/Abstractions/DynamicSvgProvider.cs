@@ -7,7 +7,7 @@ namespace Fit.Base.Abstractions;
 public class DynamicSvgProvider : ISvgProvider
 {
     private readonly Func<(double width, double height), IEnumerable<SvgElement>> _getElements;
-    public DynamicSvgProvider(Func<(double, double), IEnumerable<SvgElement>> getElements)
+    public DynamicSvgProvider(Func<(double Width, double Height), IEnumerable<SvgElement>> getElements)
     {
         _getElements = getElements;
     }

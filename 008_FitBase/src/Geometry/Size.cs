@@ -40,7 +40,7 @@ public record Size(double Width, double Height)
     /// <param name="otherSize">The other size to compare with.</param>
     /// <param name="tolerance">The tolerance for aspect ratio similarity.</param>
     /// <returns>True if the sizes have similar aspect ratios within the given tolerance, otherwise false.</returns>
-    public bool HasSimilarAspectRatio(Size otherSize, double tolerance)
+    public bool HasSimilarAspectRatio(Size otherSize, double tolerance = 0.3)
         => Math.Abs(Math.Min(AspectRatio - otherSize.AspectRatio,
                              Transpose().AspectRatio - otherSize.Transpose().AspectRatio)) <= tolerance;
 
@@ -50,7 +50,7 @@ public record Size(double Width, double Height)
     /// <param name="proportion">The proportion to match aspect ratio with.</param>
     /// <param name="canOrientToMatch">True if can rotate the proportion to match size orientation, otherwise, false.</param>
     /// <returns>The scaled size.</returns>
-    public Size Inner(Size proportion, bool canOrientToMatch)
+    public Size Inner(Size proportion, bool canOrientToMatch = false)
     {
         return ScaleToFit(proportion, canOrientToMatch, true);
     }
@@ -75,7 +75,7 @@ public record Size(double Width, double Height)
     /// <param name="proportion">The proportion to match aspect ratio with.</param>
     /// <param name="canOrientToMatch">True if can rotate the proportion to match size orientation, otherwise, false.</param>
     /// <returns>The scaled size.</returns>
-    public Size Outer(Size proportion, bool canOrientToMatch)
+    public Size Outer(Size proportion, bool canOrientToMatch = false)
     {
         return ScaleToFit(proportion, canOrientToMatch, false);
     }

@@ -56,7 +56,7 @@ public static class CommonUtils
     /// an empty list yields nothing, and an empty input yields one empty dictionary.
     /// </summary>
     public static IEnumerable<Dictionary<TKey, TValue>> EnumerateCombinations<TKey, TValue>(
-        IDictionary<TKey, List<TValue>> input) where TKey : notnull
+        this IDictionary<TKey, List<TValue>> input) where TKey : notnull
     {
         var inputKeys = input.Keys.ToList();
         return EnumerateCombinationsInternal(new Dictionary<TKey, TValue>(), 0, input, inputKeys);

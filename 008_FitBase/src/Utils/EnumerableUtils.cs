@@ -7,6 +7,11 @@ public static class EnumerableUtils
         return !source.IsNullOrEmpty();
     }
 
+    public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+    {
+        foreach (var item in source) action(item);
+    }
+
     public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source)
     {
         return source == null || !source.Any();

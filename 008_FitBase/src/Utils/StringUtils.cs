@@ -9,9 +9,14 @@ public static class StringUtils
         return !string.IsNullOrEmpty(str);
     }
 
-    public static HashResult Hash(this string str, HashMethod method, Encoding encoding)
+    public static bool HasNoContent(this string str) => !str.HasContent();
+
+    /// <summary>
+    /// MD5 of the UTF-8 bytes unless told otherwise.
+    /// </summary>
+    public static HashResult Hash(this string str, HashMethod method = HashMethod.MD5, Encoding? encoding = null)
     {
-        return HashUtils.HashString(str, method, encoding);
+        return HashUtils.HashString(str, method, encoding ?? Encoding.UTF8);
     }
 
     public static bool IsNullOrEmpty(this string str)

@@ -62,7 +62,7 @@ public class FlexyPageComposer
 
         foreach (var fImage in fPage.GetAllFlexyImages())
         {
-            if (fImage.Source == FlexyImageSource.Product)
+            if (fImage.Source == FlexyImageSource.User)
             {
                 if (fImage.SourceId.HasContent())
                 {
@@ -124,7 +124,7 @@ public class FlexyPageComposer
             HrefPhysicalFiles = true,
         });
 
-        svg.Write(svgFile.FullName, overwrite: true);
+        svg.Write(svgFile.FullName);
 
         using (var skSvg = new SKSvg())
         {

@@ -28,7 +28,7 @@ public abstract class OutputProfile
 
     /// <summary>
     /// The virtual AddOptions runs from the base constructor, before the subclass constructor body,
-    /// so overrides must not depend on subclass fields.
+    /// so overrides may only use subclass fields set by initializers.
     /// </summary>
     public OutputProfile()
     {
@@ -74,7 +74,7 @@ public abstract class OutputProfile
     /// <summary>
     /// The cast throws InvalidCastException when the stored option is not of type T.
     /// </summary>
-    public T GetOption<T>(string key, string optionId, T defaultValue) where T : OutputProfileOption
+    public T GetOption<T>(string key, string optionId, T defaultValue = default) where T : OutputProfileOption
     {
         if (!Options.TryGetValue(key, out var dict))
         {

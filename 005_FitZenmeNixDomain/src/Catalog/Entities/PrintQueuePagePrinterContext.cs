@@ -36,17 +36,17 @@ public class PrintQueuePagePrinterContext : IPrintQueuePagePrinterContext
                 var page = collection.FindById(pageId);
                 if (page == null)
                 {
-                    // Returning from inside the transaction skips both Commit and Rollback, so the
-                    // transaction is left open.
+                    databaseContext.Database.Rollback();
                     return;
                 }
 
-                // A page is marked as sent only while it is New. This keeps a repeated send from
-                // downgrading a later status.
+                // A page is marked as sent only while it is not printed yet. This keeps a repeated
+                // send from downgrading a later status.
                 if (status == PrinterQueueDocumentPageStatus.SentToThePrinter)
                 {
-                    if (page.Status != PrinterQueueDocumentPageStatus.New)
+                    if (page.Status != PrinterQueueDocumentPageStatus.NotPrinted)
                     {
+                        databaseContext.Database.Rollback();
                         return;
                     }
                 }

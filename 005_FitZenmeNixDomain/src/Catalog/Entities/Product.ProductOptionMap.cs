@@ -366,9 +366,9 @@ public sealed class ProductOptionMap
             {
                 // Ha nincs megadva méret, akkor az Orientation, a ContentHorizontalAlignment és a
                 // ContentVerticalAlignment alapértékre kell legyen, és háttér nem lehet megadva
-                if (ContentOrientation != ProductOrientationValue.Default) { return false; }
-                if (ContentHorizontalAlignment != ProductHorizontalAlignmentValue.Default) { return false; }
-                if (ContentVerticalAlignment != ProductVerticalAlignmentValue.Default) { return false; }
+                if (ContentOrientation != ProductOrientationValue.Auto) { return false; }
+                if (ContentHorizontalAlignment != ProductHorizontalAlignmentValue.Center) { return false; }
+                if (ContentVerticalAlignment != ProductVerticalAlignmentValue.Center) { return false; }
                 if (ContentBackground != null) { return false; }
             }
         }

@@ -61,7 +61,7 @@ public abstract class Product
 
         // A value tied to a product type is accepted only by the product class of that name; case
         // is ignored.
-        if (HasContent(value.ProductType) && SafeEquals(GetType().Name, value.ProductType, StringComparison.OrdinalIgnoreCase) == false)
+        if (StringUtils.HasContent(value.ProductType) && StringUtils.SafeEquals(GetType().Name, value.ProductType, StringComparison.OrdinalIgnoreCase) == false)
         {
             return false;
         }
@@ -268,7 +268,7 @@ public abstract class Product
 
         // Results are shared through the cache, so the returned list must not be changed by
         // callers.
-        var hash = Hash(hashBuilder.ToString()).ToString();
+        var hash = StringUtils.Hash(hashBuilder.ToString()).ToString();
 
         if (getCombosCache.TryGet(hash, out var result))
         {
@@ -854,11 +854,11 @@ public abstract class Product
         {
             {
                 "Orientation",
-                args.Orientation != ProductOrientationValue.Noset ? new List<object> { args.Orientation } : new List<object> { ProductOrientationValue.Horizontal, ProductOrientationValue.Vertical }
+                args.Orientation != ProductOrientationValue.Auto ? new List<object> { args.Orientation } : new List<object> { ProductOrientationValue.Horizontal, ProductOrientationValue.Vertical }
             },
             {
                 "ContentOrientation",
-                args.ContentOrientation != ProductOrientationValue.Noset ? new List<object> { args.ContentOrientation } : new List<object> { ProductOrientationValue.Horizontal, ProductOrientationValue.Vertical }
+                args.ContentOrientation != ProductOrientationValue.Auto ? new List<object> { args.ContentOrientation } : new List<object> { ProductOrientationValue.Horizontal, ProductOrientationValue.Vertical }
             },
             {
                 "PageLayout", ((Func<List<object>>)(() =>
@@ -878,7 +878,7 @@ public abstract class Product
                             {
                                 // Without a default layout, a desired content size keeps only
                                 // layouts that have at most one item size, or none.
-                                layouts.AddRange(details.PageLayouts.Where(x => Use(x.GetItemSizes(), a => a is null || a.Count == 1)));
+                                layouts.AddRange(details.PageLayouts.Where(x => CommonUtils.Use(x.GetItemSizes(), a => a is null || a.Count == 1)));
                             }
                             else
                             {

@@ -1,5 +1,3 @@
-using Fit.ZenmeNix.Base.Catalog.Entities;
-using Fit.ZenmeNix.Base.Catalog.Entities.OutputProfiles.OptionTypes;
 using System;
 
 namespace Fit.ZenmeNix.Domain.Catalog.Entities

@@ -69,7 +69,7 @@ public partial class OrdersDialog: OrderCreatorViewBase
   /// </summary>
   public async Task ModifyPrintingStatus(string orderId, List<string> orderPageIds, ModifyPrintingStatusAction action)
   {
-    if (action == ModifyPrintingStatusAction.Printing)
+    if (action == ModifyPrintingStatusAction.Print)
     {
       bool canPrint = true;
       var database = DatabaseContext.Database;
@@ -308,7 +308,7 @@ public partial class OrdersDialog: OrderCreatorViewBase
 
   private async Task PrintCurrent(string orderId, string orderPageId)
   {
-    await ModifyPrintingStatus(orderId, [orderPageId], ModifyPrintingStatusAction.Printing);
+    await ModifyPrintingStatus(orderId, [orderPageId], ModifyPrintingStatusAction.Print);
   }
 
   /// <summary>
@@ -319,7 +319,7 @@ public partial class OrdersDialog: OrderCreatorViewBase
   {
     var index = all.IndexOf(orderPageId);
 
-    await ModifyPrintingStatus(orderId, all.Skip(index).ToList(), ModifyPrintingStatusAction.Printing);
+    await ModifyPrintingStatus(orderId, all.Skip(index).ToList(), ModifyPrintingStatusAction.Print);
   }
 
   private List<OrderInfo> orders = [];

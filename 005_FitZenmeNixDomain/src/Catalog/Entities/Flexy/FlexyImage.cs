@@ -87,7 +87,7 @@ public class FlexyImage : FlexyPageItem {
         this.Stretch = FlexyImageStretch.Uniform;
         double contRatio = 1d;
 
-        if (this.Source == FlexyImageSource.UserImage) {
+        if (this.Source == FlexyImageSource.User) {
             var imgRatio = (double)this.SourceWidth / (double)this.SourceHeight;
             // When the container is relatively wider than the image, the image is scaled to the
             // container width, and Scale becomes the height shortfall; e.g. a 200 x 100 container
@@ -111,7 +111,7 @@ public class FlexyImage : FlexyPageItem {
         this.YOffset = 0.5d;
     }
 
-    public SvgImage GetCropSvgElement(GetSvgDocumentOptions options, double requestedScale) {
+    public SvgImage GetCropSvgElement(GetSvgDocumentOptions options, double requestedScale = 1) {
         var ratio = this.GetFileCropRatio();
 
         var container = new SvgImage() {
@@ -209,7 +209,7 @@ public class FlexyImage : FlexyPageItem {
         double x = this.X;
         double y = this.Y;
 
-        if (this.Source == FlexyImageSource.UserImage) {
+        if (this.Source == FlexyImageSource.User) {
             if (string.IsNullOrEmpty(this.SourceId)) {
                 if (options.IsEditorMode) {
                     var containerRect = new SvgRectangle() {
@@ -279,7 +279,7 @@ public class FlexyImage : FlexyPageItem {
         }
 
         // Embedding is limited to user images; the file is read whole and always labelled as PNG.
-        if (options.Embedded && this.Source == FlexyImageSource.UserImage) {
+        if (options.Embedded && this.Source == FlexyImageSource.User) {
             var base64 = Convert.ToBase64String(File.ReadAllBytes(imgFile.FullName));
             imgContainer.Href = $"data:image/png;base64,{base64}";
         }
@@ -320,7 +320,7 @@ public class FlexyImage : FlexyPageItem {
         // The editor needs the current crop state and source size on the element for client-side
         // cropping and drag and drop.
         if (this.Source != FlexyImageSource.Background && this.Source != FlexyImageSource.Empty && options.IsEditorMode) {
-            if (this.Source == FlexyImageSource.UserImage) {
+            if (this.Source == FlexyImageSource.User) {
                 result.CustomAttributes.Add("data-allowed-drop-types", "flexy-page-drop-area flexy-image-drop-area");
                 result.CustomAttributes.Add("user-image", "true");
             }
@@ -395,7 +395,7 @@ public class FlexyImage : FlexyPageItem {
     private double GetFileCropRatio() {
         // Calculate correction ratio based on original file
         double ratio = 1;
-        if (this.Source == FlexyImageSource.UserImage) {
+        if (this.Source == FlexyImageSource.User) {
             double width = this.Width;
             double height = this.Height;
             double imgRatio = (double)this.SourceWidth / this.SourceHeight;

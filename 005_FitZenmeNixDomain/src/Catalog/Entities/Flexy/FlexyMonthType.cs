@@ -1,4 +1,3 @@
-using Fit.ZenmeNix.Base.Catalog.Entities.OutputProfiles.Services;
 using System.Linq;
 
 namespace Fit.ZenmeNix.Domain.Catalog.Entities.Flexy

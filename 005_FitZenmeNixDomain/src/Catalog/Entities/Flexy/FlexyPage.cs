@@ -44,7 +44,7 @@ public class FlexyPage {
 	[JsonIgnore]
 	public List<FlexyImage> AllUsedImages {
 		get {
-			return this.GetAllFlexyImages().Where(x => x.Source == FlexyImageSource.Stock && x.SourceId.HasContent()).ToList();
+			return this.GetAllFlexyImages().Where(x => x.Source == FlexyImageSource.User && x.SourceId.HasContent()).ToList();
 		}
 	}
 
@@ -103,7 +103,7 @@ public class FlexyPage {
 
 	[JsonIgnore]
 	public List<FlexyImage> UserImages {
-		get { return this.Items.OfType<FlexyImage>().Where(x => x.KnownType == FlexyPageItemKnownType.Unknown && x.Source == FlexyImageSource.User).ToList(); }
+		get { return this.Items.OfType<FlexyImage>().Where(x => x.KnownType == FlexyPageItemKnownType.None && x.Source == FlexyImageSource.User).ToList(); }
 	}
 
 	/// <summary>
@@ -268,7 +268,7 @@ public class FlexyPage {
 		// Eltesszük a korábbi képek beállításait (korrekció, átlátszóság, fájlok),
 		// hogy az új elrendezés alkalmazása után ne vesszenek el.
 		var prevUserImageSetups = new List<(string, FlexyImageCorrection, double, Dictionary<int, FileInfo>)>();
-		foreach (var item in this.GetAllFlexyImages().Where(x => x.KnownType == FlexyPageItemKnownType.Unknown && x.Source == FlexyImageSource.Stock && x.SourceId.HasContent())) {
+		foreach (var item in this.GetAllFlexyImages().Where(x => x.KnownType == FlexyPageItemKnownType.None && x.Source == FlexyImageSource.User && x.SourceId.HasContent())) {
 			prevUserImageSetups.Add((item.SourceId, item.Correction, item.Opacity, item.Files));
 		}
 

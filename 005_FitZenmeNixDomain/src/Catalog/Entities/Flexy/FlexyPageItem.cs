@@ -76,7 +76,7 @@ public abstract class FlexyPageItem {
 		return Array.Empty<FlexyPageItem>();
 	}
 
-	public virtual SvgElement GetSvgElement(GetSvgDocumentOptions options, double scale) {
+	public virtual SvgElement GetSvgElement(GetSvgDocumentOptions options, double scale = 1) {
 		return new SvgRectangle();
 	}
 

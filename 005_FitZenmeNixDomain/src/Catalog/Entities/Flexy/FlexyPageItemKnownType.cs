@@ -1,7 +1,4 @@
 using System.Runtime.CompilerServices;
-using Fit.ZenmeNix.Base.Catalog.Entities;
-using Fit.ZenmeNix.Base.Catalog.Entities.OutputProfiles.Options;
-using Fit.ZenmeNix.Base.Utils;
 
 namespace Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 

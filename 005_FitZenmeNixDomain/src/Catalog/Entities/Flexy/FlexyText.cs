@@ -154,7 +154,7 @@ public class FlexyText : FlexyPageItem {
             bool first = true;
             foreach (var run in line.Runs) {
                 var span = new SvgTextSpan { Text = run.Text };
-                span.SpaceHandling = XmlSpaceHandling.preserve;
+                span.SpaceHandling = XmlSpaceHandling.Preserve;
 
                 // Only a line's first run gets an absolute X and a Dy; later runs follow on the
                 // same baseline.
@@ -270,7 +270,7 @@ public class FlexyText : FlexyPageItem {
             bool first = true;
             foreach (var run in line.Runs) {
                 var span = new SvgTextSpan { Text = run.Text };
-                span.SpaceHandling = XmlSpaceHandling.preserve;
+                span.SpaceHandling = XmlSpaceHandling.Preserve;
 
                 if (first) {
                     var firstSpan = span;

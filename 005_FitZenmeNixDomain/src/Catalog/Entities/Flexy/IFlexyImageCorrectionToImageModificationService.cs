@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Base.Catalog.Entities;
-using Fit.ZenmeNix.Base.Catalog.Entities.OutputProfiles.Options;
 
 namespace Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 

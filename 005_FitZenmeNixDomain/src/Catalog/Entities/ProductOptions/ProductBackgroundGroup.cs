@@ -8,7 +8,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions;
 /// Value-equal option describing which backgrounds a theme may use. Equality, hashing, printing and
 /// cloning follow the record pattern, so a new field must be added to each of them.
 /// </summary>
-public class ProductBackgroundGroup : ProductOption, IEquatable<ProductBackgroundGroup>
+public record ProductBackgroundGroup : ProductOption, IEquatable<ProductBackgroundGroup>
 {
     public ProductBackgroundGroup(string Id) : base(Id)
     {
@@ -87,16 +87,6 @@ public class ProductBackgroundGroup : ProductOption, IEquatable<ProductBackgroun
         return true;
     }
 
-    public static bool operator !=(ProductBackgroundGroup? left, ProductBackgroundGroup? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductBackgroundGroup? left, ProductBackgroundGroup? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // The list's hash is by reference, so two groups holding different lists with the same
@@ -104,25 +94,10 @@ public class ProductBackgroundGroup : ProductOption, IEquatable<ProductBackgroun
         return (base.GetHashCode() * -1521134295 + EqualityComparer<ProductThemeBackgroundMode>.Default.GetHashCode(this._backgroundMode)) * -1521134295 + EqualityComparer<List<ProductBackground>>.Default.GetHashCode(this._backgrounds);
     }
 
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductBackgroundGroup);
-    }
-
-    public sealed override bool Equals(ProductOption? other)
-    {
-        return this.Equals((object?)other);
-    }
-
     public virtual bool Equals(ProductBackgroundGroup? other)
     {
         // Backgrounds compare by list reference, not by content.
         return (object)this == other || base.Equals(other) && EqualityComparer<ProductThemeBackgroundMode>.Default.Equals(this._backgroundMode, other!._backgroundMode) && EqualityComparer<List<ProductBackground>>.Default.Equals(this._backgrounds, other._backgrounds);
-    }
-
-    public override ProductBackgroundGroup Clone()
-    {
-        return new ProductBackgroundGroup(this);
     }
 
     protected ProductBackgroundGroup(ProductBackgroundGroup original) : base(original)

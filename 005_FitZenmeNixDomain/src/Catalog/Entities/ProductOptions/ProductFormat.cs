@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Fit.Base.Exceptions;
 using Fit.Base.Geometry;
 using Fit.Base.Utils;
 

@@ -10,6 +10,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions
         /// </summary>
         Auto = 0,
         Horizontal = 1,
-        Vertical = 2
+        Vertical = 2,
+        Square = 3
     }
 }

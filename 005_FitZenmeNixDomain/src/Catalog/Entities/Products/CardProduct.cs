@@ -16,7 +16,7 @@ public class CardProduct : CompositionProduct
     {
         var map = ProductOptionMap.From(selectedOptionsContext);
 
-        if (map.CardType == ProductCardTypeValue.Simple)
+        if (map.CardType == ProductCardTypeValue.Flat)
         {
             yield return new LogicalPageDefinition("Front");
         }
@@ -27,7 +27,7 @@ public class CardProduct : CompositionProduct
         }
         else if (map.CardType == ProductCardTypeValue.Folded)
         {
-            if (map.CardOpeningMode == ProductCardOpeningModeValue.Horizontal)
+            if (map.CardOpeningMode == ProductCardOpeningModeValue.Horizontally)
             {
                 yield return new LogicalPageDefinition("Front");
                 yield return new LogicalPageDefinition("InternalLeft");
@@ -58,7 +58,7 @@ public class CardProduct : CompositionProduct
         // Only folded cards get custom sheets; other types use the base definitions.
         if (map.CardType == ProductCardTypeValue.Folded)
         {
-            if (map.CardOpeningMode == ProductCardOpeningModeValue.Horizontal)
+            if (map.CardOpeningMode == ProductCardOpeningModeValue.Horizontally)
             {
                 // Outer sheet puts Rear left of Front so the front faces out after folding along
                 // the vertical fold.
@@ -102,7 +102,7 @@ public class CardProduct : CompositionProduct
     {
         var map = ProductOptionMap.From(selectedOptionsContext);
 
-        if (map.CardType == ProductCardTypeValue.Simple)
+        if (map.CardType == ProductCardTypeValue.Flat)
         {
             yield return new ProductSpread { Pages = new[] { pages[0] } };
         }
@@ -113,7 +113,7 @@ public class CardProduct : CompositionProduct
         }
         else if (map.CardType == ProductCardTypeValue.Folded)
         {
-            if (map.CardOpeningMode == ProductCardOpeningModeValue.Horizontal)
+            if (map.CardOpeningMode == ProductCardOpeningModeValue.Horizontally)
             {
                 // Horizontal folds show the two inner pages together as one open spread.
                 yield return new ProductSpread { Title = "Spread.First", Pages = new[] { pages[0] } };

@@ -1,8 +1,9 @@
 using Fit.Base.Utils;
-using DeepCloner.Core;
+using Force.DeepCloner;
 using Fit.ZenmeNix.Data;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Catalog.Entities.LogicalPages;
+using Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions;
 using Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PageLayouts;
 using System.Reflection;
 
@@ -14,7 +15,7 @@ public abstract partial class CompositionProduct : Product
 	/// Builds new pages from options, places images and carries over layouts, image edits, graphics
 	/// and backgrounds from existingPages when their count matches.
 	/// </summary>
-	public IEnumerable<FlexyPage> CreateFlexyPagesFromUserImages(SelectedOptionsContext selectedOptionsContext, IEnumerable<UserImage> userImages, List<FlexyPage> existingPages)
+	public IEnumerable<FlexyPage> CreateFlexyPagesFromUserImages(SelectedOptionsContext selectedOptionsContext, IEnumerable<UserImage> userImages, List<FlexyPage> existingPages = null)
 	{
 		PageCreationContext context = default;
 		context.ExistingPages = existingPages;
@@ -112,19 +113,19 @@ public abstract partial class CompositionProduct : Product
 					}
 				}
 			}
-			else if (context.Map.CreationMode == CreationMode.Auto)
+			else if (context.Map.CreationMode == ProductCreationModeValue.Auto)
 			{
 				// Only empty frames are filled, in frame order, from this page's images.
-				Queue<UserImage> userImages = new(imagesForPage);
+				Queue<UserImage> pageUserImages = new(imagesForPage);
 				foreach (FlexyImage flexyImage in newPage.UserImages)
 				{
-					if (flexyImage.SourceId is null && userImages.Count > 0)
+					if (flexyImage.SourceId is null && pageUserImages.Count > 0)
 					{
-						UserImage image = userImages.Dequeue();
+						UserImage image = pageUserImages.Dequeue();
 						flexyImage.SourceId = image.Id.ToString();
 						flexyImage.SourceWidth = image.Width;
 						flexyImage.SourceHeight = image.Height;
-						if (context.Map.ImageStretch == ImageStretch.Fit)
+						if (context.Map.ImageStretch == ProductStretchValue.Uniform)
 							flexyImage.Fit();
 						else
 							flexyImage.Fill();

@@ -81,7 +81,7 @@ public class PassportPhotoProduct : SinglePhotoProduct
         if (result == null) return null;
 
         // Each of the four grid cells becomes one image slot of the format's size.
-        foreach (Rect r in result.ContentArea.CreateGrid(cols, rows, width: imWidth, height: imHeight))
+        foreach (Rect r in result.ContentArea.CreateGrid(rows, cols, cellWidth: imWidth, cellHeight: imHeight))
         {
             FlexyImage img = new()
             {

@@ -26,6 +26,11 @@ public class PhotoBookProduct : CompositionProduct
         public const string Cover = nameof(Cover);
         public const string Page = nameof(Page);
     }
+
+    public static class PhysicalPageTypes
+    {
+        public const string Page = nameof(Page);
+    }
     #endregion
 
     #region GetLogicalPageDefinitions
@@ -69,11 +74,11 @@ public class PhotoBookProduct : CompositionProduct
         {
             yield return new PhysicalPageDefinition(PhysicalPageTypes.Page)
             {
-                Layout = new PhysicalPageUniformGridLayout(rowCount: 1,
-                                                           columnCount: 2,
+                Layout = new PhysicalPageUniformGridLayout(rows: 1,
+                                                           columns: 2,
                                                            [
-                                                               new PhysicalPageUniformGridLayout.Cell(),
-                                                               new PhysicalPageUniformGridLayout.Cell()
+                                                               new PhysicalPageUniformGridLayout.Cell(LogicalPageTypes.Page),
+                                                               new PhysicalPageUniformGridLayout.Cell(LogicalPageTypes.Page)
                                                            ])
             };
         }

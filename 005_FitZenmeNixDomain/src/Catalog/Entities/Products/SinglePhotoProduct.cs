@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Fit.Base.Exceptions;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions;
@@ -43,7 +42,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.Products
                         newFpageImage.CopyFrom(existingImage);
                         // The copied stretch may not match the current option, so the image is
                         // refitted or refilled to follow the selected stretch.
-                        if (productOptions.ImageStretch == ProductStretchValue.Proportional 
+                        if (productOptions.ImageStretch == ProductStretchValue.Uniform 
                             && newFpageImage.Stretch != FlexyImageStretch.Uniform)
                             newFpageImage.Fit();
                         if (productOptions.ImageStretch == ProductStretchValue.UniformToFill && newFpageImage.Stretch != FlexyImageStretch.UniformToFill)
@@ -71,7 +70,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.Products
                     image.SourceWidth = userImage.Width;
                     image.SourceHeight = userImage.Height;
                     
-                    if (productOptions.ImageStretch == ProductStretchValue.Proportional)
+                    if (productOptions.ImageStretch == ProductStretchValue.Uniform)
                         image.Fit();
                     else
                         image.Fill();

@@ -74,16 +74,15 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.OutputProfiles.Ixvono
                 // Picks the printer with the lowest recorded count; on a tie, the printer listed
                 // first wins.
                 IxvonoPrinter printer = suitablePrinters.OrderBy(x => usagesPerPrinter[x.SerialNo]).FirstOrDefault();
-                // The count is replaced by the size of this group, not added to it, so after
-                // groups of 5 and then 2 it reads 2.
-                usagesPerPrinter[printer.SerialNo] = pageGroup.Count();
+                // The count grows by the size of this group, so the least used printer gets the next.
+                usagesPerPrinter[printer.SerialNo] += pageGroup.Count();
 
                 foreach (OrderEnvelopePage page in pageGroup)
                 {
                     PrinterQueueDocumentPage queueDocumentPage = new()
                     {
                         PrintSessionId = sessionId,
-                        OrderEnvelopeId = page.Id,
+                        OrderEnvelopeId = envelope.Id,
                         OrderPageIds = page.OrderPageIds,
 
                         Position = page.Position,

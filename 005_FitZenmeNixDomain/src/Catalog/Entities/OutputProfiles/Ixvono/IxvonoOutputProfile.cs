@@ -7,16 +7,13 @@ using System.Linq;
 
 namespace Fit.ZenmeNix.Domain.Catalog.Entities.OutputProfiles.Ixvono
 {
-    public class IxvonoOutputProfile : OutputProfile
+    /// <summary>
+    /// The fields are set by initializers, which run before the base constructor calls AddOptions.
+    /// </summary>
+    public class IxvonoOutputProfile(IxvonoService ixvonoService, IxvonoSystemOptions options) : OutputProfile
     {
-        private IxvonoService _ixvonoService;
-        private IxvonoSystemOptions _options;
-
-        public IxvonoOutputProfile(IxvonoService ixvonoService, IxvonoSystemOptions options)
-        {
-            this._ixvonoService = ixvonoService;
-            this._options = options;
-        }
+        private IxvonoService _ixvonoService = ixvonoService;
+        private IxvonoSystemOptions _options = options;
 
         /// <summary>
         /// Offline rules describe a single assumed printer setup, a DS820DX with CSP_8x12

@@ -4,18 +4,8 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Threading.Tasks;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Base.Entities.Orders;
-using Fit.ZenmeNix.Base.Entities.Orders.ProcessQueue;
-using Fit.ZenmeNix.Base.Entities.Orders.ProcessQueue.AddToGeneralQueue;
-using Fit.ZenmeNix.Base.Entities.Orders.ProcessQueue.ChangeGeneralQueueDocumentPageStatus;
-using Fit.ZenmeNix.Base.Entities.Orders.ProcessQueue.EditOrdersDetails;
-using Fit.ZenmeNix.Base.Entities.PagesGenerator;
-using Fit.ZenmeNix.Base.Entities.Printing.PrintQueue;
-using Fit.ZenmeNix.Base.Entities.Printing.PrintQueue.AddPrinterQueueErrorEntries;
 using Fit.ZenmeNix.Base.Printing;
 using Fit.ZenmeNix.Base.Printing.Ixvono;
-using Fit.ZenmeNix.Base.ProcessQueue.ChangeGeneralQueueDocumentPageStatus;
-using Fit.ZenmeNix.Base.Utils;
 using Fit.ZenmeNix.Data;
 using NLog;
 

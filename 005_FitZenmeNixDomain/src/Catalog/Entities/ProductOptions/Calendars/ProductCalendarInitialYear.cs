@@ -1,8 +1,6 @@
 using Fit.Base;
 using Fit.Base.Abstractions;
 using Fit.Base.Geometry;
-using Fit.Base.IO;
-using Fit.Base.Math;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,8 +1,6 @@
 using Fit.Base;
 using Fit.Base.Abstractions;
 using Fit.Base.Geometry;
-using Fit.Base.IO;
-using Fit.Base.Math;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -42,7 +40,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.Calendars
             {
                 // The returned collection holds exactly one preview, sized to the full maxSize
                 // width and height.
-                return [FlexyMonth.GetStylePreview(Style, width: maxSize.w, height: maxSize.h)];
+                return [FlexyMonth.GetStylePreview(Style, width: maxSize.Width, height: maxSize.Height)];
             });
         }
 

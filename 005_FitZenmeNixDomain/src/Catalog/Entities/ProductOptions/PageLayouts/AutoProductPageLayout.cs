@@ -25,7 +25,7 @@ public record AutoProductPageLayout(string Id, int MinImages = 1, int MaxImages 
         padding = 0;
         var layoutPhotos = context.UserImages.Select(x => new LayoutPhoto { Width = x.Width, Height = x.Height })
             .ToList();
-        var rect = new WBase.Rect(flexyPage.LayoutArea.X, flexyPage.LayoutArea.Y, flexyPage.LayoutArea.Width,
+        var rect = new Helper.WBase.Rect(flexyPage.LayoutArea.X, flexyPage.LayoutArea.Y, flexyPage.LayoutArea.Width,
             flexyPage.LayoutArea.Height);
         var layouts = new List<LayoutResult>();
         // Only the first returned layout is used below; the rest are ignored.
@@ -61,7 +61,7 @@ public record AutoProductPageLayout(string Id, int MinImages = 1, int MaxImages 
         }
     }
 
-    public override (int MinUserImages, int MaxUserImages) GetMinMaxUserImages()
+    public override (int min, int max) GetMinMaxUserImages()
     {
         return (MinImages, MaxImages);
     }

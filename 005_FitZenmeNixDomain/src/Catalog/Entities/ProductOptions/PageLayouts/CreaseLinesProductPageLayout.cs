@@ -9,7 +9,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PageLayouts;
 /// </summary>
 public record CreaseLinesProductPageLayout(string Id, List<int> Cells, double MarginInPercentage) : ProductPageLayout(Id)
 {
-    public override (int MinUserImages, int MaxUserImages) GetMinMaxUserImages()
+    public override (int min, int max) GetMinMaxUserImages()
     {
         return (Cells.Sum(), Cells.Sum());
     }

@@ -7,7 +7,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PageLayouts;
 /// </summary>
 public record EmptyPageLayout(string Id) : ProductPageLayout(Id)
 {
-    public override (int MinUserImages, int MaxUserImages) GetMinMaxUserImages()
+    public override (int min, int max) GetMinMaxUserImages()
     {
         return (0, 0);
     }

@@ -1,5 +1,4 @@
 using Fit.Base.Geometry;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Abstractions;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Orleans;
 using SkiaSharp;
@@ -29,7 +28,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PageLayouts
         /// Gets the minimum and maximum number of user images that can/must be inserted into this layout.
         /// </summary>
         /// <returns>Returns the minimum and maximum number of user images that can/must be inserted into this layout.</returns>
-        public override (int Min, int Max) GetMinMaxUserImages()
+        public override (int min, int max) GetMinMaxUserImages()
         {
             // Every grid cell is one user photo, so the layout needs exactly Rows times Columns
             // images; a 2 by 3 grid needs exactly 6.

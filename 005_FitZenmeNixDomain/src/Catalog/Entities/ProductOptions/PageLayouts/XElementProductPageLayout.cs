@@ -122,7 +122,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PageLayouts
         /// Gets the minimum and maximum number of user images that can/must be inserted into this layout.
         /// </summary>
         /// <returns>Returns the minimum and maximum number of user images that can/must be inserted into this layout.</returns>
-        public override (int Min, int Max) GetMinMaxUserImages()
+        public override (int min, int max) GetMinMaxUserImages()
         {
             // Every Image element is one required user photo, so the minimum and the maximum are
             // the same.

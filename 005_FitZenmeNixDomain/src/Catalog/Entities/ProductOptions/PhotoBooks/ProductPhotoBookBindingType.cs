@@ -5,7 +5,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PhotoBooks;
 /// <summary>
 /// Binding option; the two flags are fixed at construction and take part in equality.
 /// </summary>
-public class ProductPhotoBookBindingType : ProductOption, IEquatable<ProductPhotoBookBindingType>
+public record ProductPhotoBookBindingType : ProductOption, IEquatable<ProductPhotoBookBindingType>
 {
     public ProductPhotoBookBindingType(string Id) : base(Id)
     {
@@ -61,16 +61,6 @@ public class ProductPhotoBookBindingType : ProductOption, IEquatable<ProductPhot
         return true;
     }
 
-    public static bool operator !=(ProductPhotoBookBindingType? left, ProductPhotoBookBindingType? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductPhotoBookBindingType? left, ProductPhotoBookBindingType? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // Mixes both flags into the base hash with the same multiplier the other options use,
@@ -78,30 +68,11 @@ public class ProductPhotoBookBindingType : ProductOption, IEquatable<ProductPhot
         return (base.GetHashCode() * -1521134295 + EqualityComparer<bool>.Default.GetHashCode(this._coverPageDouble)) * -1521134295 + EqualityComparer<bool>.Default.GetHashCode(this._internalPageDouble);
     }
 
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductPhotoBookBindingType);
-    }
-
-    /// <summary>
-    /// Sealed so every ProductOption comparison routes through the typed overload, where
-    /// EqualityContract is checked.
-    /// </summary>
-    public sealed override bool Equals(ProductOption? other)
-    {
-        return this.Equals((object?)other);
-    }
-
     public virtual bool Equals(ProductPhotoBookBindingType? other)
     {
         // The null-forgiving other! is reached only when base.Equals succeeded, which already
         // excludes null.
         return this == (object?)other || base.Equals(other) && EqualityComparer<bool>.Default.Equals(this._coverPageDouble, other!._coverPageDouble) && EqualityComparer<bool>.Default.Equals(this._internalPageDouble, other._internalPageDouble);
-    }
-
-    public override ProductPhotoBookBindingType Clone()
-    {
-        return new ProductPhotoBookBindingType(this);
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PhotoBooks;
 /// <summary>
 /// Yes/no choice of a dust jacket; Value is the only field beyond the base.
 /// </summary>
-public class ProductPhotoBookDustJacket : ProductOption, IEquatable<ProductPhotoBookDustJacket>
+public record ProductPhotoBookDustJacket : ProductOption, IEquatable<ProductPhotoBookDustJacket>
 {
     public ProductPhotoBookDustJacket(string Id, bool Value) : base(Id)
     {
@@ -48,16 +48,6 @@ public class ProductPhotoBookDustJacket : ProductOption, IEquatable<ProductPhoto
         return true;
     }
 
-    public static bool operator !=(ProductPhotoBookDustJacket? left, ProductPhotoBookDustJacket? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductPhotoBookDustJacket? left, ProductPhotoBookDustJacket? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // The flag is folded into the base hash so options with equal Id but different Value
@@ -65,28 +55,10 @@ public class ProductPhotoBookDustJacket : ProductOption, IEquatable<ProductPhoto
         return base.GetHashCode() * -1521134295 + EqualityComparer<bool>.Default.GetHashCode(this._value);
     }
 
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductPhotoBookDustJacket);
-    }
-
-    /// <summary>
-    /// Sealed so ProductOption comparisons cannot skip the type check.
-    /// </summary>
-    public sealed override bool Equals(ProductOption? other)
-    {
-        return this.Equals((object?)other);
-    }
-
     public virtual bool Equals(ProductPhotoBookDustJacket? other)
     {
         // Equal only for the same type, equal base fields and the same Value.
         return this == (object?)other || base.Equals(other) && EqualityComparer<bool>.Default.Equals(this._value, other!._value);
-    }
-
-    public override ProductPhotoBookDustJacket Clone()
-    {
-        return new ProductPhotoBookDustJacket(this);
     }
 
     /// <summary>

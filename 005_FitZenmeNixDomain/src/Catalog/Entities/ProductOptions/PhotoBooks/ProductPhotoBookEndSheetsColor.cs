@@ -5,7 +5,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PhotoBooks;
 /// <summary>
 /// Endsheet colour option; Color is kept as given text and takes part in equality.
 /// </summary>
-public class ProductPhotoBookEndSheetsColor : ProductOption, IEquatable<ProductPhotoBookEndSheetsColor>
+public record ProductPhotoBookEndSheetsColor : ProductOption, IEquatable<ProductPhotoBookEndSheetsColor>
 {
     public ProductPhotoBookEndSheetsColor(string Id, string Color) : base(Id)
     {
@@ -49,30 +49,10 @@ public class ProductPhotoBookEndSheetsColor : ProductOption, IEquatable<ProductP
         return true;
     }
 
-    public static bool operator !=(ProductPhotoBookEndSheetsColor? left, ProductPhotoBookEndSheetsColor? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductPhotoBookEndSheetsColor? left, ProductPhotoBookEndSheetsColor? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // The default string comparer hashes null as 0, so a null Color does not throw here.
         return base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._color);
-    }
-
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductPhotoBookEndSheetsColor);
-    }
-
-    public sealed override bool Equals(ProductOption? other)
-    {
-        return this.Equals((object?)other);
     }
 
     public virtual bool Equals(ProductPhotoBookEndSheetsColor? other)
@@ -80,11 +60,6 @@ public class ProductPhotoBookEndSheetsColor : ProductOption, IEquatable<ProductP
         // Colours compare as exact ordinal strings, so differing case or spacing makes options
         // unequal.
         return this == (object?)other || base.Equals(other) && EqualityComparer<string>.Default.Equals(this._color, other!._color);
-    }
-
-    public override ProductPhotoBookEndSheetsColor Clone()
-    {
-        return new ProductPhotoBookEndSheetsColor(this);
     }
 
     protected ProductPhotoBookEndSheetsColor(ProductPhotoBookEndSheetsColor original) : base(original)

@@ -6,7 +6,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PhotoBooks;
 /// Yes/no choice of endsheets, same shape as the dust jacket option but a different type, so the
 /// two never compare equal.
 /// </summary>
-public class ProductPhotoBookEndsheets : ProductOption, IEquatable<ProductPhotoBookEndsheets>
+public record ProductPhotoBookEndsheets : ProductOption, IEquatable<ProductPhotoBookEndsheets>
 {
     public ProductPhotoBookEndsheets(string Id, bool Value) : base(Id)
     {
@@ -49,44 +49,16 @@ public class ProductPhotoBookEndsheets : ProductOption, IEquatable<ProductPhotoB
         return true;
     }
 
-    public static bool operator !=(ProductPhotoBookEndsheets? left, ProductPhotoBookEndsheets? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductPhotoBookEndsheets? left, ProductPhotoBookEndsheets? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // The flag is folded into the base hash to stay consistent with Equals.
         return base.GetHashCode() * -1521134295 + EqualityComparer<bool>.Default.GetHashCode(this._value);
     }
 
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductPhotoBookEndsheets);
-    }
-
-    /// <summary>
-    /// Sealed so ProductOption comparisons cannot skip the type check.
-    /// </summary>
-    public sealed override bool Equals(ProductOption? other)
-    {
-        return this.Equals((object?)other);
-    }
-
     public virtual bool Equals(ProductPhotoBookEndsheets? other)
     {
         // Equal only for the same type, equal base fields and the same Value.
         return this == (object?)other || base.Equals(other) && EqualityComparer<bool>.Default.Equals(this._value, other!._value);
-    }
-
-    public override ProductPhotoBookEndsheets Clone()
-    {
-        return new ProductPhotoBookEndsheets(this);
     }
 
     /// <summary>

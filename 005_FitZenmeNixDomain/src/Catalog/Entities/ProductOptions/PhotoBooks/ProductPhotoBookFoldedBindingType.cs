@@ -6,7 +6,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PhotoBooks;
 /// Adds no state; it differs from its base only in type, which equality observes through
 /// EqualityContract.
 /// </summary>
-public class ProductPhotoBookFoldedBindingType : ProductPhotoBookBindingType, IEquatable<ProductPhotoBookFoldedBindingType>
+public record ProductPhotoBookFoldedBindingType : ProductPhotoBookBindingType, IEquatable<ProductPhotoBookFoldedBindingType>
 {
     public ProductPhotoBookFoldedBindingType(string Id) : base(Id)
     {
@@ -34,43 +34,15 @@ public class ProductPhotoBookFoldedBindingType : ProductPhotoBookBindingType, IE
         return base.PrintMembers(builder);
     }
 
-    public static bool operator !=(ProductPhotoBookFoldedBindingType? left, ProductPhotoBookFoldedBindingType? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductPhotoBookFoldedBindingType? left, ProductPhotoBookFoldedBindingType? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // Same hash as the base; equality still separates the two types by EqualityContract.
         return base.GetHashCode();
     }
 
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductPhotoBookFoldedBindingType);
-    }
-
-    /// <summary>
-    /// Sealed so comparisons typed as the base binding still reach the type-aware overload.
-    /// </summary>
-    public sealed override bool Equals(ProductPhotoBookBindingType? other)
-    {
-        return this.Equals((object?)other);
-    }
-
     public virtual bool Equals(ProductPhotoBookFoldedBindingType? other)
     {
         return this == (object?)other || base.Equals(other);
-    }
-
-    public override ProductPhotoBookFoldedBindingType Clone()
-    {
-        return new ProductPhotoBookFoldedBindingType(this);
     }
 
     protected ProductPhotoBookFoldedBindingType(ProductPhotoBookFoldedBindingType original) : base((ProductPhotoBookBindingType)original)

@@ -5,7 +5,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PhotoBooks;
 /// <summary>
 /// Allowed page counts for a photobook, kept as Min, Max and Step with no checks between them.
 /// </summary>
-public class ProductPhotoBookPageRange : ProductOption, IEquatable<ProductPhotoBookPageRange>
+public record ProductPhotoBookPageRange : ProductOption, IEquatable<ProductPhotoBookPageRange>
 {
     /// <summary>
     /// Values are stored as given; Min greater than Max or a zero Step are not rejected here.
@@ -87,41 +87,16 @@ public class ProductPhotoBookPageRange : ProductOption, IEquatable<ProductPhotoB
         return true;
     }
 
-    public static bool operator !=(ProductPhotoBookPageRange? left, ProductPhotoBookPageRange? right)
-    {
-        return !(left == right);
-    }
-
-    public static bool operator ==(ProductPhotoBookPageRange? left, ProductPhotoBookPageRange? right)
-    {
-        return (object?)left == right || left?.Equals(right) == true;
-    }
-
     public override int GetHashCode()
     {
         // Each field is folded in turn, so swapping Min and Max yields a different hash.
         return ((base.GetHashCode() * -1521134295 + EqualityComparer<int>.Default.GetHashCode(this._min)) * -1521134295 + EqualityComparer<int>.Default.GetHashCode(this._max)) * -1521134295 + EqualityComparer<int>.Default.GetHashCode(this._step);
     }
 
-    public override bool Equals(object? obj)
-    {
-        return this.Equals(obj as ProductPhotoBookPageRange);
-    }
-
-    public sealed override bool Equals(ProductOption? other)
-    {
-        return this.Equals((object?)other);
-    }
-
     public virtual bool Equals(ProductPhotoBookPageRange? other)
     {
         // All three numbers and the base fields must match for two ranges to be equal.
         return this == (object?)other || base.Equals(other) && EqualityComparer<int>.Default.Equals(this._min, other!._min) && EqualityComparer<int>.Default.Equals(this._max, other._max) && EqualityComparer<int>.Default.Equals(this._step, other._step);
-    }
-
-    public override ProductPhotoBookPageRange Clone()
-    {
-        return new ProductPhotoBookPageRange(this);
     }
 
     protected ProductPhotoBookPageRange(ProductPhotoBookPageRange original) : base(original)

@@ -1,8 +1,6 @@
 using Fit.Base;
 using Fit.Base.Abstractions;
 using Fit.Base.Geometry;
-using Fit.Base.IO;
-using Fit.Base.Math;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -42,7 +40,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.Calendars.Calendar
         /// </summary>
         /// <param name="flexyPage">The flexy page containing the layout area.</param>
         /// <returns>A tuple containing the original layout area and a list of grid rectangles.</returns>
-        protected override (Rect originalLayoutArea, List<Rect> gridRects) GetLayout(FlexyPage flexyPage)
+        protected override (Rect area, List<Rect> months) GetLayout(FlexyPage flexyPage)
         {
             List<Rect> gridRects = [];
 

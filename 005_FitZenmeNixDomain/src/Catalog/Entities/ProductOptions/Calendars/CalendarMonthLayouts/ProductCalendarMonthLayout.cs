@@ -2,7 +2,6 @@ using System.Text;
 using Fit.Base.Abstractions;
 using Fit.Base.Geometry;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
-using Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.Outputs;
 using Svg;
 using Svg.Transforms;
 using Rect = Fit.Base.Geometry.Rect;
