@@ -21,15 +21,16 @@ namespace Hocon.Json
 
         private static JToken ToJToken(HoconValue value)
         {
-            if (value == null || value.IsEmpty) return JValue.CreateNull();
+            if (value == null) return JValue.CreateNull();
+            // Akka reports an empty list as no array, so its element type tells.
+            if (value.IsArray() || value.Values.FirstOrDefault() is HoconArray) return new JArray(value.GetArray().Select(ToJToken));
             if (value.IsObject())
             {
                 var result = new JObject();
                 foreach (var item in value.GetObject().Items) result[item.Key] = ToJToken(item.Value);
                 return result;
             }
-            if (value.IsArray()) return new JArray(value.GetArray().Select(ToJToken));
-            return ToLiteral(value.GetString());
+            return value.IsEmpty ? JValue.CreateNull() : ToLiteral(value.GetString());
         }
 
         // HOCON literals carry no type: null, booleans and numbers are told apart by their text.

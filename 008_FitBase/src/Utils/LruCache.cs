@@ -54,6 +54,15 @@ public class LruCache<TKey, TValue>
         }
     }
 
+    public void Clear()
+    {
+        lock (locker)
+        {
+            cacheMap.Clear();
+            lruList.Clear();
+        }
+    }
+
     public bool TryGet(TKey key, out TValue value)
     {
         lock (locker)

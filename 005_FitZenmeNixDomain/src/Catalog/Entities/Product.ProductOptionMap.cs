@@ -208,6 +208,8 @@ public sealed class ProductOptionMap
     /// </summary>
     private static readonly LruCache<string, ProductOptionMap> fromCache = new(2000);
 
+    public static void ClearCache() => fromCache.Clear();
+
     /// <summary>
     /// A megadott <paramref name="selectedOptionsContext"/> alapján készít egy <see cref="ProductOptionMap"/> példányt.
     /// </summary>

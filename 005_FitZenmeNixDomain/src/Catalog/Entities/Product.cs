@@ -32,6 +32,8 @@ public abstract class Product
 
     public required string Category { get; init; }
 
+    public void ClearCache() => getCombosCache.Clear();
+
     public required ProductConfiguration Configuration { get; init; }
 
     public ProductOutputProfileOptionRuleCollection BaseOutputProfileOptionRules { get; init; } = new();

@@ -13,6 +13,7 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 public abstract class FlexyDynamicImage : FlexyPageItem {
     [JsonIgnore] public Dictionary<int, FileInfo> Files { get; } = new();
     [JsonIgnore] public FileInfo? OriginalFile { get; set; }
+    [JsonIgnore] public Dictionary<Channels, ImagePageSize> ChannelPageSizes { get; } = new();
 
     /// <summary>
     /// The file name is a hash of each part serialized to JSON on its own line, so equal parts
@@ -89,3 +90,15 @@ public abstract class FlexyDynamicImage : FlexyPageItem {
 
     protected abstract IEnumerable<object?> GetCachedFileNameParts();
 }
+
+/// <summary>
+/// An output channel a dynamic image can be rendered for.
+/// </summary>
+public enum Channels {
+    Undefined
+}
+
+/// <summary>
+/// The pixel size of a dynamic image's page in one channel.
+/// </summary>
+public record ImagePageSize(uint Width, uint Height);
