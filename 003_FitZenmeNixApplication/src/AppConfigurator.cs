@@ -3,7 +3,6 @@ namespace Fit.ZenmeNix.Application
     using Fit.Base.Services;
     using Fit.Base.Services.DataMind;
     using Fit.Base.Utils;
-    using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.Wrapper;
     using Fit.ZenmeNix.Data;
     using NLog.Config;
     using NLog.Layouts;

@@ -1,8 +1,5 @@
 using Fit.Base.Abstractions;
 using Fit.Base.Utils;
-using Fit.BaseWeb;
-using Fit.Model;
-using Fit.Report;
 using System;
 using System.Text.Json;
 using System.Threading.Tasks;

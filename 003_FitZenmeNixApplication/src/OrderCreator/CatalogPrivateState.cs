@@ -2,14 +2,11 @@ using System.Collections.Generic;
 using System.IO;
 using Force.DeepCloner;
 using Fit.Base;
-using Fit.Base.Exceptions;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Options;
 using Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions;
-using Fit.ZenmeNix.Domain.Catalog.Entities.SkuRules;
 
 namespace Fit.ZenmeNix.Application.OrderCreator
 {

@@ -1,4 +1,3 @@
-using Fit.ZenmeNix.Domain.OrderCreator;
 using System.Collections.Immutable;
 
 namespace Fit.ZenmeNix.Application.OrderCreator

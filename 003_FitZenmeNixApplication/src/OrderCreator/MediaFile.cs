@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Immutable;
 using System.IO;
+using ImageMagick;
 
 namespace Fit.ZenmeNix.Application.OrderCreator {
     public record class MediaFile : MediaEntry {
@@ -36,6 +37,27 @@ namespace Fit.ZenmeNix.Application.OrderCreator {
         /// </summary>
         public bool HasInformation => Width != 0;
         public bool HasError => LoadingException != null;
+
+        /// <summary>
+        /// Writes again each rendition in Files whose file is gone, shrunk to its size from the
+        /// original file, or without one from the largest rendition still there.
+        /// </summary>
+        public async Task DoCorrelation() {
+            var source = OriginalFile is { Exists: true } ? OriginalFile : Files.Where(x => x.Value.Exists).OrderByDescending(x => x.Key).Select(x => x.Value).FirstOrDefault();
+            if (source == null) return;
+
+            using var image = new MagickImage();
+            await image.ReadAsync(source);
+            image.TransformColorSpace(ColorProfile.SRGB);
+            image.AutoOrient();
+            image.Strip();
+
+            // Largest first, so each copy is shrunk from the one before it.
+            foreach (var pair in Files.Where(x => !x.Value.Exists).OrderByDescending(x => x.Key)) {
+                image.Thumbnail((uint)pair.Key, (uint)pair.Key);
+                await image.WriteAsync(pair.Value);
+            }
+        }
 
         public void Deconstruct(out string ParentId, out string Id, out string Name, out string SortableName) {
             ParentId = this.ParentId;

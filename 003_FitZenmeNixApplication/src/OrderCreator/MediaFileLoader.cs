@@ -9,6 +9,7 @@ using Fit.Base.Utils;
 using Fit.ZenmeNix.Domain;
 using ImageMagick;
 using ImageMagick.Formats;
+using ExifTag = ExifLibrary.ExifTag;
 
 namespace Fit.ZenmeNix.Application.OrderCreator
 {

@@ -7,6 +7,11 @@ namespace Fit.ZenmeNix.Application.OrderCreator
     {
         private readonly FileInfo fileInfo;
 
+        public FileSystemMediaFileLoader(DirectoryInfo orderDirectory, FileInfo fileInfo) : base(orderDirectory, fileInfo.Name)
+        {
+            this.fileInfo = fileInfo;
+        }
+
         public override string Name => fileInfo.Name;
 
         /// <summary>

@@ -6,7 +6,6 @@ using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
 using Fit.Flazor;
 using NLog;
 using Force.DeepCloner;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Shared;
 
 namespace Fit.ZenmeNix.Application.OrderCreator;
 
@@ -89,7 +88,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         foreach (var mediaFile in state.OrderImages
                      .Where(x => pOrderState.AllMediaFiles.ContainsKey(x.Key))
                      .Select(x => x.Value)
-                     .OrderBy(x => x.Position)
+                     .OrderBy(x => x.SortingPosition)
                      .Select(x => x.MediaFile)
                      .ToList())
             allUserImages.Add(new UserImage(mediaFile.Id, mediaFile.Width, mediaFile.Height, mediaFile.CreationTime));
@@ -130,7 +129,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             fState = fState with
             {
                 OrderCompositions = fState.OrderCompositions.Add(composition.Id, composition),
-                CurrentGroupId = this.pOrderState.OrderPages[fState.CurrentOrderPageId].GroupId
+                CurrentGroupId = this.pOrderState.OrderPages.GetValueOrDefault(fState.CurrentOrderPageId ?? string.Empty)?.GroupId
             };
 
             return fState;
@@ -365,7 +364,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                     // notify client that image was generated
                     // changing DynamicImageState on ZenmeNix.Application.AppFacade triggers a call to
                     //      component.StateHasChanged() and a reload to all the requested images
-                    await xb.ChangeState<DynamicImageState>(fState =>
+                    await appFacade.ChangeState<DynamicImageState>(fState =>
                     {
                         // Each id gets a new random token. The changed value makes the client
                         // reload that image even though its address is the same.
@@ -412,7 +411,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             {
                 // Previews are generated at size 300. The cancellation token lets StopTask end the
                 // work.
-                await DoPrepareFilterPreviews(xb, fImage, mediaFile, 300, cancellationToken);
+                await DoPrepareFilterPreviews(appFacade, fImage, mediaFile, 300, cancellationToken);
             });
         }
         else
@@ -538,7 +537,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                 {
                     var newOrderPage = orderPages[currentPageIndex - 1];
                     // Navigation writes the state directly rather than queuing a change.
-                    await xb.ChangeState<State>(fState => fState with
+                    await appFacade.ChangeState<State>(fState => fState with
                     {
                         CurrentOrderPageId = newOrderPage.Id,
                         CurrentOrderPageNumber = newOrderPage.Position + 1,
@@ -555,7 +554,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                 if (currentPageIndex < orderPages.Count - 1)
                 {
                     var newOrderPage = orderPages[currentPageIndex + 1];
-                    await xb.ChangeState<State>(fState => fState with
+                    await appFacade.ChangeState<State>(fState => fState with
                     {
                         CurrentOrderPageId = newOrderPage.Id,
                         CurrentOrderPageNumber = newOrderPage.Position + 1,
@@ -677,7 +676,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         
         switch (action)
         {
-            case FlexyImageCommandType.CreateBackground:
+            case FlexyImageCommandType.ApplyAsBackground:
             {
                 var clonedFlexyPageItem = result.FlexyPageItem.DeepClone();
 

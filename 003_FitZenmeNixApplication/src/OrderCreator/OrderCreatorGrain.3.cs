@@ -5,10 +5,7 @@ using System.Xml.Linq;
 using Fit.Base;
 using Fit.Base.Comparers;
 using Fit.Base.Geometry;
-using Fit.Base.MultiTasking;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Application.FlexyPageObjects;
-using Fit.ZenmeNix.Application.ProductObjects;
 using Fit.ZenmeNix.Base;
 using Fit.ZenmeNix.Data;
 using Fit.ZenmeNix.Domain.Catalog;
@@ -16,7 +13,6 @@ using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Orders;
 using Fit.ZenmeNix.Shared;
-using Fit.ZenmeNix.Shared.Geometry;
 using Fit.Flazor;
 using Force.DeepCloner;
 using ImageMagick;
@@ -246,7 +242,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
             }
         }
 
-        using var watermarkImage = SKBitmap.Decode(this.xb.FileSystem.SaveAsPdfDefaultWatermarkFile.FullName);
+        using var watermarkImage = SKBitmap.Decode(this.appFacade.FileSystem.SaveAsPdfDefaultWatermarkFile.FullName);
         using var stream = File.Create(path);
         // Each PDF page takes the pixel size of its rendered PNG, and the given dpi is passed to
         // SkiaSharp as the document's raster dpi.
@@ -291,7 +287,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
         {
             // Queued state changes are applied in the order they were added within one state
             // change, so later entries see the results of earlier ones.
-            await this.xb.ChangeState<State>(fState =>
+            await this.appFacade.ChangeState<State>(fState =>
             {
                 foreach (var func in this.stateChanges)
                 {
@@ -310,15 +306,15 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
     {
 
         var state = await this.GetState();
-        var catalog = await this.xb.GetState<CatalogData>();
-        var availability = await this.xb.GetState<OutputProfileAvailability>();
+        var catalog = await this.appFacade.GetState<CatalogData>();
+        var availability = await this.appFacade.GetState<OutputProfileAvailability>();
 
-        var order = this.xd.Database.GetCollection<Order>().FindById(orderId);
+        var order = this.dbContext.Database.GetCollection<Order>().FindById(orderId);
         
         var mediaFiles = new Dictionary<string, MediaFile>();
         var loadable = new List<(string id, FileInfo file, string name)>();
 
-        var orderRootDir = this.xd.OrdersDirectory;
+        var orderRootDir = this.dbContext.OrdersDirectory;
         // The order directory is created if it is missing; FindById returning null would throw on
         // order.Id.
         var orderDir = orderRootDir.GetChildDirectory(order.Id, true);
@@ -552,7 +548,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
 
     async Task IOrderCreatorGrain.PreloadCurrentMediaFiles()
     {
-        var set = (await this.xb.GetState<State>()).CurrentMediaEntries.OfType<MediaFile>().Select(x => x.Id).ToHashSet();
+        var set = (await this.appFacade.GetState<State>()).CurrentMediaEntries.OfType<MediaFile>().Select(x => x.Id).ToHashSet();
 
         await this.DoPreloadMediaFiles(set);
     }

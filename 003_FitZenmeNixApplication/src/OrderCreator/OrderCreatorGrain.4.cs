@@ -4,15 +4,11 @@ using Fit.Base.Utils;
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Base;
-using Fit.ZenmeNix.Base.Utils;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
-using Fit.ZenmeNix.Domain.Catalog.Entities.ExifConverter;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
-using Fit.ZenmeNix.Domain.Shop;
-using Fit.ZenmeNix.Domain.Shop.Models;
 using Fit.Flazor;
 using ImageMagick;
 using LiteDB;
@@ -80,7 +76,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
     async Task IOrderCreatorGrain.ReloadCatalog()
     {
       List<CustomFont> textFonts = new List<CustomFont>();
-      foreach (var fFileInfo in xc.FontsDirectory.GetFiles().Where(f => f.Extension.Equals(".ttf", StringComparison.OrdinalIgnoreCase) || f.Extension.Equals(".otf", StringComparison.OrdinalIgnoreCase)))
+      foreach (var fFileInfo in appFileSystem.FontsDirectory.GetFiles().Where(f => f.Extension.Equals(".ttf", StringComparison.OrdinalIgnoreCase) || f.Extension.Equals(".otf", StringComparison.OrdinalIgnoreCase)))
       {
         var fSkTypeface = SKTypeface.FromFile(fFileInfo.FullName);
         var fCustomFont = new CustomFont()
@@ -95,7 +91,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
 
       // Fonts are loaded before the catalog so that flexy text already sees the new font list when
       // catalog content is built.
-      TestCode.ReloadCatalog(xf, xb.Configuration.Catalog);
+      TestCode.ReloadCatalog(serviceProvider, appFacade.Configuration.Catalog);
       var fCatalog = Domain.Global.Catalog;
 
       // A new private catalog state is built rather than updated, so assets of options removed
@@ -114,7 +110,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
         }
       }
 
-      await xb.ChangeState((CatalogData fState) =>
+      await appFacade.ChangeState((CatalogData fState) =>
       {
         return fCatalog;
       });
@@ -139,13 +135,13 @@ namespace Fit.ZenmeNix.Application.OrderCreator
           {
             // Spaces in option ids are replaced with underscores because the key is a dotted path;
             // an option "10 x 15" of type "Size" gives "Size.10_x_15.Name+Inches".
-            xe.AddCustomValue($"{fPoType.Key}.{fPo.Id.Replace(" ", "_")}.Name+Inches", fPo.NameInInches);
+            translator.AddCustomValue($"{fPoType.Key}.{fPo.Id.Replace(" ", "_")}.Name+Inches", fPo.NameInInches);
           }
         }
       }
 
       var fCalendarFonts = new List<CustomFont>();
-      var fCalendarFontsDir = new DirectoryInfo(Path.Combine(xc.ProgramDataDirectory.FullName, "Catalog", "Calendars", "Fonts"));
+      var fCalendarFontsDir = new DirectoryInfo(Path.Combine(appFileSystem.ProgramDataDirectory.FullName, "Catalog", "Calendars", "Fonts"));
       foreach (var fFileInfo in fCalendarFontsDir.GetFiles().Where(f => f.Extension.Equals(".ttf", StringComparison.OrdinalIgnoreCase) || f.Extension.Equals(".otf", StringComparison.OrdinalIgnoreCase)))
       {
         var fSkTypeface = SKTypeface.FromFile(fFileInfo.FullName);
@@ -159,7 +155,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
       }
       FlexyMonth.Fonts = fCalendarFonts.ToImmutableList();
 
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((UserInterface.State fState) =>
       {
         return fState with
         {
@@ -187,7 +183,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
 
       // This state is only used to find the pages that belong to the product; it is read after the
       // undo snapshot is taken.
-      var fState = await xb.GetState<State>();
+      var fState = await appFacade.GetState<State>();
 
       var fPageIds = new List<string>();
       var fOrderPages = fState.GetOrderPages(productIdentification);
@@ -301,22 +297,22 @@ namespace Fit.ZenmeNix.Application.OrderCreator
       pState.DynamicImageGeneratorProcessor?.Stop();
       pState.ImageCorrectionProcessor?.Stop();
 
-      await xb.ChangeState(State? (State? fState) =>
+      await appFacade.ChangeState(State? (State? fState) =>
       {
         return new State();
       });
 
       // The directory is recreated right after deletion, because later code writes previews and
       // files into it without creating it first.
-      xc.OrderSessionDirectory.SafeDelete();
-      xc.OrderSessionDirectory.EnsureExists();
+      appFileSystem.OrderSessionDirectory.SafeDelete();
+      appFileSystem.OrderSessionDirectory.EnsureExists();
 
       DeactivateOnIdle();
     }
 
     async Task IOrderCreatorGrain.SelectFlexyPageItem(string flexyPageItemId)
     {
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((State fState) =>
       {
         return fState with
         {
@@ -331,7 +327,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
     /// </summary>
     async Task IOrderCreatorGrain.SetCurrentPage(string orderPageId)
     {
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((State fState) =>
       {
         return fState with
         {
@@ -344,7 +340,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
 
     async Task IOrderCreatorGrain.SetCurrentProduct(Product product)
     {
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((State fState) =>
       {
         string? fOrderCompositionId = null;
         // Only composition products get a new composition id; every switch to one starts a new
@@ -370,7 +366,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
     /// </summary>
     async Task IOrderCreatorGrain.SetCurrentProductOptions(ImmutableDictionary<string, string> options)
     {
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((State fState) =>
       {
         return fState with
         {
@@ -417,7 +413,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
 
     async Task IOrderCreatorGrain.StoreOpenedOrderPages()
     {
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((State fState) =>
       {
         return fState with
         {
@@ -435,7 +431,7 @@ namespace Fit.ZenmeNix.Application.OrderCreator
 
     async Task IOrderCreatorGrain.ToggleOrderPage(string orderPageId)
     {
-      await xb.ChangeState((State fState) =>
+      await appFacade.ChangeState((State fState) =>
       {
         // Toggling a page always leaves single page mode.
         fState = fState with

@@ -1,11 +1,8 @@
 using Fit.Base;
 using Fit.Base.Comparers;
-using Fit.Base.Locking;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Application.Utils;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Base;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
 using Fit.Flazor;
@@ -24,7 +21,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
     private async Task DoApplyImages(bool supportsBackgroundFunctions = true)
     {
         State state = await GetState();
-        DirectoryInfo orderDir = xc.OrderSessionDirectory;
+        DirectoryInfo orderDir = appFileSystem.OrderSessionDirectory;
         List<Func<Task>> processItems = [];
 
         #region Process FlexyPage images
@@ -65,7 +62,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                     }
                     else
                     {
-                        processItems.Add(() =>
+                        processItems.Add(async () =>
                         {
                             #region Create the corrected cached image
 
@@ -114,7 +111,9 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 
                             #endregion
 
-                            return Images.ProcessCorrectionAndStore(cachedFile, fDynamicImage.Files);
+                            await fDynamicImage.GenerateImage(cachedFile);
+                            await Images.ProcessCorrectionAndStore(cachedFile, fDynamicImage.Files);
+                            await appFacade.OrderCreator.UpdateImagesCorrections();
                         });
                     }
                 }
@@ -182,7 +181,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                                     }
                                     processItems.Add(() =>
                                     {
-                                        return DoApplyImages();
+                                        return UpdateImagesFiles(mediaFile, correction, orderDir);
                                     });
                                 }
                             }
@@ -259,7 +258,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             await Parallel.ForEachAsync(ids, async (id, _) =>
             {
                 MediaFileLoader loader = (MediaFileLoader) pState.Loaders[id];
-                using IAsyncDisposable lockInfo = await loader.Locker.LockAsync();
+                using IDisposable lockInfo = await loader.Locker.LockAsync();
 
                 MediaFile previous = pState.Files[id];
                 // The check runs under the loader lock, so a file that gained information while
@@ -397,7 +396,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         });
         // The entries are cleared immediately, while the sorted list is only queued in
         // stateChanges. This assumes the queued change is applied after this clearing.
-        await xb.ChangeState((State fState) => fState with
+        await appFacade.ChangeState((State fState) => fState with
         {
             CurrentMediaEntries = ImmutableList.Create<MediaEntry>()
         });
@@ -417,7 +416,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         foreach (string id in ids)
         {
             MediaFileLoader loader = (MediaFileLoader) pState.Loaders[id];
-            using IAsyncDisposable lockInfo = await loader.Locker.LockAsync();
+            using IDisposable lockInfo = await loader.Locker.LockAsync();
 
             MediaFile previous = pState.Files[id];
 
@@ -460,7 +459,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 
     private async Task DoUpdateFiles(List<MediaFile> mediaFiles)
     {
-        State state = await xb.GetState<State>();
+        State state = await appFacade.GetState<State>();
 
         #region Update instances
 
@@ -670,7 +669,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 
     private async Task ExecuteMediaFileLoadingStep(MediaFileLoader mediaFileLoader, int stepNumber)
     {
-        using IAsyncDisposable locker = await mediaFileLoader.Locker.LockAsync();
+        using IDisposable locker = await mediaFileLoader.Locker.LockAsync();
 
         MediaFile previous = pState.Files[mediaFileLoader.Id];
         MediaFile file = await mediaFileLoader.ExecuteStep(previous, stepNumber);

@@ -1,23 +1,13 @@
 using ExifLibrary;
 using Fit.Base;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Application.OrderCreator.Modal;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Outputs;
-using Fit.ZenmeNix.Domain.Catalog.Models.OutputProfileModels;
-using Fit.ZenmeNix.Domain.Common.Exceptions;
-using Fit.ZenmeNix.Domain.Customers;
-using Fit.ZenmeNix.Domain.Customers.Entities;
 using Fit.ZenmeNix.Domain.Orders;
-using Fit.ZenmeNix.Domain.Shared;
-using Fit.ZenmeNix.Domain.Shared.Entities;
-using Fit.ZenmeNix.Service;
 using Fit.Flazor;
 using ImageMagick;
 using LiteDB;
-using Nager.Country;
 using NLog;
 using Orleans.Concurrency;
 using Orleans.Runtime;
@@ -93,7 +83,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         return mediaFiles;
     }
 
-    Task<State> GetState() => xb.GetState<State>();
+    Task<State> GetState() => appFacade.GetState<State>();
 
     Dictionary<string, string> GetUpdatedOptions(State state, Product product, IDictionary<string, string> currentOptions, IDictionary<string, string> changedOptions)
     {
@@ -154,8 +144,8 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             {
                 var children = mediaDirectoryLoader.GetChildren(new()
                 {
-                    AcceptFileName = fileName => !fileName.StartsWith(".") && xb.Configuration.Imaging.Extensions.Select(x => $".{x}").Contains(Path.GetExtension(fileName).ToLower()),
-                    OrderDirectory = xc.OrderSessionDirectory
+                    AcceptFileName = fileName => !fileName.StartsWith(".") && appFacade.Configuration.Imaging.Extensions.Select(x => $".{x}").Contains(Path.GetExtension(fileName).ToLower()),
+                    OrderDirectory = appFileSystem.OrderSessionDirectory
                 });
                 var sortedChildren = children.OrderBy(x => x.Name).ToList();
                 // Files are registered before subdirectories, both in name order.
@@ -230,7 +220,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         // single call.
         Batch("FileUpdated", TimeSpan.FromMilliseconds(300), mediaFile, async mediaFiles =>
         {
-            await xb.OrderCreator.UpdateFiles(mediaFiles);
+            await appFacade.OrderCreator.UpdateFiles(mediaFiles);
         });
     }
 }

@@ -1,5 +1,4 @@
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Application.Base;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.Flazor;
 using ImageMagick;
@@ -16,7 +15,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
     /// Keeps only the files returned by GetSelectedMediaFiles, re-parents each kept file to its
     /// top-level directory, then drops every nested directory so only roots remain.
     /// </summary>
-    protected async Task PruneSelectedMediaFiles()
+    async Task IOrderCreatorGrain.ConsolidateLoadingMediaFiles()
     {
         var ids = await GetSelectedMediaFiles();
 
@@ -88,11 +87,11 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 
     private async Task UpdateImagesFiles(MediaFile mediaFile, FlexyImageCorrection fCorrection, DirectoryInfo orderDir)
     {
-        var fCorrectionUniqueId = fCorrection.Id;
+        var fCorrectionUniqueId = fCorrection.Hash();
 
         FileInfo getWsFilex(FileInfo mfFile, string fileType)
         {
-            var ext = Path.GetExtension(mfFile.FullName);
+            var ext = Images.IntermediateFormat;
             // Example: "img.jpg" with type "P" and correction id 42 becomes "img-P-42.jpg" in
             // orderDir.
             var filename = string.Join('-', Path.GetFileNameWithoutExtension(mfFile.FullName), fileType, fCorrectionUniqueId);
@@ -122,11 +121,11 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                     if (image.Width > pf.Key || image.Height > pf.Key)
                         image.Scale((uint)pf.Key, (uint)pf.Key);
 
-                    await image.WriteAsync(fileDest.FullName, new JpegWriteDefines() { OptimizeCoding = false, DctMethod = JpegDctMethod.Default });
+                    await image.WriteAsync(fileDest.FullName, new JpegWriteDefines() { OptimizeCoding = false, DctMethod = JpegDctMethod.Slow });
                 }
             }
 
-            await this.State.OrderCreator!.UpdateImagesCorrections();
+            await this.appFacade.OrderCreator!.UpdateImagesCorrections();
         }
 
         if (mediaFile.Files.Any(x => getWsFilex(x.Value, "F").Exists) == false)
@@ -144,11 +143,11 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                 if (!fileDest.Exists)
                 {
                     image.Scale((uint)pf.Key, (uint)pf.Key);
-                    await image.WriteAsync(fileDest.FullName, new JpegWriteDefines() { OptimizeCoding = false, DctMethod = JpegDctMethod.Default });
+                    await image.WriteAsync(fileDest.FullName, new JpegWriteDefines() { OptimizeCoding = false, DctMethod = JpegDctMethod.Slow });
                 }
             }
 
-            await this.State.OrderCreator!.UpdateImagesCorrections();
+            await this.appFacade.OrderCreator!.UpdateImagesCorrections();
         }
     }
 

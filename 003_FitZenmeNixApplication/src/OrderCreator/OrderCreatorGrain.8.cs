@@ -1,5 +1,4 @@
 using LiteDB;
-using Orleans.Streams;
 using Svg.Skia;
 using System.Collections.Concurrent;
 using Fit.Base;
@@ -10,7 +9,6 @@ using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Orders;
-using Nager.Country;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,18 +25,18 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
     /// <summary>
     /// Writes the whole order from the current session state: page files, copied photos, PNG
     /// previews, then the order record last. When process is false the order is stored with
-    /// NotReady status.
+    /// Completed status.
     /// </summary>
-    private async Task SaveOrderAsyncHelper(bool process)
+    async Task IOrderCreatorGrain.Save(bool process)
     {
         var fState = await GetState();
 
-        await xb.GetState<CatalogData>();
-        await xb.GetState<OutputProfileAvailability>();
+        await appFacade.GetState<CatalogData>();
+        await appFacade.GetState<OutputProfileAvailability>();
 
         // The stored order is read before it is replaced so its DateTime survives a re-save; it is
         // null only the first time this order id is saved.
-        var pOldOrder = xd.Database.GetCollection<Order>().FindById(fState.CurrentOrderId);
+        var pOldOrder = dbContext.Database.GetCollection<Order>().FindById(fState.CurrentOrderId);
 
         var pOrder = new Order
                      {
@@ -52,7 +50,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
         // once.
         var pMediaFiles = new HashSet<string>();
 
-        var pCurrentOrderDirectory = DirectoryUtils.GetChildDirectory(xd.OrdersDirectory, pOrder.Id, true);
+        var pCurrentOrderDirectory = DirectoryUtils.GetChildDirectory(dbContext.OrdersDirectory, pOrder.Id, true);
 
         // Every page is written as "<page id>.json"; the composition and print entries below refer
         // to pages by that same file name.
@@ -197,7 +195,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
         // the envelope processor's printing state is reset before the new record is stored.
         if (fState.OrderIsChanged)
         {
-            var pQueuePrintStateCollection = xd.Database.GetCollection<PrinterQueueDocumentPage>();
+            var pQueuePrintStateCollection = dbContext.Database.GetCollection<PrinterQueueDocumentPage>();
 
             // Results are copied to a list first, so deleting does not run while the query is
             // still being read.
@@ -209,7 +207,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
                 pQueuePrintStateCollection.Delete(pPrintedDocumentPage.Id);
             }
 
-            var pOrderEnvelopeCollection = xd.Database.GetCollection<OrderEnvelope>();
+            var pOrderEnvelopeCollection = dbContext.Database.GetCollection<OrderEnvelope>();
 
             var pList2 = pOrderEnvelopeCollection.Find(x => x.OrderId == pOrder.Id)
                                                  .ToList();
@@ -219,10 +217,10 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
                 pOrderEnvelopeCollection.Delete(pOrderEnvelope.Id);
             }
 
-            await xb.OrderEnvelopeProcessor.ResetPrintingState();
+            await appFacade.OrderEnvelopeProcessor.ResetPrintingState();
         }
 
-        var pOrderCollection = xd.Database.GetCollection<Order>();
+        var pOrderCollection = dbContext.Database.GetCollection<Order>();
 
 
         // Upsert keeps one record per order id, whether the order is new or saved again.

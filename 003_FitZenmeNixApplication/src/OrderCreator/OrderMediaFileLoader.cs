@@ -8,6 +8,12 @@ namespace Fit.ZenmeNix.Application.OrderCreator
         private readonly FileInfo fileInfo;
         private readonly string   fileName;
 
+        public OrderMediaFileLoader(DirectoryInfo orderDirectory, FileInfo fileInfo, string fileName) : base(orderDirectory, fileName)
+        {
+            this.fileInfo = fileInfo;
+            this.fileName = fileName;
+        }
+
         public override string Name => fileName;
 
         protected override Task DoStore(FileInfo file)

@@ -9,6 +9,7 @@ public class OrderPageInfo
 {
     public bool Confirmed { get; set; }
     public FlexyPage? FlexyPage { get; set; }
+    public string GroupId { get; set; }
     public string Id { get; set; }
     public MediaFile? MediaFile { get; set; }
     public string OrderCompositionId { get; set; }
@@ -27,6 +28,7 @@ public class OrderPageInfo
         return new OrderPageInfo
         {
             FlexyPage = FlexyPage?.DeepClone(),
+            GroupId = GroupId,
             ProductOptions = ProductOptions.DeepClone(),
             Id = Id,
             MediaFile = MediaFile,
@@ -46,6 +48,7 @@ public class OrderPageInfo
         return new OrderPage
         {
             FlexyPage = FlexyPage?.DeepClone(),
+            GroupId = GroupId,
             Id = Id,
             MediaFile = MediaFile,
             OrderCompositionId = OrderCompositionId,

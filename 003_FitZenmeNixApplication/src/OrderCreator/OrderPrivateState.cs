@@ -25,7 +25,7 @@ internal class OrderPrivateState
     /// Each undo step holds the State together with its own copy of the pages, since pages are held
     /// here and not in State.
     /// </summary>
-    public UndoRedoManager<(State state, Dictionary<string, OrderPageInfo> orderPages)> UndoRedo { get; } = new();
+    public UndoRedoManager<(State State, Dictionary<string, OrderPageInfo> OrderPages)> UndoRedo { get; } = new();
 
     /// <summary>
     /// Pages are cloned so later edits to the live pages do not change a stored undo snapshot.

@@ -65,6 +65,8 @@ internal class Processor
         queueUpdated.Set();
     }
 
+    public void Enqueue(bool priority, Func<Task> item) => Enqueue(priority, new[] { item });
+
     public bool IsEmpty()
     {
         lock (locker)

@@ -82,7 +82,7 @@ public abstract class ProductController
         // first combo for the key is used.
         var combo = CommonUtils.Use(optionKey, orderCompositionProductOptionId => orderCompositionProductOptionId == null
             ? null
-            : state.GetOrderCompositionCombos(null, orderCompositionProductOptionId).FirstOrDefault());
+            : state.GetOrderCompositionCombos(null, [orderCompositionProductOptionId]).FirstOrDefault());
         foreach (var comboValue in combo.OptionValues)
             if (state.Catalog.ProductOptions[optionKey].TryGetValue(comboValue.Id, out var val))
                 yield return new ApplicableObject
@@ -90,7 +90,7 @@ public abstract class ProductController
                     UniqueId = comboValue.Id,
                     GetAsync = true,
                     SvgProvider = val.GetSvgProvider(new ProductOption.GetSvgProviderArgs(state.CurrentProduct, selectedOptionContext, state.GetCurrentFlexyPage())),
-                    OnApply = async facade => await facade.OrderCreator.ChangeCompositionProductOptions(null, new() { [optionKey] = comboValue.Id }),
+                    OnApply = async facade => await facade.OrderCreator.ChangeCompositionProductOptions(null, new Dictionary<string, string> { [optionKey] = comboValue.Id }),
                     IsSelected = combo.SelectedValue == comboValue.Id
                 };
     }

@@ -66,6 +66,8 @@ public record OrderComposition
     public Product? Product { get; init; }
 
     public ImmutableDictionary<string, string> ProductOptions { get; init; }
+
+    public ImmutableArray<OrderPage> OrderPages { get; init; } = ImmutableArray<OrderPage>.Empty;
 }
 
 /// <summary>
@@ -80,6 +82,11 @@ public record OrderPage
     {
         ProductOptions = ImmutableDictionary<string, string>.Empty;
         Quantity = 1;
+    }
+
+    public OrderPage(string id) : this()
+    {
+        Id = id;
     }
 
     /// <summary>
@@ -107,4 +114,6 @@ public record OrderPage
     public int Quantity { get; init; }
 
     public FlexyPage? FlexyPage { get; init; }
+
+    public string? GroupId { get; init; }
 }

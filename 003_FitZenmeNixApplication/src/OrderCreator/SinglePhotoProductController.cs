@@ -5,7 +5,6 @@ using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Flows;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
-using Fit.ZenmeNix.Domain.Catalog.Entities.BuyableObjects;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Fit.ZenmeNix.Domain.Catalog.Entities.LogicalPages;
 using Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.Backgrounds;
@@ -211,7 +210,7 @@ public class SinglePhotoProductController : ProductController
         {
             // Selects the pages listed under the state being changed, which includes every variant
             // when all variants are shown.
-            await facade.ChangeState((fState) => fState with
+            await facade.ChangeState((State fState) => fState with
             {
                 CurrentOrderPageId = null,
                 ToggledOrderPageIds = GetSelectedPhotos(fState).Select(x => x.OrderPageId).ToImmutableList()
@@ -219,7 +218,7 @@ public class SinglePhotoProductController : ProductController
         }
         else
         {
-            await facade.ChangeState((fState) => fState with
+            await facade.ChangeState((State fState) => fState with
             {
                 CurrentOrderPageId = null,
                 ToggledOrderPageIds = fState.ToggledOrderPageIds.Clear()

@@ -12,11 +12,13 @@ namespace Fit.ZenmeNix.Application.OrderCreator;
 public record State
 {
     public CatalogData Catalog { get; init; }
+    public string CurrentGroupId { get; init; }
     public ImmutableList<MediaEntry> CurrentMediaEntries { get; init; } = ImmutableList<MediaEntry>.Empty;
     public bool CurrentMediaEntrySortByAscending { get; init; } = true;
     public MediaEntrySortPropertyValue CurrentMediaEntrySortProperty { get; init; }
     public string CurrentOrderCompositionId { get; init; }
     public string CurrentOrderPageId { get; init; }
+    public int CurrentOrderPageNumber { get; init; }
     /// <summary>
     /// Each new State gets a freshly generated order id unless one is given, so copies made with
     /// "with" keep the existing id.
@@ -44,6 +46,8 @@ public record State
     public ImmutableList<ApplicableObject> WorkingAreaItems { get; init; } = ImmutableList<ApplicableObject>.Empty;
     public bool ShowAllSinglePhotoProductVariants { get; init; } = true;
     public ImmutableList<string> ToggledOrderPageIds { get; init; } = ImmutableList<string>.Empty;
+    public ImmutableList<string> UserMessages { get; init; } = ImmutableList<string>.Empty;
+    public bool WaitUntilApply { get; init; }
     /// <summary>
     /// Starts true, so a new state counts as changed until something sets it false.
     /// </summary>

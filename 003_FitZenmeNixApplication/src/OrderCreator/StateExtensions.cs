@@ -357,7 +357,7 @@ public static class StateExtensions
 
         if (!found)
         {
-            yield return new ProductVariant(new ProductIdentification(product, state.CurrentProductOptions[state.CurrentProduct]), product.GetVariantName(state.CurrentProductOptions[state.CurrentProduct]), state.CurrentProductOptions[state.CurrentProduct], true, 0);
+            yield return new ProductVariant(new ProductIdentification(product, state.CurrentProductOptions[state.CurrentProduct], null), product.GetVariantName(state.CurrentProductOptions[state.CurrentProduct]), state.CurrentProductOptions[state.CurrentProduct], true, 0);
         }
     }
 

@@ -339,8 +339,8 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
         }
         previousCount = pages.Count;
 
-        // Replaces the queue pages and confirmed page ids in the shared OrderCreator state.
-        await this.facade.ChangeState<OrderCreator.State>(fState => fState with
+        // Replaces the queue pages and confirmed page ids in the shared printing state.
+        await this.facade.ChangeState<State>(fState => fState with
         {
             Pages = pages.ToImmutableList(),
             ConfirmedOrderPageIds = ids.Distinct().ToImmutableList()

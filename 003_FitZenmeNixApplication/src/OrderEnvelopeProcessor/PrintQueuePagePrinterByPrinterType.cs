@@ -1,4 +1,3 @@
-using Fit.ZenmeNix.Application.General;
 using Fit.ZenmeNix.Data;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog;

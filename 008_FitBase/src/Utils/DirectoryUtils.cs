@@ -32,7 +32,7 @@ public static class DirectoryUtils
     }
 
     public static DirectoryInfo GetChildDirectory(this DirectoryInfo directory, string directoryName,
-        bool createIfMissing)
+        bool createIfMissing = true)
     {
         // Path.Combine returns directoryName alone when it is rooted, so the child may lie outside
         // this directory.

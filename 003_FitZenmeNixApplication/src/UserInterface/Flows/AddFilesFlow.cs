@@ -7,6 +7,6 @@ namespace Fit.ZenmeNix.Application.UserInterface.Flows;
 /// </summary>
 public class AddFilesFlow : Flow {
     public override IEnumerable<Step> GetSteps(AppFacade facade) {
-        yield return new SelectFilesStep(checkPageNumberCounter: true);
+        yield return new SelectFilesStep(isAddingFiles: false);
     }
 }

@@ -10,7 +10,7 @@ public class AddMediaSourceFlow : Flow {
     public override IEnumerable<Step> GetSteps(AppFacade facade) {
         yield return new SelectMediaSourceStep();
         yield return new DisconnectPreviousMediaSourceStep();
-        yield return new ConnectOrDisconnectMediaSourceStep(mediaSourceId: null, connect: true);
+        yield return new ConnectOrDisconnectMediaSourceStep(mediaSource: null, connect: true);
         yield return new ConfirmMediaSourceStep();
         yield return new AddMediaDirectoryStep();
         yield return new AutoSelectFilesStep();

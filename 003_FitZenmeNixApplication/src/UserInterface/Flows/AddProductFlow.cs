@@ -17,7 +17,7 @@ public class AddProductFlow : Flow {
             yield return step;
 
         // Open files
-        yield return new SelectFilesStep(checkPageNumberCounter: false);
+        yield return new SelectFilesStep(isAddingFiles: true);
 
         // Re-order pages
         yield return new SortFilesStep();

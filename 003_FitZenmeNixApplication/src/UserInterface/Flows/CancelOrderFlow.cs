@@ -19,7 +19,7 @@ public class CancelOrderFlow : Flow {
         yield return new CancelLoadingMediaFilesStep();
         switch (_reason) {
             case Reason.Cancel:
-                yield return new ConnectOrDisconnectMediaSourceStep(mediaSourceId: null, connect: false);
+                yield return new ConnectOrDisconnectMediaSourceStep(mediaSource: null, connect: false);
                 goto case Reason.Abort;
             case Reason.Abort:
             case Reason.Timeout:

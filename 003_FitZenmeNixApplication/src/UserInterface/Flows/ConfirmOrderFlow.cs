@@ -17,7 +17,7 @@ public class ConfirmOrderFlow : Flow {
     /// </summary>
     public override IEnumerable<Step> GetSteps(AppFacade facade) {
         yield return new ConfirmLoadingMediaFilesStep();
-        yield return new ConnectOrDisconnectMediaSourceStep(mediaSourceId: null, connect: false);
+        yield return new ConnectOrDisconnectMediaSourceStep(mediaSource: null, connect: false);
         switch (_mode) {
             case Mode.Save:
                 yield return new ConfirmOrderStep(ConfirmOrderStep.Mode.Save);

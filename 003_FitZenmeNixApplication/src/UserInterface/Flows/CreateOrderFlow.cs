@@ -17,7 +17,7 @@ public class CreateOrderFlow : Flow {
         yield return new AddMediaSourceStep();
 
         // Open files
-        yield return new SelectFilesStep(checkPageNumberCounter: false);
+        yield return new SelectFilesStep(isAddingFiles: true);
 
         // Re-order pages
         yield return new SortFilesStep();

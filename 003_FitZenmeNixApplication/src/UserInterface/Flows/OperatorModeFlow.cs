@@ -1,5 +1,4 @@
 using Fit.ZenmeNix.Application.UserInterface.Steps;
-using Fit.ZenmeNix.Domain.Diagnostics.Entities;
 
 namespace Fit.ZenmeNix.Application.UserInterface.Flows;
 
@@ -7,4 +6,5 @@ namespace Fit.ZenmeNix.Application.UserInterface.Flows;
 /// Yields no steps of its own here.
 /// </summary>
 public class OperatorModeFlow : Flow {
+    public override IEnumerable<Step> GetSteps(AppFacade facade) => [];
 }

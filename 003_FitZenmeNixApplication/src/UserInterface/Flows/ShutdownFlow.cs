@@ -6,4 +6,5 @@ namespace Fit.ZenmeNix.Application.UserInterface.Flows;
 /// Yields no steps of its own here.
 /// </summary>
 public class ShutdownFlow : Flow {
+    public override IEnumerable<Step> GetSteps(AppFacade facade) => [];
 }

@@ -1,4 +1,3 @@
-using Fit.ZenmeNix.Domain.Catalog.ValueObjects;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 
 namespace Fit.ZenmeNix.Application.UserInterface.Steps;

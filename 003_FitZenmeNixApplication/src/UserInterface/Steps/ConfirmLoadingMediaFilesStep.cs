@@ -5,7 +5,6 @@ using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Flows;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
 using Fit.ZenmeNix.Application.UserInterface.Subflows.MediaSources;
-using Fit.ZenmeNix.Application.UserInterface.Views;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
 using System;

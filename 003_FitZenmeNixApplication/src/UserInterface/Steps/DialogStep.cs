@@ -1,7 +1,6 @@
 using Fit.Base.Services;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.UserInterface;
-using Fit.ZenmeNix.Application.UserInterface.Views;
 using System;
 using System.Threading.Tasks;
 

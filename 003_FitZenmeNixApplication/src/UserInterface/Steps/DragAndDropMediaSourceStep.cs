@@ -1,4 +1,3 @@
-using Fit.ZenmeNix.Application.Common.UserInterface.Subflows;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
 using System.IO;

@@ -1,13 +1,12 @@
 using Fit.Base.Services;
+using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.OrderCreator;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
-using Fit.ZenmeNix.Application.UserInterface.Views;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Products.Options;
 
 namespace Fit.ZenmeNix.Application.UserInterface.Steps
 {

@@ -7,8 +7,6 @@ using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
 using System;
 using System.Collections.Generic;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Products.Options;
-using Fit.ZenmeNix.Application.UserInterface.Views;
 using System.Threading.Tasks;
 
 namespace Fit.ZenmeNix.Application.UserInterface.Steps

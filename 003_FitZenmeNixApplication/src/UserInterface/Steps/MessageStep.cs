@@ -1,6 +1,5 @@
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
-using Fit.ZenmeNix.Application.UserInterface.Views;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
 
 namespace Fit.ZenmeNix.Application.UserInterface.Steps

@@ -3,7 +3,6 @@ using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.OrderCreator;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Subflows.MediaSources;
-using Fit.ZenmeNix.Application.UserInterface.Views;
 using System;
 using System.Threading.Tasks;
 

@@ -4,8 +4,6 @@ using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.OrderCreator;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
-using Fit.ZenmeNix.Application.UserInterface.Views;
-using Fit.ZenmeNix.Domain.Catalog.Entities.Products.Options;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Products;
 using System;
 using System.Collections.Generic;

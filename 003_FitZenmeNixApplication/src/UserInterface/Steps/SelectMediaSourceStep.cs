@@ -2,7 +2,6 @@ using Fit.Base;
 using Fit.Base.Abstractions;
 using Fit.Base.Services;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Application.Common;
 using Fit.ZenmeNix.Application.OrderCreator;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Steps;

@@ -24,7 +24,7 @@ public class SelectRemovableDriveStep : SelectTileStep
     {
         // Removable drives qualify, plus fixed drives mounted under "/Volumes/", which is where
         // macOS mounts external disks; drives that are not ready are left out.
-        foreach (var d in DriveInfo.GetDrives().Where((x => x.DriveType == DriveType.Removable 
+        foreach (var d in DriveInfo.GetDrives().Where(x => (x.DriveType == DriveType.Removable 
                                                             || x.DriveType == DriveType.Fixed && x.Name.StartsWith("/Volumes/")) && x.IsReady))
         {
             yield return new Tile(new TranslationRequest(d.Name), d);

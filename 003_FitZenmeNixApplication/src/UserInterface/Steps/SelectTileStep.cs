@@ -6,7 +6,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Threading.Tasks;
 using Fit.Base.Services;
-using Fit.ZenmeNix.Application.UserInterface.Components;
 using OrderCreator;
 
 /// <summary>

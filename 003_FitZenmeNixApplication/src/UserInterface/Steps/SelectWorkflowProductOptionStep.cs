@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Fit.Base.Services;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Domain.Catalog.Abstractions;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using OrderCreator;

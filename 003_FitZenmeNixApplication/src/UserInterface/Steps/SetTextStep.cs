@@ -2,7 +2,6 @@ namespace Fit.ZenmeNix.Application.UserInterface.Steps;
 
 using System;
 using System.Threading.Tasks;
-using Components;
 
 /// <summary>
 /// A base class for steps where a text is set.

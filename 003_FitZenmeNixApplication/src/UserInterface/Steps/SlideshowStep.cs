@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Fit.Base.Services;
 using Fit.Base.Utils;
 using OrderCreator;
+using Photo = OrderCreator.Photo;
 
 public class SlideshowStep : DialogStep
 {
