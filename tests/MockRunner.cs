@@ -1,11 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using Fit.ZenmeNix.BlazorApp;
 using Microsoft.Extensions.Hosting;
-using Orleans.Serialization;
-using Orleans.Serialization.Buffers;
-using Orleans.Serialization.Cloning;
-using Orleans.Serialization.Codecs;
-using Orleans.Serialization.Serializers;
+using Orleans.Configuration;
 
 namespace Fit.Test;
 
@@ -18,8 +15,9 @@ public interface IAdvancedGrainFactory
 }
 
 /// <summary>
-/// Runs test code against an in-process Orleans silo, set up as the app sets up its own: grain
-/// arguments (delegates among them) pass through by reference.
+/// Runs test code against an in-process Orleans silo, set up by the app's own
+/// ProgramHelper.AddOrleansConfiguration (grain arguments, delegates among them, pass through by
+/// reference), on free ports so that several silos can run at once.
 /// </summary>
 public class MockRunner
 {
@@ -30,12 +28,11 @@ public class MockRunner
     public async Task ExecuteAsync(Func<IServiceProvider, Task> test)
     {
         var builder = Host.CreateApplicationBuilder();
-        builder.Services.AddSingleton<IGeneralizedCodec, PassThroughSerializer>();
-        builder.Services.AddSingleton<IGeneralizedCopier, PassThroughSerializer>();
-        builder.Services.AddSingleton<ITypeFilter, PassThroughSerializer>();
         builder.Services.AddSingleton<IAdvancedGrainFactory, GrainFactory>();
         configureServices?.Invoke(builder.Services);
-        builder.UseOrleans(silo => silo.UseLocalhostClustering(FreePort(), FreePort()));
+        builder.AddOrleansConfiguration();
+        var (siloPort, gatewayPort) = (FreePort(), FreePort());
+        builder.Services.Configure<EndpointOptions>(x => (x.SiloPort, x.GatewayPort) = (siloPort, gatewayPort));
         using var host = builder.Build();
         await host.StartAsync();
         try
@@ -58,15 +55,5 @@ public class MockRunner
     private sealed class GrainFactory(IGrainFactory grainFactory) : IAdvancedGrainFactory
     {
         public T GetGrain<T>(long key) where T : IGrainWithIntegerKey => grainFactory.GetGrain<T>(key);
-    }
-
-    private sealed class PassThroughSerializer : IGeneralizedCodec, IGeneralizedCopier, ITypeFilter
-    {
-        public object DeepCopy(object input, CopyContext context) => input;
-        bool IGeneralizedCodec.IsSupportedType(Type type) => true;
-        bool IGeneralizedCopier.IsSupportedType(Type type) => true;
-        public bool? IsTypeAllowed(Type type) => true;
-        public object ReadValue<TInput>(ref Reader<TInput> reader, Orleans.Serialization.WireProtocol.Field field) => null;
-        public void WriteField<TBufferWriter>(ref Writer<TBufferWriter> writer, uint fieldIdDelta, Type expectedType, object value) where TBufferWriter : System.Buffers.IBufferWriter<byte> { }
     }
 }

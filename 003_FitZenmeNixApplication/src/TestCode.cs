@@ -64,7 +64,7 @@ public static class TestCode
         var settings = sp.GetService<AppFacade>()?.Settings ?? new AppSettings();
         var catalogDirectory = new DirectoryInfo(BaseDir);
 
-        var options = CreateProductOptions(catalogDirectory, systemOptions, sp.GetService<AppFacade>()?.Configuration.Languages ?? []);
+        var options = CreateProductOptions(catalogDirectory, systemOptions, sp.GetRequiredService<AppConfiguration>().Languages);
         var products = configuration.Products
             .Select(x => CreateProduct(x, configuration.ProductTypes.GetValueOrDefault(x.Type), outputProfile, options, settings))
             .ToImmutableList();

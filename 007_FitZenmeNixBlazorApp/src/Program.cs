@@ -1,22 +1,15 @@
 using System.Xml.Serialization;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Data.CatalogDb;
-using Fit.ZenmeNix.Data.DeclarationDb;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
-using Fit.ZenmeNix.Domain.SysAdmin.Entities;
 using Fit.ZenmeNix.Shared;
 using Fit.Flazor;
 using LiteDB;
-using Fit.ZenmeNix.BlazorApp.Components.Controllers;
 using Fit.Base;
-using Fit.Base.Extensions;
 using Fit.Base.Services;
 using Fit.Base.Services.DataMind;
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.Application.OrderCreator;
-using Fit.ZenmeNix.Application.OrderWorkerEngine.WorkerCommands;
 using Fit.ZenmeNix.Base.Printing.Ixvono;
-using Fit.ZenmeNix.Shared.Services.Api;
 using Newtonsoft.Json;
 using Fit.ZenmeNix.Application.Services;
 using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk;
@@ -24,7 +17,6 @@ using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS;
 using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.Virtual;
 using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.Windows;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
-using Fit.ZenmeNix.Domain.Orleans;
 using Microsoft.AspNetCore.Hosting;
 using MudExtensions.Services;
 using Ljbc1994.Blazor.IntersectionObserver;
@@ -118,8 +110,8 @@ class Program
       builder.Services.AddSingleton<IIxvonoSdkInterface, MacOSIxvonoSdkInterface>(); // Ixvono.Sdk
     }
 
-    // Unlike the printer SDK, the DataMind interface has no virtual fallback; on other operating
-    // systems DataMindService cannot resolve its dependency.
+    // The native DataMind libraries exist for Windows and macOS only; on other operating systems
+    // a pass-through stand-in leaves the pixels as they are.
     if (OperatingSystem.IsWindows())
     {
       builder.Services.AddSingleton<IDataMindInterface, WindowsDataMindInterface>();
@@ -128,6 +120,10 @@ class Program
     if (OperatingSystem.IsMacOS())
     {
       builder.Services.AddSingleton<IDataMindInterface, MacOSDataMindInterface>();
+    }
+    else
+    {
+      builder.Services.AddSingleton<IDataMindInterface, PassThroughDataMindInterface>();
     }
 
     builder.Services.AddSingleton<DataMindService>();

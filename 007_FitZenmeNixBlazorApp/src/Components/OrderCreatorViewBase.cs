@@ -5,7 +5,7 @@ using Fit.ZenmeNix.Application.OrderCreator;
 using Fit.ZenmeNix.Application.UserInterface.Flows;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
-using Fit.ZenmeNix.Shared.HostMessages;
+using static Fit.ZenmeNix.Shared.HostMessages;
 using Fit.Flazor;
 using MudBlazor;
 using Fit.Base.Utils;
@@ -67,7 +67,7 @@ public class OrderCreatorViewBase : ViewBase
             case CanResult.ResultType.Error:
                 await DialogService.ShowMessageBox(T["Error"], T[r.Message], T["Ok"], cancelText: null, options: new() { CloseButton = true });
                 break;
-            case CanResult.ResultType.Confirmation:
+            case CanResult.ResultType.Confirm:
                 if(await DialogService.ShowMessageBox(T["Confirmation"], T[r.Message], T["Ok"], cancelText: T["Cancel"], options: new() { CloseButton = true }) ?? false)
                 {
                     await Op(() => action());

@@ -19,7 +19,7 @@ namespace Fit.ZenmeNix.Application.UserInterface.Steps
 
         public sealed override object GetComponentArgs()
         {
-            return new { dialogArgs = GetDialogArgs() };
+            return new { Args = GetDialogArgs() };
         }
 
         public override bool IsOverlay()

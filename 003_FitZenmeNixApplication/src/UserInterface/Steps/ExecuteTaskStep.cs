@@ -15,7 +15,7 @@ namespace Fit.ZenmeNix.Application.UserInterface.Steps
 
         public override StepComponent GetComponent(AppFacade facade)
         {
-            return new StepComponent("ExecuteTaskStep", new { task = (Func<AppFacade, Task>)Execute, message = GetMessage() });
+            return new StepComponent("ExecuteTaskStep", new { ExecuteTask = (Func<AppFacade, Task>)Execute, message = GetMessage() });
         }
 
         public override bool SupportsStepControl()

@@ -21,7 +21,7 @@ namespace Fit.ZenmeNix.Application.UserInterface.Steps
 
         public override StepComponent GetComponent(AppFacade facade)
         {
-            return new StepComponent("MessageBoxStep", new { messageBox = fMessageBox, tcs = fTcs });
+            return new StepComponent("MessageBoxStep", new { messageBox = fMessageBox, TaskCompletionSource = fTcs });
         }
 
         public override bool IsOverlay()

@@ -49,7 +49,7 @@ public abstract class SetTextStep : Step
     {
         return new
         {
-            SetTextArgs = GetSetTextArgs(),
+            Args = GetSetTextArgs(),
         };
     }
 

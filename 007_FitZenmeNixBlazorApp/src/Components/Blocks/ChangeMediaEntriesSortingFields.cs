@@ -1,6 +1,5 @@
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.Application.OrderCreator;
-using Fit.ZenmeNix.Shared.Dtos;
 using MudBlazor;
 
 namespace Fit.ZenmeNix.BlazorApp.Components.Blocks;
@@ -18,7 +17,7 @@ public class ChangeMediaEntriesSortingFields : OrderCreatorViewBase
     private IEnumerable<(MediaEntrySortPropertyValue Value, string Name)> properties =
     [
         (MediaEntrySortPropertyValue.Name, "Nome"),
-        (MediaEntrySortPropertyValue.CaptureDate, "Data di scatto")
+        (MediaEntrySortPropertyValue.TakenDate, "Data di scatto")
     ];
 
     /// <summary>

@@ -39,7 +39,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
             __builder3.AddComponentParameter(7, "ValueChanged", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object) this, async (bool value) => await Op((Func<System.Threading.Tasks.Task>) (() => Facade.OrderCreator.ExecuteSinglePhotoProductPageCommand((ICollection<string>) new System.Collections.Generic.List<string>((IEnumerable<string>) new string[1]
             {
               State.GetCurrentOrderPage().Id
-            }), value ? SinglePhotoProductPageCommandType.Uniform : SinglePhotoProductPageCommandType.Crop)))))));
+            }), value ? SinglePhotoProductPageCommandType.ApplyUniform : SinglePhotoProductPageCommandType.ApplyUniformToFill)))))));
             __builder3.CloseComponent();
             __builder3.AddMarkupContent(8, "\r\n      ");
             __builder3.OpenComponent<MudBlazor.MudSwitch<bool>>(9);
@@ -76,7 +76,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
                   return this.Op((Func<System.Threading.Tasks.Task>) (() => Facade.OrderCreator.ExecuteSinglePhotoProductPageCommand((ICollection<string>) new System.Collections.Generic.List<string>((IEnumerable<string>) new string[1]
                   {
                     State.GetCurrentOrderPage().Id
-                  }), SinglePhotoProductPageCommandType.Rotate)));
+                  }), SinglePhotoProductPageCommandType.RotateCrop)));
                 })))));
                 __builder4.AddAttribute(26, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder5 => __builder5.AddContent(27, this.T["Action.Rotate"])));
                 __builder4.CloseComponent();

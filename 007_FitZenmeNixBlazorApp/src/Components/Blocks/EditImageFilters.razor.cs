@@ -6,17 +6,10 @@ using MudBlazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Fit.Base.Exceptions;
 using Fit.Base.Services;
-using Fit.Base.Web.Components;
 using Fit.ZenmeNix.Application.UserInterface;
-using Fit.ZenmeNix.BlazorApp.Components.Events;
-using Fit.ZenmeNix.BlazorApp.Components.Layout;
 using Fit.ZenmeNix.BlazorApp.Components.Parts;
-using Fit.ZenmeNix.BlazorApp.Services;
 using State = Fit.ZenmeNix.Application.UserInterface.State;
-using GuiContext = Fit.ZenmeNix.Application.UserInterface.GuiContext;
-using UserInterfaceGuiContext = Fit.ZenmeNix.Application.UserInterface.GuiContext;
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.Application.OrderCreator;
 

@@ -85,7 +85,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
         this.DatabaseContext.Database.GetCollection<OrderCompositionTemplate>().Delete((BsonValue) templateId);
       // The re-render runs even on cancel, which is harmless and refreshes the list after a
       // delete.
-      this.InvokeAsync(new Action(((ComponentBase) this).StateHasChanged));
+      this.InvokeAsync(new Action(this.StateHasChanged));
     }
   }
 }

@@ -1,4 +1,3 @@
-using Fit.ZenmeNix.BlazorApp.Components.Base;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;

@@ -34,7 +34,7 @@ public class CompositionPreviewDialog : OrderCreatorViewBase
                 __builder3.OpenComponent<MudCarousel<FlexyPage>>(4);
                 // Pages are fetched anew from the state on each render, so the preview follows
                 // state changes.
-                __builder3.AddComponentParameter(5, "Data", GetFlexyPages(State));
+                __builder3.AddComponentParameter(5, "ItemsSource", GetFlexyPages(State));
                 __builder3.AddComponentParameter(7, "ShowArrows", false);
                 __builder3.AddComponentParameter(8, "ShowBullets", true);
                 __builder3.AddComponentParameter(9, "EnableSwipeGesture", false);

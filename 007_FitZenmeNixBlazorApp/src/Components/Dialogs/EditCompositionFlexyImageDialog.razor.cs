@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using Fit.Base.Abstractions;
-using Fit.Base.Extensions;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.OrderCreator;
-using Fit.ZenmeNix.Application.OrderCreator.Extensions;
 using Fit.ZenmeNix.BlazorApp.Components.Blocks;
 using Fit.ZenmeNix.BlazorApp.Components.Parts;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;

@@ -4,11 +4,11 @@ using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
 using Fit.ZenmeNix.Domain.Orders;
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Shared.HostMessages;
+using static Fit.ZenmeNix.Shared.HostMessages;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System.Collections.Immutable;
-using Fit.ZenmeNix.Application.UserInterface.FlowKeys;
+using static Fit.ZenmeNix.Application.UserInterface.FlowKeys;
 
 namespace Fit.ZenmeNix.BlazorApp.Components.Dialogs;
 

@@ -1,11 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
-using Fit.ZenmeNix.BlazorApp.Components.Events;
-using Fit.ZenmeNix.BlazorApp.Services;
-using Facade = Fit.ZenmeNix.Application.Facade;
-using GuiContext = Fit.ZenmeNix.Application.UserInterface.GuiContext;
-using UserInterfaceGuiContext = Fit.ZenmeNix.Application.UserInterface.GuiContext;
 using State = Fit.ZenmeNix.Application.UserInterface.State;
 
 namespace Fit.ZenmeNix.BlazorApp.Components.Dialogs;

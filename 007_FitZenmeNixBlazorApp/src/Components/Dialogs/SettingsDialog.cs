@@ -1,11 +1,10 @@
 using Force.DeepCloner;
 using Fit.Base;
-using Fit.Base.Extensions;
 using Fit.Base.Services;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.BlazorApp.Components.Parts;
-using Fit.ZenmeNix.Shared.HostMessages;
+using static Fit.ZenmeNix.Shared.HostMessages;
 using LiteDB;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

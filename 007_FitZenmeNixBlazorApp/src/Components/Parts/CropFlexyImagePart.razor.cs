@@ -1,6 +1,5 @@
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
-using Fit.Flazor.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -23,7 +23,7 @@ public class PhotoPart : ViewBase
     private bool isVisible = true;
 
     [Parameter]
-    public Photo Photo { get; set; }
+    public Fit.ZenmeNix.Application.OrderCreator.Photo Photo { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {

@@ -13,7 +13,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Parts;
 
 public partial class PrintersMonitorPart
 {
-    public PrinterMonitor.State State { get; set; }
+    public Fit.ZenmeNix.Application.PrinterMonitor.State State { get; set; }
 
     /// <summary>
     /// Warning and Error map to their own colours; every other status, including unknown ones,

@@ -1,5 +1,5 @@
 using Fit.Base.Utils;
-using Fit.ZenmeNix.Shared.HostMessages;
+using static Fit.ZenmeNix.Shared.HostMessages;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;

@@ -1,5 +1,4 @@
 using Fit.Base.Abstractions;
-using Fit.ZenmeNix.Domain.Abstractions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;

@@ -1,9 +1,7 @@
-using Fit.Base.Models;
 using Fit.Base.Services;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.Base;
-using Fit.ZenmeNix.BlazorApp.Common;
 using Fit.ZenmeNix.BlazorApp.Components.Dialogs;
 using Fit.Flazor;
 using Microsoft.AspNetCore.Components;

@@ -3,7 +3,7 @@ using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.UserInterface;
 using Fit.ZenmeNix.Application.UserInterface.Flows;
 using Fit.ZenmeNix.BlazorApp.Components.Parts;
-using Fit.ZenmeNix.Shared.HostMessages;
+using static Fit.ZenmeNix.Shared.HostMessages;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -94,7 +94,7 @@ public class CartView : OrderCreatorViewBase
         if (response != null && !response!.Canceled)
         {
             // A null dialog result is stored as an empty name, not kept as the previous one.
-            Facade.ChangeState<State>(fState => fState with {CurrentOrderName = response.Data?.ToString() ?? string.Empty});
+            Facade.ChangeState<Fit.ZenmeNix.Application.OrderCreator.State>(fState => fState with {CurrentOrderName = response.Data?.ToString() ?? string.Empty});
 
             // The flow result "Save" or "Process" tells the CreateOrder flow what to do with the
             // order. The name is changed in state first so the closing flow already sees it.

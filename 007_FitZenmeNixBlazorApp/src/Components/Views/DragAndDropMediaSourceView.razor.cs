@@ -27,7 +27,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Views
     protected override async Task OnDisposeAsync()
     {
       // Clear the next-step block on leaving, so it does not stay set for the view that follows.
-      await Facade.UserInterface.SetNextStepError();
+      await Facade.UserInterface.SetNextStepError(null);
       await base.OnDisposeAsync();
     }
 
@@ -87,7 +87,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Views
         // copies that failed.
         _fileNames.Add(file.Name);
         // Any handled file unblocks the next step.
-        await Facade.UserInterface.SetNextStepError();
+        await Facade.UserInterface.SetNextStepError(null);
         // InvokeAsync is used because this runs after awaits, possibly off the renderer's context.
         await InvokeAsync(StateHasChanged);
       }

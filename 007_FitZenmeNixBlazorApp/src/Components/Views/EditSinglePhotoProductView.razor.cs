@@ -143,7 +143,7 @@ public partial class EditSinglePhotoProductView : OrderCreatorViewBase
         AddDivider(builder);
 
         builder.OpenComponent<MudText>(23);
-        builder.AddComponentParameter(24, "Typo", Typo.input);
+        builder.AddComponentParameter(24, "Typo", Typo.body1);
         builder.AddComponentParameter(25, "Class", "mr-1");
         builder.AddComponentParameter(26, "ChildContent", Text(T["Copies"]));
         builder.CloseComponent();

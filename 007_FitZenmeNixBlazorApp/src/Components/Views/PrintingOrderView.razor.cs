@@ -13,7 +13,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Views
    /// </summary>
    public class PrintingOrderView : OrderCreatorViewBase
    {
-      public OrderEnvelopeProcessor.State PrintingState { get; set; }
+      public Fit.ZenmeNix.Application.OrderEnvelopeProcessor.State PrintingState { get; set; }
 
       private readonly object locker = new object();
       private bool nextStepCalled = false;

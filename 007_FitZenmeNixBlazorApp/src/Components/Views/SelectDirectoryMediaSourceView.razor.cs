@@ -1,7 +1,7 @@
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Application;
 using Fit.ZenmeNix.BlazorApp.Components.ViewLayouts;
-using Fit.ZenmeNix.Shared.HostMessages;
+using static Fit.ZenmeNix.Shared.HostMessages;
 using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Fit.ZenmeNix.BlazorApp.Components.Views
