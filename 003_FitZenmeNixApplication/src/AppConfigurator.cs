@@ -45,10 +45,9 @@ namespace Fit.ZenmeNix.Application
                 WinApi.AddDllDirectory(DirectoryUtils.GetChildDirectory(facade.FileSystem.LibrariesDirectory, "CspStat", false).FullName);
             }
             // English is set first, then the UI culture's language, so English is in place before
-            // the system language is applied. Substring(0, 2) throws if the culture name is
-            // shorter than two characters, such as the invariant culture's empty name.
+            // the system language is applied.
             this.translationService.SetLanguage("en");
-            this.translationService.SetLanguage(CultureInfo.CurrentUICulture.Name.Substring(0, 2));
+            this.translationService.SetLanguage(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
             // Settings are stored as a single LiteDB document with id 0. When it is absent,
             // defaults are used and nothing is written back.
             this.facade.Settings = this.databaseContext.Database.GetCollection<AppSettings>().FindById(0) ?? new AppSettings();

@@ -6,13 +6,14 @@ using ImageMagick;
 
 namespace Fit.Test.Domain;
 
-[Collection(nameof(Kiosk))]
+[Collection(nameof(KioskApp))]
 public class CatalogTest
 {
     [Fact]
-    public void CatalogFromSystemConfListsItsFourProductsEachWithAFullDefaultSelection()
+    public async Task CatalogFromSystemConfListsItsFourProductsEachWithAFullDefaultSelection()
     {
-        using var kiosk = new Kiosk();
+        await using var kiosk = new KioskApp();
+        kiosk.LoadCatalog();
 
         Assert.Equal(["Prints:PrintProduct", "Card:CardProduct", "PhotoBook:PhotoBookProduct", "Calendar:CalendarProduct"],
             kiosk.Catalog.Products.Select(x => $"{x.Id}:{x.GetType().Name}"));
@@ -26,9 +27,10 @@ public class CatalogTest
     }
 
     [Fact]
-    public void TheFormatChosenPicksTheMediaSizeWhoseSheetSizesThePage()
+    public async Task TheFormatChosenPicksTheMediaSizeWhoseSheetSizesThePage()
     {
-        using var kiosk = new Kiosk();
+        await using var kiosk = new KioskApp();
+        kiosk.LoadCatalog();
         var prints = kiosk.Catalog.Products.Single(x => x.Id == "Prints");
 
         (double, double) PageSize(string format)
@@ -44,7 +46,8 @@ public class CatalogTest
     [Fact]
     public async Task APrintOrderMakesOneEnvelopeOfItsCopiesAndItsPageComposesToAPng()
     {
-        using var kiosk = new Kiosk();
+        await using var kiosk = new KioskApp();
+        kiosk.LoadCatalog();
         var prints = (SinglePhotoProduct)kiosk.Catalog.Products.Single(x => x.Id == "Prints");
         var options = new SelectedOptions { ["Format"] = "15x20", ["PaperFinish"] = "Matte", ["ImageStretch"] = "UniformToFill" };
         var order = new Order();
@@ -65,6 +68,3 @@ public class CatalogTest
         Assert.True(centre.B > 0xF0 && centre.R < 0x10, $"the photo fills the page: {centre}");
     }
 }
-
-[CollectionDefinition(nameof(Kiosk), DisableParallelization = true)]
-public class KioskCollection;

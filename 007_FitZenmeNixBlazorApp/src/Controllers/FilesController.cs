@@ -46,9 +46,10 @@ public class FilesController : ControllerBase
     [HttpGet("{filePath}")]
     public async Task<IActionResult> GetFile(string filePath)
     {
-        if(OperatingSystem.IsMacOS())
+        if(!OperatingSystem.IsWindows())
         {
             // Forward slashes in the URL segment break the route, so the path arrives escaped
+            // (%2F, which routing leaves as it is) on the systems whose paths use them
             filePath = Uri.UnescapeDataString(filePath);
         }
         if(!System.IO.File.Exists(filePath))
