@@ -37,6 +37,12 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
 
     public AppFacade Facade => Services.GetRequiredService<AppFacade>();
 
+    /// <summary>
+    /// The silo takes free ports, so that test runs beside a running app don't collide.
+    /// </summary>
+    protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder) =>
+        builder.ConfigureServices(services => services.Configure<Orleans.Configuration.EndpointOptions>(x => (x.SiloPort, x.GatewayPort) = (MockRunner.FreePort(), MockRunner.FreePort())));
+
     public CatalogData Catalog => Global.Catalog;
 
     /// <summary>
