@@ -6,6 +6,7 @@ using Fit.ZenmeNix.BlazorApp.Components.Pages;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
+using Ljbc1994.Blazor.IntersectionObserver;
 using Microsoft.AspNetCore.Mvc.Testing;
 using MudBlazor.Services;
 using UserInterfaceState = Fit.ZenmeNix.Application.UserInterface.State;
@@ -22,16 +23,19 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
 {
     private readonly BunitContext context = new();
 
-    public KioskApp()
+    /// <param name="restart">Keeps what the previous run left, as the program finds it when it
+    /// starts again.</param>
+    public KioskApp(bool restart = false)
     {
         var data = new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "D3Data"));
-        foreach (var name in new[] { "Roaming", "Local", "Personal" })
+        foreach (var name in restart ? [] : new[] { "Roaming", "Local", "Personal" })
         {
             data.GetChildDirectory(name, false).SafeDelete();
         }
         _ = Server;
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddMudServices();
+        context.Services.AddIntersectionObserver();
         context.Services.AddFallbackServiceProvider(Services.CreateScope().ServiceProvider);
     }
 

@@ -38,7 +38,8 @@ public class DialogView : ViewBase
                     FullWidth = Args.FullWidth,
                     BackdropClick = true,
                     CloseOnEscapeKey = true,
-                    MaxWidth = MaxWidth.ExtraSmall,
+                    // A full-width dialog spans the page; the others keep to a small width.
+                    MaxWidth = Args.FullWidth ? MaxWidth.False : MaxWidth.ExtraSmall,
                     CloseButton = true
                 });
 
