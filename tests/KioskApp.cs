@@ -42,6 +42,11 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
     public AppFacade Facade => Services.GetRequiredService<AppFacade>();
 
     /// <summary>
+    /// The calls that the page made to its JavaScript.
+    /// </summary>
+    public BunitJSInterop JSInterop => context.JSInterop;
+
+    /// <summary>
     /// The silo takes free ports, so that test runs beside a running app don't collide.
     /// </summary>
     protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder) =>

@@ -60,8 +60,15 @@ public static class TestCode
     public static void ReloadCatalog(IServiceProvider sp, AppConfiguration.CatalogConfiguration configuration)
     {
         var systemOptions = sp.GetRequiredService<IxvonoSystemOptions>();
-        var outputProfile = new IxvonoOutputProfile(sp.GetRequiredService<IxvonoService>(), systemOptions) { Id = IxvonoOutputProfileId };
         var settings = sp.GetService<AppFacade>()?.Settings ?? new AppSettings();
+        // The colour profile chosen in the settings applies to every page printed.
+        var outputProfile = new IxvonoOutputProfile(sp.GetRequiredService<IxvonoService>(), systemOptions)
+        {
+            Id = IxvonoOutputProfileId,
+            PropertyRules = settings.CustomColorProfile.HasContent()
+                ? [new OutputProfilePropertyRule { ColorProfileFile = sp.GetRequiredService<AppFileSystem>().CustomFilesDirectory.GetChildFile(settings.CustomColorProfile) }]
+                : [],
+        };
         var catalogDirectory = new DirectoryInfo(BaseDir);
 
         var options = CreateProductOptions(catalogDirectory, systemOptions, sp.GetRequiredService<AppConfiguration>().Languages);
@@ -116,11 +123,14 @@ public static class TestCode
             WorkflowOptions = Pick(x => x.WorkflowOptions),
         });
         Set(product, nameof(Product.OutputProfileRules), new ProductOutputProfileRuleCollection { new(new PossibleOptions(), null, [outputProfile]) });
-        // Each output profile option brings the product options it goes with.
+        // Each output profile option brings the product options it goes with; pages are printed at
+        // the resolution of the settings.
         var baseRules = new ProductOutputProfileOptionRuleCollection();
         foreach (var (key, values) in outputProfile.Options)
         {
-            baseRules.AddRange(values.Values.Select(x => new ProductOutputProfileOptionRule(x.DefaultProductOptions, outputProfile, null, new SelectedOptions { [key] = x.Id })));
+            baseRules.AddRange(values.Values
+                .Where(x => key != "Resolution" || x.Id == settings.PrintResolution.ToString(CultureInfo.InvariantCulture))
+                .Select(x => new ProductOutputProfileOptionRule(x.DefaultProductOptions, outputProfile, null, new SelectedOptions { [key] = x.Id })));
         }
         Set(product, nameof(Product.BaseOutputProfileOptionRules), baseRules);
         var customRules = new ProductOutputProfileOptionRuleCollection();

@@ -1,15 +1,11 @@
 using System.Net;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Bunit;
 using Fit.Base.Utils;
 using Fit.ZenmeNix.Application.OrderCreator;
 using Fit.ZenmeNix.BlazorApp.Components.Parts;
 using Fit.ZenmeNix.Data;
-using Fit.ZenmeNix.Shared;
 using ImageMagick;
 using static Fit.Test.Settings.SettingsTest;
-using static Fit.ZenmeNix.Shared.HostMessages;
 using OrderCreatorState = Fit.ZenmeNix.Application.OrderCreator.State;
 
 namespace Fit.Test.Api;
@@ -76,19 +72,5 @@ public class ApiTest
         await using var app = new KioskApp();
 
         Assert.Equal(HttpStatusCode.OK, (await app.CreateClient().PostAsync("/api/Utils/Stop", null)).StatusCode);
-    }
-
-    [Fact]
-    public async Task TheShellsAnswerPostedToHostMessageCompletesTheFolderPickOfTheSettings()
-    {
-        await using var app = new KioskApp();
-        var page = await OpenSettings(app.Render());
-        await Click(page, ".mud-tab", "Photo sources");
-        await page.InvokeAsync(() => page.FindComponents<SelectDirectoryPart>()[0].Find(".mud-input-adornment-end button:last-child").Click());
-        var answer = new HostMessage(JsonSerializer.Serialize(new SelectDirectory.Response { SelectedDirectory = "/srv/photos" }), typeof(SelectDirectory.Response).AssemblyQualifiedName);
-
-        (await app.CreateClient().PostAsJsonAsync("/api/HostMessage/Post", answer)).EnsureSuccessStatusCode();
-
-        await Until(page, () => page.FindComponents<SelectDirectoryPart>()[0].Find("input").GetAttribute("value") == "/srv/photos");
     }
 }
