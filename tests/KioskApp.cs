@@ -6,6 +6,7 @@ using Fit.ZenmeNix.BlazorApp.Components.Pages;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
+using Ljbc1994.Blazor.IntersectionObserver;
 using Microsoft.AspNetCore.Mvc.Testing;
 using MudBlazor.Services;
 using UserInterfaceState = Fit.ZenmeNix.Application.UserInterface.State;
@@ -32,6 +33,7 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
         _ = Server;
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddMudServices();
+        context.Services.AddIntersectionObserver();
         context.Services.AddFallbackServiceProvider(Services.CreateScope().ServiceProvider);
     }
 

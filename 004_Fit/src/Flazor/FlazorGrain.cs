@@ -51,6 +51,12 @@ namespace Fit.Flazor
                                 }
                                 await action.Invoke(items);
                             }
+                            catch (Exception ex)
+                            {
+                                // As in StartTask: the timer's callback has no caller to take the
+                                // exception, which would end the process.
+                                NLog.LogManager.GetCurrentClassLogger().Error(ex);
+                            }
                             finally
                             {
                                 // Zero period makes the timer one-shot; rearming here after each
