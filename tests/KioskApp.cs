@@ -32,6 +32,8 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
         }
         _ = Server;
         context.JSInterop.Mode = JSRuntimeMode.Loose;
+        // The browser's layout: an element measures 800 x 600 pixels.
+        context.JSInterop.Setup<BoundingRect>("getElementBoundingRect", _ => true).SetResult(new BoundingRect { Width = 800, Height = 600 });
         context.Services.AddMudServices();
         context.Services.AddIntersectionObserver();
         context.Services.AddFallbackServiceProvider(Services.CreateScope().ServiceProvider);

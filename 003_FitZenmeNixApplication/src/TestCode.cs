@@ -181,8 +181,9 @@ public static class TestCode
         Add(ProductOptionKeys.PrintSides, new[] { "Simplex", "Duplex" }.Select(x => new ProductOption(x)));
         Add(ProductOptionKeys.PrintResolution, new[] { "300", "600" }.Select(x => new ProductOption(x)));
 
-        Add(ProductOptionKeys.Orientation, Enums<ProductOrientationValue>((id, x) => new ProductOrientation(id, x)));
-        Add(ProductOptionKeys.ContentOrientation, Enums<ProductOrientationValue>((id, x) => new ProductOrientation(id, x)));
+        // Orientations go by their first letter (A, H, V, S), as the order creator sets and reads them.
+        Add(ProductOptionKeys.Orientation, Enums<ProductOrientationValue>((id, x) => new ProductOrientation(id[..1], x)));
+        Add(ProductOptionKeys.ContentOrientation, Enums<ProductOrientationValue>((id, x) => new ProductOrientation(id[..1], x)));
         Add(ProductOptionKeys.ImageStretch, Enums<ProductStretchValue>((id, x) => new ProductStretch(id, x)));
         Add("CreationMode", Enums<ProductCreationModeValue>((id, x) => new ProductCreationMode(id, x)));
         Add(ProductOptionKeys.CardType, Enums<ProductCardTypeValue>((id, x) => new ProductCardType(id, x)));
