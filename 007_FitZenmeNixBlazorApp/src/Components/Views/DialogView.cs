@@ -38,7 +38,7 @@ public class DialogView : ViewBase
                     FullWidth = Args.FullWidth,
                     BackdropClick = true,
                     CloseOnEscapeKey = true,
-                    MaxWidth = MaxWidth.ExtraSmall,
+                    MaxWidth = MaxWidth.False,
                     CloseButton = true
                 });
 
