@@ -38,8 +38,8 @@ public class DialogView : ViewBase
                     FullWidth = Args.FullWidth,
                     BackdropClick = true,
                     CloseOnEscapeKey = true,
-                    // A full-width dialog spans the page; the others keep to a small width.
-                    MaxWidth = Args.FullWidth ? MaxWidth.False : MaxWidth.ExtraSmall,
+                    // No maximum: a full-width dialog spans the page, the others fit their content.
+                    MaxWidth = MaxWidth.False,
                     CloseButton = true
                 });
 
