@@ -86,7 +86,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         // Only images whose media file is still known are used, and they are taken in their
         // Position order. The photo sequence of the generated pages follows that order.
         foreach (var mediaFile in state.OrderImages
-                     .Where(x => pOrderState.AllMediaFiles.ContainsKey(x.Key))
+                     .Where(x => pOrderState.AllMediaFiles.ContainsKey(x.Value.MediaFile.Id))
                      .Select(x => x.Value)
                      .OrderBy(x => x.SortingPosition)
                      .Select(x => x.MediaFile)

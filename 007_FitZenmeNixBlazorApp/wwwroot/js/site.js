@@ -228,3 +228,15 @@ window.cleanupDrag = () => {
     svgDrag.ghost.remove();
     svgDrag = null;
 };
+
+// EditCompositionProductView: the "applicableobjectdrop" of a page reaches the view with the
+// data-flexy-id of the element it was let go over (the page's <svg>, or the box of a photo on it)
+// and the pointer position from 0 to 1 across that element, in the page's own units.
+Blazor.registerCustomEventType('applicableobjectdrop', {
+    createEventArgs: e => {
+        const target = e.target, svg = target.ownerSVGElement || target;
+        const point = new DOMPoint(e.detail.clientX, e.detail.clientY).matrixTransform(svg.getScreenCTM().inverse());
+        const box = target === svg ? svg.viewBox.baseVal : target.getBBox();
+        return { targetId: target.dataset.flexyId, normX: (point.x - box.x) / box.width, normY: (point.y - box.y) / box.height };
+    }
+});

@@ -37,10 +37,10 @@ public abstract class FlexyDynamicImage : FlexyPageItem {
         // item's area.
         if (Files.Count == 0 && options.IsEditorMode) {
             var containerRect = new SvgRectangle() {
-                X = new SvgUnit(SvgUnitType.Millimeter, (float)X),
-                Y = new SvgUnit(SvgUnitType.Millimeter, (float)Y),
-                Width = new SvgUnit(SvgUnitType.Millimeter, (float)Width),
-                Height = new SvgUnit(SvgUnitType.Millimeter, (float)Height),
+                X = new SvgUnit(SvgUnitType.User, (float)X),
+                Y = new SvgUnit(SvgUnitType.User, (float)Y),
+                Width = new SvgUnit(SvgUnitType.User, (float)Width),
+                Height = new SvgUnit(SvgUnitType.User, (float)Height),
                 Fill = new SvgColourServer(Color.Gray),
                 FillOpacity = 0.5f
             };
@@ -49,10 +49,10 @@ public abstract class FlexyDynamicImage : FlexyPageItem {
         }
 
         var container = new SvgImage() {
-            X = new SvgUnit(SvgUnitType.Millimeter, (float)X),
-            Y = new SvgUnit(SvgUnitType.Millimeter, (float)Y),
-            Width = new SvgUnit(SvgUnitType.Millimeter, (float)Width),
-            Height = new SvgUnit(SvgUnitType.Millimeter, (float)Height),
+            X = new SvgUnit(SvgUnitType.User, (float)X),
+            Y = new SvgUnit(SvgUnitType.User, (float)Y),
+            Width = new SvgUnit(SvgUnitType.User, (float)Width),
+            Height = new SvgUnit(SvgUnitType.User, (float)Height),
             AspectRatio = new SvgAspectRatio(SvgPreserveAspectRatio.none, false),
             Opacity = options.IsCropEditor ? 1 : (float)this.Opacity
         };

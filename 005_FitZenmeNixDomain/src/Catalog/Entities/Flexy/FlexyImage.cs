@@ -115,10 +115,10 @@ public class FlexyImage : FlexyPageItem {
         var ratio = this.GetFileCropRatio();
 
         var container = new SvgImage() {
-            X = new SvgUnit(SvgUnitType.Millimeter, 0f),
-            Y = new SvgUnit(SvgUnitType.Millimeter, 0f),
-            Width = new SvgUnit(SvgUnitType.Millimeter, (float)(this.SourceWidth * ratio)),
-            Height = new SvgUnit(SvgUnitType.Millimeter, (float)(this.SourceHeight * ratio))
+            X = new SvgUnit(SvgUnitType.User, 0f),
+            Y = new SvgUnit(SvgUnitType.User, 0f),
+            Width = new SvgUnit(SvgUnitType.User, (float)(this.SourceWidth * ratio)),
+            Height = new SvgUnit(SvgUnitType.User, (float)(this.SourceHeight * ratio))
         };
 
         var scaledWidth = this.Width * requestedScale * this.Scale;
@@ -175,10 +175,10 @@ public class FlexyImage : FlexyPageItem {
             // item with no SourceId falls through.
             if (this.SourceId.HasContent() && this.Files.Count == 0) {
                 var containerRect = new SvgRectangle() {
-                    X = new SvgUnit(SvgUnitType.Millimeter, (float)X),
-                    Y = new SvgUnit(SvgUnitType.Millimeter, (float)Y),
-                    Width = new SvgUnit(SvgUnitType.Millimeter, (float)Width),
-                    Height = new SvgUnit(SvgUnitType.Millimeter, (float)Height),
+                    X = new SvgUnit(SvgUnitType.User, (float)X),
+                    Y = new SvgUnit(SvgUnitType.User, (float)Y),
+                    Width = new SvgUnit(SvgUnitType.User, (float)Width),
+                    Height = new SvgUnit(SvgUnitType.User, (float)Height),
                     Fill = new SvgColourServer(Color.Gray),
                     FillOpacity = 0.5f
                 };
@@ -192,10 +192,10 @@ public class FlexyImage : FlexyPageItem {
             // the page keeps its shape.
             if (StringUtils.IsNullOrEmpty(this.SourceId)) {
                 var containerRect = new SvgRectangle() {
-                    X = new SvgUnit(SvgUnitType.Millimeter, (float)X),
-                    Y = new SvgUnit(SvgUnitType.Millimeter, (float)Y),
-                    Width = new SvgUnit(SvgUnitType.Millimeter, (float)Width),
-                    Height = new SvgUnit(SvgUnitType.Millimeter, (float)Height),
+                    X = new SvgUnit(SvgUnitType.User, (float)X),
+                    Y = new SvgUnit(SvgUnitType.User, (float)Y),
+                    Width = new SvgUnit(SvgUnitType.User, (float)Width),
+                    Height = new SvgUnit(SvgUnitType.User, (float)Height),
                     Fill = new SvgColourServer(Color.Transparent)
                 };
 
@@ -213,13 +213,13 @@ public class FlexyImage : FlexyPageItem {
             if (string.IsNullOrEmpty(this.SourceId)) {
                 if (options.IsEditorMode) {
                     var containerRect = new SvgRectangle() {
-                        X = new SvgUnit(SvgUnitType.Millimeter, (float)X),
-                        Y = new SvgUnit(SvgUnitType.Millimeter, (float)Y),
-                        Width = new SvgUnit(SvgUnitType.Millimeter, (float)Width),
-                        Height = new SvgUnit(SvgUnitType.Millimeter, (float)Height),
+                        X = new SvgUnit(SvgUnitType.User, (float)X),
+                        Y = new SvgUnit(SvgUnitType.User, (float)Y),
+                        Width = new SvgUnit(SvgUnitType.User, (float)Width),
+                        Height = new SvgUnit(SvgUnitType.User, (float)Height),
                         Fill = new SvgColourServer(ColorTranslator.FromHtml("#eeeeee")),
                         Stroke = new SvgColourServer(ColorTranslator.FromHtml("#000000")),
-                        StrokeWidth = new SvgUnit(SvgUnitType.Millimeter, 1f),
+                        StrokeWidth = new SvgUnit(SvgUnitType.User, 1f),
                         ID = $"item-{this.UniqueId}"
                     };
 
@@ -232,10 +232,10 @@ public class FlexyImage : FlexyPageItem {
             }
 
             var container = new SvgFragment() {
-                X = new SvgUnit(SvgUnitType.Millimeter, (float)X),
-                Y = new SvgUnit(SvgUnitType.Millimeter, (float)Y),
-                Width = new SvgUnit(SvgUnitType.Millimeter, (float)this.Width),
-                Height = new SvgUnit(SvgUnitType.Millimeter, (float)this.Height)
+                X = new SvgUnit(SvgUnitType.User, (float)X),
+                Y = new SvgUnit(SvgUnitType.User, (float)Y),
+                Width = new SvgUnit(SvgUnitType.User, (float)this.Width),
+                Height = new SvgUnit(SvgUnitType.User, (float)this.Height)
             };
 
             // The nested SVG clips to the frame, and its view box selects the visible part of the
@@ -263,10 +263,10 @@ public class FlexyImage : FlexyPageItem {
         }
 
         var imgContainer = new SvgImage() {
-            X = new SvgUnit(SvgUnitType.Millimeter, (float)x),
-            Y = new SvgUnit(SvgUnitType.Millimeter, (float)y),
-            Width = new SvgUnit(SvgUnitType.Millimeter, (float)width),
-            Height = new SvgUnit(SvgUnitType.Millimeter, (float)height),
+            X = new SvgUnit(SvgUnitType.User, (float)x),
+            Y = new SvgUnit(SvgUnitType.User, (float)y),
+            Width = new SvgUnit(SvgUnitType.User, (float)width),
+            Height = new SvgUnit(SvgUnitType.User, (float)height),
             AspectRatio = new SvgAspectRatio(SvgPreserveAspectRatio.none, this.Stretch == FlexyImageStretch.UniformToFill),
             Opacity = options.IsCropEditor ? 1 : (float)this.Opacity
         };
