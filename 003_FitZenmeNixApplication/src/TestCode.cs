@@ -231,7 +231,7 @@ public static class TestCode
         return new ProductTheme(id)
         {
             Backgrounds = backgrounds,
-            PageDetailsByPageType = { [string.Empty] = new ProductTheme.PageDetails { Backgrounds = backgrounds, PageLayouts = [new AutoProductPageLayout("Auto")] } },
+            PageDetailsByPageType = { [string.Empty] = new ProductTheme.PageDetails { Backgrounds = backgrounds, PageLayouts = [new AutoProductPageLayout(id)] } },
         };
     }
 

@@ -623,7 +623,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                         //current order page is not contained in actual chain of order page, reset it
                         fState = fState with
                         {
-                            CurrentOrderPageId = currentOrderPages[0].Id
+                            CurrentOrderPageId = currentOrderPages.MinBy(x => x.Position)!.Id
                         };
                     }
                 }

@@ -17,7 +17,7 @@ public class CreateOrderFlow : Flow {
         yield return new AddMediaSourceStep();
 
         // Open files
-        yield return new SelectFilesStep(isAddingFiles: true);
+        yield return new SelectFilesStep(isAddingFiles: false);
 
         // Re-order pages
         yield return new SortFilesStep();
