@@ -6,6 +6,7 @@ using Fit.ZenmeNix.BlazorApp.Components.Pages;
 using Fit.ZenmeNix.Domain;
 using Fit.ZenmeNix.Domain.Catalog;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
+using Ljbc1994.Blazor.IntersectionObserver;
 using Microsoft.AspNetCore.Mvc.Testing;
 using MudBlazor.Services;
 using UserInterfaceState = Fit.ZenmeNix.Application.UserInterface.State;
@@ -32,6 +33,7 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
         _ = Server;
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddMudServices();
+        context.Services.AddIntersectionObserver();
         context.Services.AddFallbackServiceProvider(Services.CreateScope().ServiceProvider);
     }
 
@@ -88,9 +90,25 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
         }
     }
 
+    /// <summary>
+    /// Waits until no action of a view is under way: the views' actions share one lock of the
+    /// process (FlazorView.Dispatch), and a click while one runs is skipped.
+    /// </summary>
+    public static async Task ViewActionsDone()
+    {
+        var viewActions = (SemaphoreSlim)typeof(Fit.Flazor.FlazorView).GetField("semaphore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        if (await viewActions.WaitAsync(TimeSpan.FromSeconds(60))) viewActions.Release();
+    }
+
     public override async ValueTask DisposeAsync()
     {
+        // An action still under way when the page goes would keep the views' lock for good.
+        await ViewActionsDone();
         await context.DisposeAsync();
+        // Photos still loading would go on reporting to the order creator once its silo has gone,
+        // which ends the test process: the loading stops while the silo still hears the last ones.
+        await Facade.OrderCreator.StopLoadingMediaFiles();
+        await Task.Delay(1000);
         await base.DisposeAsync();
     }
 }

@@ -83,10 +83,10 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 
         var allUserImages = new List<UserImage>();
         
-        // Only images whose media file is still known are used, and they are taken in their
-        // Position order. The photo sequence of the generated pages follows that order.
+        // Only the composition's images whose media file is still known are used, and they are
+        // taken in their Position order. The photo sequence of the generated pages follows that order.
         foreach (var mediaFile in state.OrderImages
-                     .Where(x => pOrderState.AllMediaFiles.ContainsKey(x.Value.MediaFile.Id))
+                     .Where(x => x.Value.OrderCompositionId == composition.Id && pOrderState.AllMediaFiles.ContainsKey(x.Value.MediaFile.Id))
                      .Select(x => x.Value)
                      .OrderBy(x => x.SortingPosition)
                      .Select(x => x.MediaFile)

@@ -678,8 +678,9 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         {
             pState.Files.TryUpdate(mediaFileLoader.Id, file, previous);
             // Only a changed file triggers an update, which may re-apply images and queue page
-            // updates.
-            await DoUpdateFiles([file]);
+            // updates. It goes through a grain call, whose end publishes the queued state changes:
+            // the loading steps run on the processor's threads, outside any grain call.
+            OnFileUpdated(file);
         }
     }
 

@@ -34,8 +34,11 @@ namespace Fit.ZenmeNix.Application.UserInterface.Steps
             }
             if (facade.Settings.DisplayCommonDirectories)
             {
-                yield return new Tile("Desktop", new DirectoryMediaSource(new System.IO.DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Desktop)))) { SvgProvider = GetSvgProvider(facade, "Folder") };
-                yield return new Tile("My Pictures", new DirectoryMediaSource(new System.IO.DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)))) { SvgProvider = GetSvgProvider(facade, "Folder") };
+                // A folder the machine lacks resolves to an empty path and gets no tile.
+                var desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                var myPictures = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+                if (desktop.HasContent()) yield return new Tile("Desktop", new DirectoryMediaSource(new System.IO.DirectoryInfo(desktop))) { SvgProvider = GetSvgProvider(facade, "Folder") };
+                if (myPictures.HasContent()) yield return new Tile("My Pictures", new DirectoryMediaSource(new System.IO.DirectoryInfo(myPictures))) { SvgProvider = GetSvgProvider(facade, "Folder") };
             }
             // Blank custom directories are ignored, and directories that do not exist produce no
             // tile.

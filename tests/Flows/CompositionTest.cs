@@ -1,0 +1,151 @@
+using Bunit;
+using Fit.ZenmeNix.BlazorApp.Components.Blocks;
+using Fit.ZenmeNix.BlazorApp.Components.Views;
+using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
+using System.Net.Http.Json;
+using static Fit.Test.Flows.CompositionOrder;
+using static Fit.ZenmeNix.Shared.HostMessages;
+using Fit.ZenmeNix.Application.UserInterface.Steps;
+using OrderCreatorState = Fit.ZenmeNix.Application.OrderCreator.State;
+using UserInterfaceState = Fit.ZenmeNix.Application.UserInterface.State;
+
+namespace Fit.Test.Flows;
+
+/// <summary>
+/// Cards, photo books and calendars as the kiosk's page makes them: the product and option tiles,
+/// the photos, the steps of the product, the composition editor, the cart and the printer.
+/// </summary>
+[Collection(nameof(KioskApp))]
+public class CompositionTest
+{
+    [Fact]
+    public async Task ACardOfAPhotoHasItOnItsFrontAndPrintsTheWholePhotoOnOneSheet()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        await ChoosePhotos(app, page, 1, "Cards", "Greeting card", "Default");
+        await Click(page, "button", "Next");
+
+        var front = Assert.Single(await EditorPages(app, page)).FlexyPage!;
+        Assert.Equal("Front", front.LogicalPageType);
+        Assert.Single(front.AllUsedImages);
+
+        var sheet = Assert.Single(await Print(app, page, 1));
+        Assert.Equal((1248u, 1844u), (sheet.Width, sheet.Height));
+        // The photo's red and blue halves lie along the sheet's length, as the page turns on it.
+        var pixels = sheet.GetPixels();
+        Assert.Equal(["Blue", "Red"], new[] { sheet.Height / 4, sheet.Height * 3 / 4 }
+            .Select(y => pixels.GetPixel((int)sheet.Width / 2, (int)y).ToColor()!)
+            .Select(x => x.R > 200 && x.B < 60 ? "Red" : x.B > 200 && x.R < 60 ? "Blue" : x.ToString()).Order());
+    }
+
+    [Fact]
+    public async Task APhotoBookTakesItsPhotosInTheOrderSortedThePagesChosenAndItsTitleAndPrintsASheetAPage()
+    {
+        await using var app = new KioskApp();
+        app.Facade.Settings.SupportsPhotoSorting = true;
+        var page = app.Render();
+        await ChoosePhotos(app, page, 14, "Photo books", "Photo book", "12 to 24 pages", "Default");
+        await Click(page, "button", "Next");
+
+        // The last photo is dragged before the first.
+        page.WaitForAssertion(() => page.FindComponent<SortFilesView>(), Wait);
+        var sort = page.FindComponent<SortFilesView>();
+        var photos = (await app.Facade.GetState<OrderCreatorState>()).OrderImages.Values.OrderBy(x => x.SortingPosition).ToList();
+        await sort.InvokeAsync(() => sort.Instance.SetDraggedPhoto(photos.Last().Id!));
+        await sort.InvokeAsync(() => sort.Find(".draop-zone-left").DragOver());
+        await sort.InvokeAsync(() => sort.Find(".draop-zone-left").Drop());
+        await app.WaitFor<OrderCreatorState>(x => x.OrderImages[photos.Last().Id!].SortingPosition < x.OrderImages[photos.First().Id!].SortingPosition);
+        await Click(page, "button", "Next");
+        await Click(page, ".mud-paper", "12");
+        page.WaitForElement("input").Input("Summer");
+        await Click(page, "button", "Next");
+
+        var pages = await EditorPages(app, page);
+        Assert.Equal(["Cover", .. Enumerable.Repeat("Page", 11)], pages.Select(x => x.FlexyPage!.LogicalPageType));
+        Assert.Equal("Summer", pages[0].FlexyPage!.Items.OfType<FlexyText>().Single().Text);
+        Assert.Equal(photos.Last().MediaFile!.Id, pages[0].FlexyPage!.AllUsedImages.Single().SourceId);
+        Assert.Equal(photos.Select(x => x.MediaFile!.Id).Order(), pages.SelectMany(x => x.FlexyPage!.AllUsedImages).Select(x => x.SourceId).Order());
+
+        Assert.All(await Print(app, page, 12), x => Assert.Equal((1848u, 2444u), (x.Width, x.Height)));
+    }
+
+    [Fact]
+    public async Task ACalendarHasAPageAMonthFromTheMonthChosen()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        var year = DateTime.Today.Year + 1;
+        await ChoosePhotos(app, page, 12, "Calendars", "Calendar", $"{year}", "March");
+        await Click(page, "button", "Next");
+
+        var pages = await EditorPages(app, page);
+        Assert.Equal(Enumerable.Range(2, 12).Select(x => (year + x / 12, x % 12 + 1)),
+            pages.Select(x => x.FlexyPage!.Items.OfType<FlexyMonth>().Single()).Select(x => (x.Year, x.Month)));
+        Assert.All(pages, x => Assert.Single(x.FlexyPage!.AllUsedImages));
+    }
+
+    [Fact]
+    public async Task ATemplateSavedFromACardAppliesItsPagesAndOptionsToAnotherCard()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        await ChoosePhotos(app, page, 1, "Cards", "Greeting card", "Pastel");
+        await Click(page, "button", "Next");
+        await EditorPages(app, page);
+        await Click(page, ".mud-tab", "Cliparts");
+        var heart = page.WaitForElement("div[style='position: relative']");
+        await page.InvokeAsync(() => heart.Click());
+        await app.WaitFor<OrderCreatorState>(x => x.OrderPages.Values.Single().FlexyPage!.Items.Any(i => i.KnownType == FlexyPageItemKnownType.Clipart));
+        await Tool(page, "Save as template");
+        page.WaitForElement(".mud-dialog input").Change("Hearts");
+        await Click(page, "button", "OK");
+
+        // A second card, of the same photo, in the default theme.
+        await Click(page, "button", "Next");
+        await Click(page, "button", "Add a product");
+        await app.WaitFor<UserInterfaceState>(x => x.Layers.Last().Step is SelectProductStep);
+        foreach (var tile in new[] { "Cards", "Greeting card", "Default" })
+        {
+            await Click(page, ".mud-paper", tile);
+        }
+        page.WaitForAssertion(() => page.FindComponent<SelectFilesView>(), Wait);
+        await Tool(page, "Select all");
+        await app.WaitFor<OrderCreatorState>(x => x.OrderImages.Count == 2);
+        await Click(page, "button", "Next");
+        var second = (await EditorPages(app, page)).Single();
+        Assert.Single(second.FlexyPage!.AllUsedImages);
+        Assert.DoesNotContain(second.FlexyPage.Items, x => x.KnownType == FlexyPageItemKnownType.Clipart);
+
+        await Click(page, ".mud-tab", "Templates");
+        await Click(page, "button", "Hearts");
+        var state = await app.WaitFor<OrderCreatorState>(x => x.OrderPages.Values.Any(p => p.OrderCompositionId == second.OrderCompositionId && p.FlexyPage!.Items.Any(i => i.KnownType == FlexyPageItemKnownType.Clipart)));
+        var applied = state.OrderPages.Values.Single(x => x.OrderCompositionId == second.OrderCompositionId).FlexyPage!;
+        Assert.Equal(state.OrderImages.Values.Single(x => x.OrderCompositionId == second.OrderCompositionId).MediaFile!.Id, applied.AllUsedImages.Single().SourceId);
+        Assert.Equal("Pastel", state.OrderCompositions[second.OrderCompositionId!].ProductOptions["Theme"]);
+    }
+
+    [Fact]
+    public async Task ExportAsPdfWritesTheCompositionWhereTheShellAnswersToSaveIt()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        await ChoosePhotos(app, page, 1, "Cards", "Greeting card", "Default");
+        await Click(page, "button", "Next");
+        await EditorPages(app, page);
+        var pdf = new FileInfo(Path.Combine(Directory.CreateTempSubdirectory("pdf").FullName, "card.pdf"));
+
+        await Tool(page, "Export as PDF");
+        // The shell answers the request to choose a file with the path chosen.
+        var client = app.CreateClient();
+        var answer = new { Payload = System.Text.Json.JsonSerializer.Serialize(new SelectFileToSave.Response { FilePath = pdf.FullName }), PayloadType = typeof(SelectFileToSave.Response).AssemblyQualifiedName };
+        for (var until = DateTime.Now + Wait; !pdf.Exists && DateTime.Now < until; pdf.Refresh())
+        {
+            await client.PostAsJsonAsync("api/HostMessage/Post", answer);
+            await Task.Delay(1000);
+        }
+        // The file is read once it is written whole.
+        await app.WaitFor<OrderCreatorState>(_ => { try { return File.ReadAllText(pdf.FullName).TrimEnd().EndsWith("%%EOF"); } catch (IOException) { return false; } });
+        Assert.StartsWith("%PDF", File.ReadAllText(pdf.FullName));
+    }
+}
