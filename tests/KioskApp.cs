@@ -105,9 +105,10 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
         // An action still under way when the page goes would keep the views' lock for good.
         await ViewActionsDone();
         await context.DisposeAsync();
-        // Photos still loading would go on reporting to the order creator once its silo has gone,
-        // which ends the test process: the loading stops while the silo still hears the last ones.
-        await Facade.OrderCreator.StopLoadingMediaFiles();
+        // Photos and page pictures still in the making would go on reporting to the order creator
+        // once its silo has gone, which ends the test process: the order creator stops making them
+        // while the silo still hears the last ones.
+        await Facade.OrderCreator.Reset();
         await Task.Delay(1000);
         await base.DisposeAsync();
     }

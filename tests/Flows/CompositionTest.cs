@@ -49,7 +49,7 @@ public class CompositionTest
         await Click(page, "button", "Next");
 
         // The last photo is dragged before the first.
-        page.WaitForAssertion(() => page.FindComponent<SortFilesView>(), Wait);
+        page.WaitForElement(".draop-zone-left", Wait);
         var sort = page.FindComponent<SortFilesView>();
         var photos = (await app.Facade.GetState<OrderCreatorState>()).OrderImages.Values.OrderBy(x => x.SortingPosition).ToList();
         await sort.InvokeAsync(() => sort.Instance.SetDraggedPhoto(photos.Last().Id!));
@@ -83,6 +83,8 @@ public class CompositionTest
         Assert.Equal(Enumerable.Range(2, 12).Select(x => (year + x / 12, x % 12 + 1)),
             pages.Select(x => x.FlexyPage!.Items.OfType<FlexyMonth>().Single()).Select(x => (x.Year, x.Month)));
         Assert.All(pages, x => Assert.Single(x.FlexyPage!.AllUsedImages));
+        // Each month is drawn as a picture of its page.
+        await app.WaitFor<OrderCreatorState>(x => x.OrderPages.Values.All(p => p.FlexyPage!.Items.OfType<FlexyMonth>().Single().Files.Count > 0));
     }
 
     [Fact]
