@@ -99,9 +99,26 @@ internal sealed class KioskApp : WebApplicationFactory<Fit.ZenmeNix.BlazorApp.Pr
         }
     }
 
+    /// <summary>
+    /// Waits until no action of a view is under way: the views' actions share one lock of the
+    /// process (FlazorView.Dispatch), and a click while one runs is skipped.
+    /// </summary>
+    public static async Task ViewActionsDone()
+    {
+        var viewActions = (SemaphoreSlim)typeof(Fit.Flazor.FlazorView).GetField("semaphore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        if (await viewActions.WaitAsync(TimeSpan.FromSeconds(60))) viewActions.Release();
+    }
+
     public override async ValueTask DisposeAsync()
     {
+        // An action still under way when the page goes would keep the views' lock for good.
+        await ViewActionsDone();
         await context.DisposeAsync();
+        // Photos and page pictures still in the making would go on reporting to the order creator
+        // once its silo has gone, which ends the test process: the order creator stops making them
+        // while the silo still hears the last ones.
+        await Facade.OrderCreator.Reset();
+        await Task.Delay(1000);
         await base.DisposeAsync();
     }
 }
