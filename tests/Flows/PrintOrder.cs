@@ -51,6 +51,17 @@ internal static class PrintOrder
     }
 
     /// <summary>
+    /// Goes on to the cart and confirms the order under a name with its Print or Save button.
+    /// </summary>
+    public static async Task Confirm(KioskApp app, IRenderedComponent<MainLayout> page, string button, string name)
+    {
+        await Next<CartStep>(app, page);
+        await Click(page, "button", button);
+        page.WaitForElement(".mud-dialog input").Change(name);
+        await Click(page, "button", "OK");
+    }
+
+    /// <summary>
     /// Clicks the element that shows the text, on the top layer of the page once it is there.
     /// </summary>
     public static Task Click(IRenderedComponent<MainLayout> page, string selector, string text)

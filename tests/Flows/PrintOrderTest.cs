@@ -22,10 +22,7 @@ public class PrintOrderTest
         var page = app.Render();
         var state = await PrintOrder.ToPages(app, page);
 
-        await PrintOrder.Next<CartStep>(app, page);
-        await PrintOrder.Click(page, "button", "Print");
-        page.WaitForElement(".mud-dialog input").Change("Smith");
-        await PrintOrder.Click(page, "button", "OK");
+        await PrintOrder.Confirm(app, page, "Print", "Smith");
         await app.WaitFor<UserInterfaceState>(x => x.Layers.Last().Step is PrintingOrderStep);
 
         var database = app.Services.GetRequiredService<IDatabaseContext>().Database;

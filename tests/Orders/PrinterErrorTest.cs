@@ -22,10 +22,7 @@ public class PrinterErrorTest
         Queue.PrinterError(app, true);
         var page = app.Render();
         await PrintOrder.ToPages(app, page);
-        await PrintOrder.Next<CartStep>(app, page);
-        await PrintOrder.Click(page, "button", "Print");
-        page.WaitForElement(".mud-dialog input").Change("Smith");
-        await PrintOrder.Click(page, "button", "OK");
+        await PrintOrder.Confirm(app, page, "Print", "Smith");
 
         page.WaitForAssertion(() => Assert.Equal(Color.Error, page.FindComponent<PrintersMonitorPart>().FindComponent<MudChip<bool>>().Instance.Color), TimeSpan.FromSeconds(60));
         await app.WaitFor<UserInterfaceState>(_ => Queue.Pages(app, PrinterQueueDocumentPageStatus.NotPrinted) == 2);

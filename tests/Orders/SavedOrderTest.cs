@@ -22,10 +22,7 @@ public class SavedOrderTest
         await using var app = new KioskApp();
         var page = app.Render();
         var pages = (await PrintOrder.ToPages(app, page)).OrderPages.Keys.Order().ToList();
-        await PrintOrder.Next<CartStep>(app, page);
-        await PrintOrder.Click(page, "button", "Save");
-        page.WaitForElement(".mud-dialog input").Change("Jones");
-        await PrintOrder.Click(page, "button", "OK");
+        await PrintOrder.Confirm(app, page, "Save", "Jones");
         await app.WaitFor<UserInterfaceState>(x => x.Layers.Last().Step is SelectProductStep);
         var order = app.Services.GetRequiredService<IDatabaseContext>().Database.GetCollection<Order>().FindAll().Single();
         Assert.Equal(("Jones", OrderProcessStatus.Completed), (order.Name, order.ProcessStatus));

@@ -22,10 +22,7 @@ public class StoppedOrderTest
         Queue.PrinterError(app, true);
         var page = app.Render();
         await PrintOrder.ToPages(app, page);
-        await PrintOrder.Next<CartStep>(app, page);
-        await PrintOrder.Click(page, "button", "Save");
-        page.WaitForElement(".mud-dialog input").Change("Jones");
-        await PrintOrder.Click(page, "button", "OK");
+        await PrintOrder.Confirm(app, page, "Save", "Jones");
         await app.WaitFor<UserInterfaceState>(x => x.Layers.Last().Step is SelectProductStep);
 
         var dialog = await Queue.OpenOrders(page, "Not printed");
