@@ -235,12 +235,14 @@ public static class TestCode
 
     private static ProductTheme CreateTheme(string id, DirectoryInfo directory, SearchOption searchOption)
     {
-        var backgrounds = (directory.Exists ? directory.GetFiles("*.jp*g", searchOption) : [])
-            .Where(x => !IsInCache(x))
+        var files = (directory.Exists ? directory.GetFiles("*.jp*g", searchOption) : []).Where(x => !IsInCache(x)).ToList();
+        var backgrounds = files
             .Select(x => (ProductBackground)new ProductImageBackground(x.NameWithoutExtension(), new Dictionary<int, FileInfo> { [0] = x }))
             .ToList();
+        // A theme's tile shows its first background.
         return new ProductTheme(id)
         {
+            IconFile = files.FirstOrDefault(),
             Backgrounds = backgrounds,
             PageDetailsByPageType = { [string.Empty] = new ProductTheme.PageDetails { Backgrounds = backgrounds, PageLayouts = [new AutoProductPageLayout(id)] } },
         };

@@ -1,8 +1,13 @@
 using Bunit;
+using Fit.ZenmeNix.Application.OrderCreator;
+using Fit.ZenmeNix.BlazorApp.Components.Layouts;
 using Fit.ZenmeNix.BlazorApp.Components.Blocks;
 using Fit.ZenmeNix.BlazorApp.Components.Views;
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
+using System.IO.Compression;
 using System.Net.Http.Json;
+using System.Text;
+using System.Text.RegularExpressions;
 using static Fit.Test.Flows.CompositionOrder;
 using static Fit.ZenmeNix.Shared.HostMessages;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
@@ -68,6 +73,34 @@ public class CompositionTest
         Assert.Equal(photos.Select(x => x.MediaFile!.Id).Order(), pages.SelectMany(x => x.FlexyPage!.AllUsedImages).Select(x => x.SourceId).Order());
 
         Assert.All(await Print(app, page, 12), x => Assert.Equal((1848u, 2444u), (x.Width, x.Height)));
+    }
+
+    [Fact]
+    public async Task APhotoBookTitleEnteredAfterGoingBackFromTheEditorReachesTheCover()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        await PhotoBookOfTwelvePages(app, page);
+
+        await Click(page, "button", "Back");
+        await app.WaitFor<UserInterfaceState>(x => x.Layers.Last().Step is SetPhotoBookTitleStep);
+        page.WaitForElement("input").Input("Summer 2026");
+        await Click(page, "button", "Next");
+        var pages = await EditorPages(app, page);
+        Assert.Equal("Summer 2026", pages[0].FlexyPage!.Items.OfType<FlexyText>().Single().Text);
+    }
+
+    /// <summary>
+    /// A photo book of 14 photos and 12 pages, with no title, in the editor; returns its pages.
+    /// </summary>
+    private static async Task<List<OrderPage>> PhotoBookOfTwelvePages(KioskApp app, IRenderedComponent<MainLayout> page)
+    {
+        await ChoosePhotos(app, page, 14, "Photo books", "Photo book", "12 to 24 pages", "Default");
+        await Click(page, "button", "Next");
+        await Click(page, ".mud-paper", "12");
+        page.WaitForElement("input");
+        await Click(page, "button", "Next");
+        return await EditorPages(app, page);
     }
 
     [Fact]
@@ -149,5 +182,30 @@ public class CompositionTest
         // The file is read once it is written whole.
         await app.WaitFor<OrderCreatorState>(_ => { try { return File.ReadAllText(pdf.FullName).TrimEnd().EndsWith("%%EOF"); } catch (IOException) { return false; } });
         Assert.StartsWith("%PDF", File.ReadAllText(pdf.FullName));
+    }
+
+    [Fact]
+    public async Task APdfShowsAPhotoWithItsCorrectionAppliedOnce()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        await ChoosePhotos(app, page, 1, "Cards", "Greeting card", "Default");
+        await Click(page, "button", "Next");
+        var front = Assert.Single(await EditorPages(app, page));
+        // The photo fills the card, red on its left and blue on its right; mirrored, it is blue on
+        // the left, and twice mirrored red again.
+        await app.Facade.OrderCreator.ModifyFlexyImage([front.FlexyPage!.AllUsedImages.Single().UniqueId], x => x.Correction.Flop = true);
+        await app.WaitFor<OrderCreatorState>(x => x.OrderPages.Values.Single().FlexyPage!.AllUsedImages.Single() is { IsLoading: false } photo && photo.Files.Values.All(f => f.Name.Contains("-F-")));
+        var pdf = Path.Combine(Directory.CreateTempSubdirectory("pdf").FullName, "card.pdf");
+        await app.Facade.OrderCreator.ExportAsPdf(front.OrderCompositionId!, pdf, 96);
+
+        // The page is the first picture of the file: lines of red, green and blue bytes, deflated.
+        var bytes = File.ReadAllBytes(pdf);
+        var picture = Regex.Match(Encoding.Latin1.GetString(bytes), @"/Width (\d+)\s*/Height (\d+)\s*/ColorSpace /DeviceRGB[^>]*/Length (\d+)>> stream\n");
+        var (width, height) = (int.Parse(picture.Groups[1].Value), int.Parse(picture.Groups[2].Value));
+        var pixels = new MemoryStream();
+        new ZLibStream(new MemoryStream(bytes, picture.Index + picture.Length, int.Parse(picture.Groups[3].Value)), CompressionMode.Decompress).CopyTo(pixels);
+        var left = pixels.ToArray().AsSpan((height / 2 * width + width / 4) * 3, 3).ToArray();
+        Assert.True(left[2] > 200 && left[0] < 60, $"the left of the photo is {Convert.ToHexString(left)}, not blue");
     }
 }

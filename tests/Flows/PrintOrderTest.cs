@@ -37,4 +37,23 @@ public class PrintOrderTest
             Assert.All(new[] { PixelChannel.Red, PixelChannel.Blue }, x => Assert.InRange(sheet.Statistics().GetChannel(x)!.Mean, 80, 175));
         });
     }
+
+    [Fact]
+    public async Task TheFirstOrderAfterThePrintResolutionIsChangedInTheSettingsIsPrintedAtIt()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        // The settings are closed while the product tiles are shown, which reloads the catalog.
+        await app.WaitFor<UserInterfaceState>(x => x.Layers.LastOrDefault()?.Step is SelectProductStep);
+        app.Facade.Settings.PrintResolution = 600;
+        await new SettingsStep().OnClosing(app.Facade);
+
+        await PrintOrder.ToPages(app, page);
+        await PrintOrder.Confirm(app, page, "Print", "Smith");
+        var database = app.Services.GetRequiredService<IDatabaseContext>().Database;
+        await app.WaitFor<UserInterfaceState>(_ => database.GetCollection<PrinterQueueDocumentPage>().Count(x => x.Status == PrinterQueueDocumentPageStatus.Printed) == 2, 120);
+        // At 600 dpi the sheet keeps the doubled length and the width of 300 dpi.
+        Assert.All(new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "D3Data", "Local", "Temp")).GetFiles("*.jpg", SearchOption.AllDirectories),
+            x => Assert.Equal((1248u, 3688u), (new MagickImageInfo(x.FullName).Width, new MagickImageInfo(x.FullName).Height)));
+    }
 }

@@ -128,7 +128,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         {
             fState = fState with
             {
-                OrderCompositions = fState.OrderCompositions.Add(composition.Id, composition),
+                OrderCompositions = fState.OrderCompositions.SetItem(composition.Id, composition),
                 CurrentGroupId = this.pOrderState.OrderPages.GetValueOrDefault(fState.CurrentOrderPageId ?? string.Empty)?.GroupId
             };
 

@@ -175,12 +175,14 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain, IFlush
 
                 if (finalFile is null)
                 {
-                    if(fImage.Files.Count == 0) continue;
+                    // The image's own Files already carry its correction, which is applied below:
+                    // the media file's uncorrected renditions are taken instead.
+                    var files = this.pOrderState.AllMediaFiles.GetValueOrDefault(fImage.SourceId)?.Files ?? ImmutableDictionary<int, FileInfo>.Empty;
+                    if(files.Count == 0) continue;
 
-                    // Without an original file, the file with the largest key in Files is used; if
-                    // Files is empty, the image is skipped and keeps whatever it already points
-                    // to.
-                    finalFile = fImage.Files.OrderByDescending(x => x.Key).Select(x => x.Value).First();
+                    // Without an original file, the file with the largest key is used; if there is
+                    // none, the image is skipped and keeps whatever it already points to.
+                    finalFile = files.OrderByDescending(x => x.Key).Select(x => x.Value).First();
                 }
 
                 var info = new MagickImageInfo();

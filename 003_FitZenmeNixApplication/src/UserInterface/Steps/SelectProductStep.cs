@@ -57,11 +57,13 @@ public class SelectProductStep : SelectTileStep
 
     protected override async Task<bool> SelectTile(AppFacade facade, object argument)
     {
-        var p = (Product)argument;
+        var state = await facade.GetState<OrderCreator.State>();
+        // The tiles may come from a catalog that has since been reloaded (closing the settings
+        // reloads it): the product is taken from the catalog as it is now.
+        var p = state.Catalog.Products.First(x => x.Id == ((Product)argument).Id);
         // Asks for every combo with no options fixed; when all of them have no option values the
         // product cannot be ordered in any configuration.
-        var c = (await facade.GetState<OrderCreator.State>())
-            .GetCombosFor(p, ImmutableDictionary<string, string>.Empty, p.Configuration.AllOptions);
+        var c = state.GetCombosFor(p, ImmutableDictionary<string, string>.Empty, p.Configuration.AllOptions);
 
         if (c.All(x => x.OptionValues.Count == 0))
         {

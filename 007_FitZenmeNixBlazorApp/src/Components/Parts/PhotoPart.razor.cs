@@ -86,7 +86,7 @@ public class PhotoPart : ViewBase
         __builder.OpenComponent<MudStack>(0);
         __builder.AddComponentParameter(1, "Row", true);
         __builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
-        __builder.AddComponentParameter(3, "Class", "pa-0");
+        __builder.AddComponentParameter(3, "Class", "pa-0 photo-tools");
         __builder.AddAttribute(4, "ChildContent", (RenderFragment)(__builder2 =>
         {
             // With a multi-select handler the check circle always shows, filled or outlined, and
