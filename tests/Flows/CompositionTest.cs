@@ -90,6 +90,43 @@ public class CompositionTest
         Assert.Equal("Summer 2026", pages[0].FlexyPage!.Items.OfType<FlexyText>().Single().Text);
     }
 
+    [Fact]
+    public async Task APhotoDraggedOntoAnotherSwapsWithItAndAnItemDraggedOffThePageWaitsInTheWorkAreaUntilDraggedBack()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        var pageId = (await PhotoBookOfTwelvePages(app, page))[1].FlexyPage!.Id;
+        async Task<(OrderCreatorState State, FlexyPage Page)> Now()
+        {
+            var state = await app.Facade.GetState<OrderCreatorState>();
+            return (state, state.OrderPages.Values.Single(x => x.FlexyPage!.Id == pageId).FlexyPage!);
+        }
+        var photos = (await Now()).Page.AllUsedImages.Take(2).Select(x => (x.UniqueId, x.SourceId)).ToList();
+
+        // The first photo, dragged by its content onto the second, swaps with it.
+        await app.Facade.OrderCreator.DropFlexyObject(photos[0].UniqueId, FlexyDragSourceType.Content, photos[1].UniqueId, 0.5, 0.5);
+        Assert.Equal([photos[1].SourceId, photos[0].SourceId], (await Now()).Page.AllUsedImages.Take(2).Select(x => x.SourceId));
+
+        // The second, dragged by its box off the page, waits in the work area, and dragged back
+        // onto the page, leaves it.
+        await app.Facade.OrderCreator.DropFlexyObject(photos[1].UniqueId, FlexyDragSourceType.Box, null, 0, 0);
+        var (state, flexyPage) = await Now();
+        var parked = Assert.Single(state.WorkingAreaItems);
+        Assert.DoesNotContain(flexyPage.Items, x => x.UniqueId == photos[1].UniqueId);
+        await app.Facade.OrderCreator.StartDrag(parked);
+        await app.Facade.OrderCreator.DropApplicableObjectOnFlexyObject(pageId, 0.5, 0.5);
+        (state, flexyPage) = await Now();
+        Assert.Empty(state.WorkingAreaItems);
+        Assert.Contains(flexyPage.AllUsedImages, x => x.SourceId == photos[0].SourceId);
+
+        // The first, dragged by its content onto the page, is placed there as a photo of its own
+        // and leaves its slot empty.
+        await app.Facade.OrderCreator.DropFlexyObject(photos[0].UniqueId, FlexyDragSourceType.Content, pageId, 0.5, 0.5);
+        flexyPage = (await Now()).Page;
+        Assert.Empty(flexyPage.Items.OfType<FlexyImage>().Single(x => x.UniqueId == photos[0].UniqueId).SourceId);
+        Assert.Single(flexyPage.AllUsedImages, x => x.SourceId == photos[1].SourceId && x.UniqueId != photos[0].UniqueId);
+    }
+
     /// <summary>
     /// A photo book of 14 photos and 12 pages, with no title, in the editor; returns its pages.
     /// </summary>

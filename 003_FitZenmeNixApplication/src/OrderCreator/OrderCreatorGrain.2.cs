@@ -198,8 +198,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         // id, so it never shares an id with the item still on the page.
         if (StringUtils.IsNullOrEmpty(dropTargetId))
         {
-            var clonedFlexyPageItem = dragSourceResult.FlexyPageItem.DeepClone();
-            clonedFlexyPageItem.Id = IdGenerator.GenerateId();
+            var clonedFlexyPageItem = CloneWithNewId(dragSourceResult.FlexyPageItem);
             var newApplicableObject = new ApplicableObject
             {
                 DragBehavior = new FlexyPageItemDragBehavior(clonedFlexyPageItem, dragSourceType),
@@ -248,9 +247,11 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                     };
                 });
             }
+            // A content drag places a copy of the content, with its own id, as the item it comes
+            // from stays where it is, emptied.
             else if (dropTarget is FlexyPage flexyPage && flexyPage.AcceptDrop(new FlexyAcceptDropArgs
                      {
-                         DragSource = dragSource,
+                         DragSource = dragSourceType == FlexyDragSourceType.Content ? CloneWithNewId(dragSourceResult.FlexyPageItem) : dragSource,
                          DragSourceType = dragSourceType,
                          NormX = normX,
                          NormY = normY
@@ -266,6 +267,13 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         
         await DoApplyImages(true);        
         DoUpdateOrderPages();
+
+        static FlexyPageItem CloneWithNewId(FlexyPageItem item)
+        {
+            var clone = item.DeepClone();
+            clone.Id = IdGenerator.GenerateId();
+            return clone;
+        }
     }
 
     /// <summary>

@@ -172,9 +172,11 @@ window.resizeCropRect = (id, dx, dy, left, top, lockY, lockX) => {
 
 // EditApplicableObjects: an object dragged out of the list (a background, clipart, frame, page
 // layout) is shown by a copy of its picture that follows the pointer until the button is let go.
-// Let go over an element having one of the classes in the object's data-allowed-drop-types, that
-// element gets a bubbling "applicableobjectdrop" event whose detail holds the dragged element's id
-// and the pointer position.
+// Let go over an element having one of the classes in the object's data-allowed-drop-types, or
+// over the work area of EditCompositionProductView, that element gets a bubbling
+// "applicableobjectdrop" event whose detail holds the dragged element's id and the pointer
+// position. A page item of EditCompositionProductView is dragged the same way, by its drawing on
+// the page (its box on the page is then no target).
 
 let svgDrag = null;
 
@@ -185,8 +187,19 @@ window.pickUpSvgElement = (id, x, y) => {
         return;
     }
     const box = source.getBoundingClientRect();
-    const ghost = source.cloneNode(true);
+    let ghost = source.cloneNode(true);
     ghost.removeAttribute('id');
+    // A page item drawn inside its page's <svg> is shown in an <svg> of its own whose view is the
+    // part of the page that the item takes on screen.
+    if (source.ownerSVGElement) {
+        const toPage = source.ownerSVGElement.getScreenCTM().inverse();
+        const a = new DOMPoint(box.left, box.top).matrixTransform(toPage);
+        const b = new DOMPoint(box.right, box.bottom).matrixTransform(toPage);
+        const svg = document.createElementNS('http://www.w3.org/2000/svg', 'svg');
+        svg.setAttribute('viewBox', [a.x, a.y, b.x - a.x, b.y - a.y].join(' '));
+        svg.appendChild(ghost);
+        ghost = svg;
+    }
     ghost.classList.add('svg-drag-ghost');
     ghost.style.left = box.left + 'px';
     ghost.style.top = box.top + 'px';
@@ -196,7 +209,7 @@ window.pickUpSvgElement = (id, x, y) => {
 
     const offsetX = x - box.left, offsetY = y - box.top;
     const dropSelector = (source.dataset.allowedDropTypes || '').split(' ')
-        .filter(name => name).map(name => '.' + name).join(',');
+        .filter(name => name).concat('working-area-drop-area').map(name => '.' + name).join(',');
 
     const move = e => {
         ghost.style.left = (e.clientX - offsetX) + 'px';
@@ -204,8 +217,8 @@ window.pickUpSvgElement = (id, x, y) => {
     };
     const up = e => {
         window.cleanupDrag();
-        const under = document.elementFromPoint(e.clientX, e.clientY);
-        const target = dropSelector && under ? under.closest(dropSelector) : null;
+        const target = document.elementsFromPoint(e.clientX, e.clientY).map(under => under.closest(dropSelector))
+            .find(under => under && under.dataset.flexyId !== source.getAttribute('flexy-item-id'));
         if (target) {
             target.dispatchEvent(new CustomEvent('applicableobjectdrop', {
                 bubbles: true,
@@ -229,14 +242,18 @@ window.cleanupDrag = () => {
     svgDrag = null;
 };
 
-// EditCompositionProductView: the "applicableobjectdrop" of a page reaches the view with the
-// data-flexy-id of the element it was let go over (the page's <svg>, or the box of a photo on it)
-// and the pointer position from 0 to 1 across that element, in the page's own units.
+// EditCompositionProductView: the "applicableobjectdrop" of a page reaches the view with the id of
+// the element dragged, the data-flexy-id of the element it was let go over (the page's <svg>, or
+// the box of a photo on it) and the pointer position from 0 to 1 across that element, in the
+// page's own units; that of the work area with the element dragged alone.
 Blazor.registerCustomEventType('applicableobjectdrop', {
     createEventArgs: e => {
         const target = e.target, svg = target.ownerSVGElement || target;
+        if (!(svg instanceof SVGSVGElement)) {
+            return { sourceId: e.detail.sourceId };
+        }
         const point = new DOMPoint(e.detail.clientX, e.detail.clientY).matrixTransform(svg.getScreenCTM().inverse());
         const box = target === svg ? svg.viewBox.baseVal : target.getBBox();
-        return { targetId: target.dataset.flexyId, normX: (point.x - box.x) / box.width, normY: (point.y - box.y) / box.height };
+        return { sourceId: e.detail.sourceId, targetId: target.dataset.flexyId, normX: (point.x - box.x) / box.width, normY: (point.y - box.y) / box.height };
     }
 });

@@ -153,7 +153,8 @@ public class EditApplicableObjects : OrderCreatorViewBase
                                     : null;
 
                                 __builder5.OpenElement(18, "div");
-                                __builder5.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, () => cell.OnApply.Invoke(this.Facade)));
+                                // The work area's objects have nothing to apply; they are dragged.
+                                __builder5.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, () => cell.OnApply?.Invoke(this.Facade) ?? Task.CompletedTask));
                                 __builder5.AddAttribute(20, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>((object)this, (MouseEventArgs e) => MouseDown(e, id, cell)));
                                 __builder5.AddAttribute(21, "style", "position: relative");
                                 // The key is UniqueId, so Blazor keeps each cell's DOM element
