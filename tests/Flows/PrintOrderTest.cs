@@ -53,7 +53,7 @@ public class PrintOrderTest
         var database = app.Services.GetRequiredService<IDatabaseContext>().Database;
         await app.WaitFor<UserInterfaceState>(_ => database.GetCollection<PrinterQueueDocumentPage>().Count(x => x.Status == PrinterQueueDocumentPageStatus.Printed) == 2, 120);
         // At 600 dpi the sheet keeps the doubled length and the width of 300 dpi.
-        Assert.All(new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "D3Data", "Local", "Temp")).GetFiles("*.jpg", SearchOption.AllDirectories),
-            x => Assert.Equal((1248u, 3688u), (new MagickImageInfo(x.FullName).Width, new MagickImageInfo(x.FullName).Height)));
+        Assert.All(new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "D3Data", "Local", "Temp")).GetFiles("*.jpg", SearchOption.AllDirectories).Select(x => new MagickImageInfo(x.FullName)),
+            x => Assert.Equal((1248u, 3688u), (x.Width, x.Height)));
     }
 }
