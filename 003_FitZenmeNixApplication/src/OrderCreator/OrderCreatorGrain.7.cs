@@ -128,7 +128,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             await this.appFacade.OrderCreator!.UpdateImagesCorrections();
         }
 
-        if (mediaFile.Files.Any(x => getWsFilex(x.Value, "F").Exists) == false)
+        if (mediaFile.Files.All(x => getWsFilex(x.Value, "F").Exists) == false)
         {
             var loadedFile = mediaFile.Files.OrderByDescending(x => x.Key).First().Value;
 
