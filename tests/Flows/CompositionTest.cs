@@ -127,6 +127,25 @@ public class CompositionTest
         Assert.Single(flexyPage.AllUsedImages, x => x.SourceId == photos[1].SourceId && x.UniqueId != photos[0].UniqueId);
     }
 
+    [Fact]
+    public async Task ALayoutDraggedFromTheLayoutsTabOntoAPageAppliesToThatPageAndKeepsItsPhotos()
+    {
+        await using var app = new KioskApp();
+        var page = app.Render();
+        var pages = (await PhotoBookOfTwelvePages(app, page)).Select(x => x.FlexyPage!).ToList();
+        // The tab offers the layouts of the page shown, the cover with its one photo.
+        var target = pages.Skip(1).First(x => x.AllUsedImages.Count() == 1);
+        await Click(page, ".mud-tab", "Layouts");
+        var layout = page.FindComponent<EditPageLayoutsTab>().FindComponent<EditApplicableObjects>().Instance.Items.First(x => x.UniqueId != target.AppliedLayout?.Id);
+
+        await app.Facade.OrderCreator.StartDrag(layout);
+        await app.Facade.OrderCreator.DropApplicableObjectOnFlexyObject(target.Id, 0.5, 0.5);
+        var now = (await app.Facade.GetState<OrderCreatorState>()).OrderPages.Values.Select(x => x.FlexyPage!).ToDictionary(x => x.Id);
+        Assert.Equal(layout.UniqueId, now[target.Id].AppliedLayout?.Id);
+        Assert.Equal(target.AllUsedImages.Single().SourceId, now[target.Id].AllUsedImages.Single().SourceId);
+        Assert.All(pages.Where(x => x != target), x => Assert.Equal(x.AppliedLayout?.Id, now[x.Id].AppliedLayout?.Id));
+    }
+
     /// <summary>
     /// A photo book of 14 photos and 12 pages, with no title, in the editor; returns its pages.
     /// </summary>

@@ -108,7 +108,8 @@ public abstract class ProductController
                 GetAsync = true,
                 OnApply = async (AppFacade facade) => await facade.OrderCreator.ModifyFlexyPage(state.GetCurrentFlexyPageId(),
                         flexyPage => flexyPage.ApplyLayout(l)),
-                IsSelected = false
+                IsSelected = false,
+                DragBehavior = new PageLayoutDragBehavior(l)
             });
 
         return result;
