@@ -267,7 +267,7 @@ public class FlexyImage : FlexyPageItem {
             Y = new SvgUnit(SvgUnitType.User, (float)y),
             Width = new SvgUnit(SvgUnitType.User, (float)width),
             Height = new SvgUnit(SvgUnitType.User, (float)height),
-            AspectRatio = new SvgAspectRatio(SvgPreserveAspectRatio.none, this.Stretch == FlexyImageStretch.UniformToFill),
+            AspectRatio = new SvgAspectRatio(this.Stretch == FlexyImageStretch.UniformToFill ? SvgPreserveAspectRatio.xMidYMid : SvgPreserveAspectRatio.none, this.Stretch == FlexyImageStretch.UniformToFill),
             Opacity = options.IsCropEditor ? 1 : (float)this.Opacity
         };
 
