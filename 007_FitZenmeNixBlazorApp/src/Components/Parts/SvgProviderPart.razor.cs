@@ -42,12 +42,11 @@ public partial class SvgProviderPart
         {
             EnqueueSvgUpdate();
         }
-        else
-        {
-            // Synchronous mode renders the SVG inline during render, so only a re-render is
-            // needed.
-            await InvokeAsync(StateHasChanged);
-        }
+
+        // Synchronous mode renders the SVG inline during render, so only a re-render is needed.
+        // In async mode the re-render shows the SVG already made again once a hidden part (size
+        // 0, drawn empty) is shown, as an update that gives the same SVG skips its re-render.
+        await InvokeAsync(StateHasChanged);
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
