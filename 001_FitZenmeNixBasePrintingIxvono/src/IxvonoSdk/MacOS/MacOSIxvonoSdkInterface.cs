@@ -186,7 +186,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 				lock (localDataByPrinter)
 				{
 					// Throws when ConfigurePrinter has not yet set a media size for this port; the
-					// empty catch below then drops the image without printing.
+					// catch below then passes the exception on to the caller.
 					localDataByPrinter[lPortNum].Queue.Add(new MagickImage(bitmap));
 					// A sheet is printed only when the queue count equals PrintsPerSheet exactly;
 					// with PrintsPerSheet 2, the second image triggers the print.
@@ -194,30 +194,36 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 				}
 				if (printLastImage)
 				{
-					var printerLocalData = localDataByPrinter[lPortNum];
-					// Layout stacks the queued images vertically; at any resolution other than 300
-					// the target height is doubled, e.g. a 1000-pixel-high area becomes 2000.
-					int columns = (resolution == 300 ? 1 : 2);
-					using (var composedImage = Compose(printerLocalData.Queue, printerLocalData.TransmissionDataArea.X, printerLocalData.TransmissionDataArea.Y, printerLocalData.TransmissionDataArea.Width, printerLocalData.TransmissionDataArea.Height * columns))
+					lock (localDataByPrinter)
 					{
-						SafeGet(() => PrintCommands.SendImageData(lPortNum, composedImage, resolution), result => result == 1);
-						SafeGet(() => PrintCommands.PrintStart(lPortNum), result => result == 1);
-						// Resolution falls back to 300 after every sheet, so a higher resolution
-						// from ConfigurePrinter applies to one sheet only.
-						resolution = 300;
-
-						lock (localDataByPrinter)
+						var printerLocalData = localDataByPrinter[lPortNum];
+						try
+						{
+							// Layout stacks the queued images vertically; at any resolution other than 300
+							// the target height is doubled, e.g. a 1000-pixel-high area becomes 2000.
+							int columns = (resolution == 300 ? 1 : 2);
+							using (var composedImage = Compose(printerLocalData.Queue, printerLocalData.TransmissionDataArea.X, printerLocalData.TransmissionDataArea.Y, printerLocalData.TransmissionDataArea.Width, printerLocalData.TransmissionDataArea.Height * columns))
+							{
+								SafeGet(() => PrintCommands.SendImageData(lPortNum, composedImage, resolution), result => result == 1);
+								SafeGet(() => PrintCommands.PrintStart(lPortNum), result => result == 1);
+								// Resolution falls back to 300 after every sheet, so a higher resolution
+								// from ConfigurePrinter applies to one sheet only.
+								resolution = 300;
+							}
+						}
+						finally
 						{
 							// Queued images are copies made in Print, so disposing them here
 							// leaves the caller's bitmaps untouched.
-							localDataByPrinter[lPortNum].Queue.ForEach(x => x.Dispose());
-							localDataByPrinter[lPortNum].Queue.Clear();
+							printerLocalData.Queue.ForEach(x => x.Dispose());
+							printerLocalData.Queue.Clear();
 						}
 					}
 				}
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
@@ -228,16 +234,13 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 
 		public void Stop()
 		{
-			lock (locker)
-			{
-				stopped = true;
-			}
+			Volatile.Write(ref stopped, true);
 		}
 
 		public void UpdateFirmware(long lPortNum, IxvonoFirmwareUpdateData data)
 		{
-			// Holding the lock for the whole update blocks all other calls on this instance, and
-			// Stop, until it ends.
+			// Holding the lock for the whole update blocks all other calls on this instance until
+			// it ends.
 			lock (locker)
 			{
 				SafeGet(() => PrintCommands.SetFirmwUpdateMode(lPortNum), result => result == 1);
@@ -250,7 +253,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 
 				var done = false;
 				// Status is polled every two seconds until the printer reports idle, with no limit
-				// on attempts; errors while it restarts are swallowed.
+				// on attempts; errors while it restarts are swallowed, and only "Stopped" ends the wait.
 				while (!done)
 				{
 					try
@@ -258,7 +261,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 						var status = GetStatus(lPortNum);
 						done = du.GetStatus(status).Code == "STATUS_USUALLY_IDLE";
 					}
-					catch (Exception)
+					catch (Exception) when (!Volatile.Read(ref stopped))
 					{
 					}
 					Thread.Sleep(TimeSpan.FromSeconds(2));
