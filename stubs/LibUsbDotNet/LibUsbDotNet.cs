@@ -30,6 +30,7 @@ namespace LibUsbDotNet.LibUsb
     {
         IReadOnlyList<UsbConfigInfo> Configs { get; }
         void Open();
+        void Close();
         bool ClaimInterface(int interfaceId);
         bool ReleaseInterface(int interfaceId);
         UsbEndpointWriter OpenEndpointWriter(WriteEndpointID endpointId);
@@ -43,6 +44,7 @@ namespace LibUsbDotNet.LibUsb
         public abstract int ProductId { get; }
         public abstract IReadOnlyList<UsbConfigInfo> Configs { get; }
         public abstract void Open();
+        public abstract void Close();
         public abstract bool ClaimInterface(int interfaceId);
         public abstract bool ReleaseInterface(int interfaceId);
         public abstract UsbEndpointWriter OpenEndpointWriter(WriteEndpointID endpointId);

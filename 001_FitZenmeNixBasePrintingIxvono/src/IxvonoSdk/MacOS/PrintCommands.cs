@@ -810,6 +810,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
                 // context is disposed; the exception still reaches the caller, so the public
                 // methods' return values are never produced in that case.
                 usbDevice.ReleaseInterface(usbDevice.Configs[0].Interfaces[0].Number);
+                usbDevice.Close();
             }
         }
     }
