@@ -292,10 +292,7 @@ public class WindowsIxvonoSdkInterface : IIxvonoSdkInterface
 
     public void Stop()
     {
-        lock (locker)
-        {
-            stopped = true;
-        }
+        Volatile.Write(ref stopped, true);
     }
 
     public void UpdateFirmware(long lPortNum, IxvonoFirmwareUpdateData data)
@@ -324,8 +321,8 @@ public class WindowsIxvonoSdkInterface : IIxvonoSdkInterface
             );
             Thread.Sleep(TimeSpan.FromSeconds(5));
             bool spread = false;
-            // Polls every 2 seconds until the status maps to STATUS_USUALLY_IDLE. Errors,
-            // including "Stopped", are swallowed, so this has no timeout.
+            // Polls every 2 seconds until the status maps to STATUS_USUALLY_IDLE. Other errors are
+            // swallowed and there is no timeout; only "Stopped" ends the wait.
             while (!spread)
             {
                 try
@@ -333,7 +330,7 @@ public class WindowsIxvonoSdkInterface : IIxvonoSdkInterface
                     long status = GetStatus(lPortNum);
                     spread = dn.GetStatus(status).Code == "STATUS_USUALLY_IDLE";
                 }
-                catch (Exception)
+                catch (Exception) when (!Volatile.Read(ref stopped))
                 {
                     //Ignore
                 }
