@@ -113,7 +113,11 @@ public class IxvonoSystemOptions
         {
             if (pair.Value == status)
             {
-                return this.Statuses.Where(x => x.BaseCode.HasContent()).FirstOrDefault(x => x.Code.SafeEquals(pair.Key, StringComparison.OrdinalIgnoreCase));
+                var exact = this.Statuses.Where(x => x.BaseCode.HasContent()).FirstOrDefault(x => x.Code.SafeEquals(pair.Key, StringComparison.OrdinalIgnoreCase));
+                if (exact != null)
+                {
+                    return exact;
+                }
             }
         }
         foreach (var pair in this.statusValues)
