@@ -73,7 +73,8 @@ namespace Fit.ZenmeNix.Application.OrderCreator
                 // images are skipped.
                 var flexyImagesUsageCount = state.OrderPages.Values
                     .Where(x => x.OrderCompositionId == _orderCompositionId)
-                    .SelectMany(x => x.FlexyPage?.GetAllFlexyImages())
+                    .Where(x => x.FlexyPage != null)
+                    .SelectMany(x => x.FlexyPage.GetAllFlexyImages())
                     .Where(x => x != null && StringUtils.SafeEquals(x.SourceId, orderImage.MediaFile?.Id, StringComparison.OrdinalIgnoreCase))
                     .Count();
 
