@@ -139,7 +139,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
                                     // The cache name is the source name plus usage ("F" for full,
                                     // "P" for preview) and the correction hash, so each distinct
                                     // correction gets its own cached file next to the source.
-                                    string path = Path.ChangeExtension(Path.Combine(file.DirectoryName, file.NameWithoutExtension()) + $"-{usage}-{correctionUniqueId}", Images.IntermediateFormat);
+                                    string path = Path.Combine(file.DirectoryName, file.NameWithoutExtension()) + $"-{usage}-{correctionUniqueId}" + Images.IntermediateFormat;
                                     return new FileInfo(path);
                                 }
 

@@ -95,7 +95,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             // Example: "img.jpg" with type "P" and correction id 42 becomes "img-P-42.jpg" in
             // orderDir.
             var filename = string.Join('-', Path.GetFileNameWithoutExtension(mfFile.FullName), fileType, fCorrectionUniqueId);
-            var path = Path.ChangeExtension(filename, ext);
+            var path = filename + ext;
             return orderDir.GetChildFile(path);
         }
 
