@@ -151,7 +151,16 @@ internal class Processor
 
             if (task != null)
             {
-                await task();
+                try
+                {
+                    await task();
+                }
+                catch (Exception e)
+                {
+                    // A failing job must not end the worker; it is logged and the next job is
+                    // taken as usual.
+                    NLog.LogManager.GetCurrentClassLogger().Error(e);
+                }
             }
             else
             {
