@@ -42,7 +42,14 @@ public class PrintQueuePagePrinterByPrinterType : FlazorGrain, IPrintQueuePagePr
 			{
 				// Pages left sent by an interrupted run go back to NotPrinted before
 				// polling begins, so the loop sends them again.
-				this.ResetSentPrints(printQueuePagePrinterType, printerId);
+				try
+				{
+					this.ResetSentPrints(printQueuePagePrinterType, printerId);
+				}
+				catch (Exception ex)
+				{
+					NLog.LogManager.GetCurrentClassLogger().Error(ex);
+				}
 
 				while (true)
 				{
