@@ -146,12 +146,13 @@ public class UserInterfaceGrain : FlazorGrain, IUserInterfaceGrain
             }
 
             await info.Flow.OnClosing(_appFacade);
-        } while (flowKey != null && info.FlowKey != flowKey);
+        } while (flowKey.HasContent() && info.FlowKey != flowKey);
 
         // Layers are removed from the top until the closed flow's layer is gone, so layers of
         // flows stacked above it also disappear.
         await _appFacade.ChangeState<State>(fState =>
         {
+            if (fState.Layers.All(x => x.FlowInfoId != info.Id)) return fState;
             Layer layer;
             do
             {
@@ -240,6 +241,11 @@ public class UserInterfaceGrain : FlazorGrain, IUserInterfaceGrain
                 if (!await step.TryAutoForward(_appFacade))
                 {
                     break;
+                }
+
+                if (change == 0)
+                {
+                    change = 1;
                 }
 
                 continue;
