@@ -98,7 +98,7 @@ public class StateManagerGrain(
         );
         // Listeners are awaited one after another, so one slow or failing listener delays or stops
         // those after it in that round.
-        foreach (var listener in Listeners)
+        foreach (var listener in Listeners.ToList())
         {
             await listener.Publish(context);
         }
