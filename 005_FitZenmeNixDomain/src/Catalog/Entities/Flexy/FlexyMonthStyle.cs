@@ -66,7 +66,7 @@ public class FlexyMonthStyle {
 	public static FlexyMonthStyle FromXElement(XElement element) {
 		return new FlexyMonthStyle {
 			PublicHoliday = FromXElement(element, "WorkingDay", "Holiday", "PublicHoliday"),
-			Weekday = FromXElement(element, "Weekday", "WorkingDay"),
+			Weekday = FromXElement(element, "WorkingDay", "Weekday"),
 			WeeklyRestDay = FromXElement(element, "WorkingDay", "Holiday", "WeeklyRestDay"),
 			OtherMonthDay = FromXElement(element, "WorkingDay", "ExternalDay"),
 			Title = FromXElement(element, "Title", "Month"),
