@@ -238,18 +238,18 @@ public class FlexyText : FlexyPageItem {
 
         // uniform scale to fit target box
         double fit = Math.Min(baseWidth / originalWidth, baseHeight / originalHeight);
-        // For left alignment x stays 0, while center and right add this.X.
+        // For left alignment x stays 0, while center and right place the anchor within the box at origin.
         double x = 0, y = 0;
 
         double firstDy = size.YOffset * fit; // ascent scaled
 
         if (this.TextAlignment == TextAlignment.Center) {
             xAlignment = SvgTextAnchor.Middle;
-            x = this.X + baseWidth / 2;
+            x = baseWidth / 2;
         }
         else if (this.TextAlignment == TextAlignment.Right) {
             xAlignment = SvgTextAnchor.End;
-            x = this.X + baseWidth;
+            x = baseWidth;
         }
 
         // Root <text>; children will carry their own per-family fonts
