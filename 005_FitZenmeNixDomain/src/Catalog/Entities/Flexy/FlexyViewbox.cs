@@ -36,11 +36,11 @@ public class FlexyViewbox : FlexyPageItem {
             ]
         };
 
-        // The rotation is added after the translate, so its center X+W/2 is taken in the shifted
+        // The rotation is added after the translate, so its center W/2 is taken in the shifted
         // frame where children sit.
         if (double.Abs(this.Angle) > double.Epsilon) {
-            var centerX = this.X + this.Width / 2;
-            var centerY = this.Y + this.Height / 2;
+            var centerX = this.Width / 2;
+            var centerY = this.Height / 2;
 
             group.Transforms.Add(new SvgRotate((float)this.Angle, (float)centerX, (float)centerY));
         }
