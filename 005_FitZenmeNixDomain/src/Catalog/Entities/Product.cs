@@ -1129,7 +1129,7 @@ public abstract class Product
                         VerticalCreaseLines = verticalCreaseLines,
                         HorizontalBindingLines = horizontalBindingLines,
                         VerticalBindingLines = verticalBindingLines,
-                        SafeMargin = new Rect(safeMargin.Left, safeMargin.Top, availableSize.Width - safeMargin.Right, availableSize.Height - safeMargin.Bottom)
+                        SafeMargin = new Rect(safeMargin.Left, safeMargin.Top, availableSize.Width - safeMargin.Left - safeMargin.Right, availableSize.Height - safeMargin.Top - safeMargin.Bottom)
                     };
 
                     var contentX = args.ContentHorizontalAlignment switch
