@@ -13,7 +13,11 @@ public record ProductOptionType
     public IReadOnlyList<ProductOption> Values
     {
         get => _value;
-        init => _value = value;
+        init
+        {
+            _value = value;
+            cache = new(() => new ReadOnlyDictionary<string, ProductOption>(Values.ToDictionary(x => x.Id)), true);
+        }
     }
     public bool AllAlwaysAccepted { get; init; }
     public ProductOptionTypeControl Control { get; set; }
