@@ -118,15 +118,15 @@ public abstract record ProductCalendarMonthLayout : ProductOption
             List<SvgElement> list=new List<SvgElement>();
             list.Add(group);
 
-            // This rectangle uses innerSize while sitting inside the scaled group, so it is drawn
-            // in page units scaled again.
+            // This rectangle uses the page size because it sits inside the scaled group, so it is
+            // drawn in page units.
             group.Children.Add(new SvgRectangle
             {
                 Fill = new SvgColourServer(System.Drawing.Color.FromName("DarkGray")),
                 X = 0,
                 Y = 0,
-                Width = new SvgUnit(SvgUnitType.Pixel, (float)innerSize.Width),
-                Height = new SvgUnit(SvgUnitType.Pixel, (float)innerSize.Height)
+                Width = new SvgUnit(SvgUnitType.Pixel, (float)flexyPage.Width),
+                Height = new SvgUnit(SvgUnitType.Pixel, (float)flexyPage.Height)
             });
             group.Children.Add(new SvgRectangle
             {
