@@ -27,6 +27,24 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.PageLayouts
         private XElement Content { get; } = XElement.Parse(ContentString);
 
         /// <summary>
+        /// Determines whether the specified layout equals this layout, comparing the XML string rather than the parsed element.
+        /// </summary>
+        /// <param name="other">The layout to compare with.</param>
+        /// <returns>Returns a value indicating whether both layouts are equal.</returns>
+        public virtual bool Equals(XElementProductPageLayout other)
+        {
+            return base.Equals(other) && ContentString == other.ContentString;
+        }
+
+        /// <summary>
+        /// Gets a hash code that is based on the XML string rather than the parsed element.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(base.GetHashCode(), ContentString);
+        }
+
+        /// <summary>
         /// Indicates whether the layout can be adapted to pages of different sizes.
         /// </summary>
         public override bool IsFlexible => true;
