@@ -35,7 +35,7 @@ public class CalendarProduct: CompositionProduct
             
             // Grid must hold exactly MonthsPerPage months, e.g. 2 rows by 3 columns fits only a
             // 6-per-page type.
-            return layout.Rows * layout.Columns == map.CalendarType.MonthsPerPage;
+            return layout.Rows * layout.Columns == (map.CalendarType?.MonthsPerPage ?? 1);
         }
 
         return base.AcceptOption(selectedOptionsContext, optionKey, value);
