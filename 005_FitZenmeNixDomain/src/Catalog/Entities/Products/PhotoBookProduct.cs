@@ -282,10 +282,10 @@ public class PhotoBookProduct : CompositionProduct
             {
                 // Sheet i takes two pages from the back and two from the front in the order last,
                 // first, second, second-to-last. Example with 8 pages: 7,0,1,6 then 5,2,3,4.
-                var backIndexOdd = (flexyPages.Count - (2 * i) - 1);
+                var backIndexOdd = ((count * 4) - (2 * i) - 1);
                 var frontIndexEven = (2 * i);
                 var frontIndexOdd = (2 * i + 1);
-                var backIndexEven = (flexyPages.Count - (2 * i) - 2);
+                var backIndexEven = ((count * 4) - (2 * i) - 2);
 
                 indexes.Add(backIndexOdd);
                 indexes.Add(frontIndexEven);
