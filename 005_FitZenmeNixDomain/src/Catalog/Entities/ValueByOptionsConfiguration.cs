@@ -23,8 +23,8 @@ public class ValueByOptionsConfiguration<TValue> where TValue : new()
 
             foreach (var (key, value) in options)
             {
-                // A rule with null Options throws here once options is non-empty.
-                if (rule.Options.TryGetValue(key, out var values) && !values.Contains(value))
+                // A rule with null Options admits every option value.
+                if (rule.Options != null && rule.Options.TryGetValue(key, out var values) && !values.Contains(value))
                 {
                     ok = false;
                     break;
