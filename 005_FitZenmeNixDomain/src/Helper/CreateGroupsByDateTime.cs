@@ -102,9 +102,8 @@ namespace Fit.ZenmeNix.Domain.Helper
 				prev = dt;
 			}
 			
-			// Sorts the gaps from largest to smallest. Gaps are cast to int milliseconds, so spans
-			// longer than about 24.8 days overflow.
-			infos.Sort((a,b) => (int)b.DiffFromPrevDateTime.TotalMilliseconds - (int)a.DiffFromPrevDateTime.TotalMilliseconds);
+			// Sorts the gaps from largest to smallest.
+			infos.Sort((a,b) => b.DiffFromPrevDateTime.CompareTo(a.DiffFromPrevDateTime));
 			int i = 0;
 			foreach (var item in infos)
 			{
