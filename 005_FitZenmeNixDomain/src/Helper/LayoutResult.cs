@@ -75,7 +75,7 @@ namespace Fit.ZenmeNix.Domain.Helper
 		public String UniqueId()
 		{
 			// Sorting makes layouts that hold the same rects in a different order share one id.
-			return String.Join("", Rects.ToList().OrderBy(x=>x.X).ThenBy(x=>x.Width).Select(x => x.ToString()));
+			return String.Join("", Rects.ToList().OrderBy(x=>x.X).ThenBy(x=>x.Width).ThenBy(x => x.ToString(), StringComparer.Ordinal).Select(x => x.ToString()));
 		}
 	
 	}
