@@ -77,11 +77,11 @@ namespace Fit.ZenmeNix.Domain.Orders
                             // entirely.
                             if (page.Quantity > 0)
                             {
-                                list.AddLast((page, page.Quantity));
+                                list.AddLast((page, useQuantities ? page.Quantity : 1));
                             }
                         }
                         // The queue rotates one copy at a time. With quantities 3 and 2 the order
-                        // is 1, 2, 1, 2, 1. This interleaving ignores useQuantities.
+                        // is 1, 2, 1, 2, 1. Without useQuantities each page is queued once.
                         while (list.Count > 0)
                         {
                             var head = list.First();
