@@ -45,6 +45,7 @@ public class AsyncGeneratedImagePart:ViewBase
     private string renewalId { get; set; } = IdGenerator.GenerateId();
     private bool isLoading { get; set; } = true;
     private bool imageLoaded=false;
+    private bool keepRenewalId = false;
 
     private string? lastKey = null;
 
@@ -65,6 +66,7 @@ public class AsyncGeneratedImagePart:ViewBase
 
         // Cleared only after a render has happened, so a forced redraw is consumed exactly once.
         forceRender = false; 
+        keepRenewalId = false;
 
         base.OnAfterRender(firstRender);
     }
@@ -87,8 +89,11 @@ public class AsyncGeneratedImagePart:ViewBase
     protected override bool ShouldRender()
     {
         // A new value on every render check changes the image URL, so the browser fetches the
-        // image again whenever a render goes through.
-        renewalId = Guid.NewGuid().ToString();
+        // image again whenever a render goes through, except the render showing the loaded image.
+        if (!keepRenewalId)
+        {
+            renewalId = Guid.NewGuid().ToString();
+        }
         if (forceRender)
         {
             return true;
@@ -123,6 +128,7 @@ public class AsyncGeneratedImagePart:ViewBase
     {
         imageLoaded = true;
         forceRender = true;
+        keepRenewalId = true;
         isLoading = false;
         await InvokeAsync(StateHasChanged);
     }
