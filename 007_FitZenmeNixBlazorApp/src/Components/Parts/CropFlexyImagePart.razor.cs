@@ -43,7 +43,7 @@ public class CropFlexyImagePart : OrderCreatorViewBase, IHandleEvent
       await Init();
       afterFirstRender = true;
       updatingPage = false;
-      canRenderPage = true;
+      canRenderPage = svgImage != null;
 
       // Init has just changed svgImage, cropRect and canRenderPage, and the event override
       // suppresses automatic re-renders, so a render is requested explicitly.
@@ -440,6 +440,9 @@ public class CropFlexyImagePart : OrderCreatorViewBase, IHandleEvent
     var changeX = (px - cursorPosition.X);
     var changeY = (py - cursorPosition.Y);
 
+    cursorPosition.X = px;
+    cursorPosition.Y = py;
+
     if (move)
       await JSRuntime.InvokeVoidAsync("moveCropRect", "crop-rectangle", changeX * sizeMultiplier, changeY * sizeMultiplier);
     else if (resize)
@@ -463,9 +466,6 @@ public class CropFlexyImagePart : OrderCreatorViewBase, IHandleEvent
       await JSRuntime.InvokeVoidAsync("resizeCropRect", "crop-rectangle", changeX * sizeMultiplier, changeY * sizeMultiplier, left, top, lockProportionsY, lockProportions);
 
     }
-
-    cursorPosition.X = px;
-    cursorPosition.Y = py;
 
   }
 
