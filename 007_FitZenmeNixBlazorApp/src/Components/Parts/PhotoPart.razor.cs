@@ -146,9 +146,8 @@ public class PhotoPart : ViewBase
 
             __builder2.OpenComponent<MudStack>(30);
             __builder2.AddComponentParameter(31, "Row", true);
-            // Hidden rather than left out, so the edit and menu buttons keep their space and tiles
-            // line up whether or not quantity is supported.
-            __builder2.AddComponentParameter(32, "Style", Photo.SupportsQuantity ? "" : "visibility: hidden;");
+            // The edit and menu buttons show whether or not quantity is supported.
+            __builder2.AddComponentParameter(32, "Style", "");
             __builder2.AddComponentParameter(33, "AlignItems", AlignItems.Center);
             __builder2.AddAttribute(34, "ChildContent", (RenderFragment)(__builder3 =>
             {
