@@ -5,9 +5,10 @@ using Microsoft.JSInterop;
 
 namespace Fit.ZenmeNix.BlazorApp.Components.Parts;
 
-public partial class SvgProviderPart
+public partial class SvgProviderPart : IDisposable
 {
     private readonly string divName = "div" + Guid.NewGuid().ToString("N");
+    private DotNetObjectReference<SvgProviderPart>? objectReference;
     private MarkupString? svgContent = null;
 
     public int ActualHeight { get; set; }
@@ -49,11 +50,20 @@ public partial class SvgProviderPart
         await InvokeAsync(StateHasChanged);
     }
 
+    public void Dispose()
+    {
+        objectReference?.Dispose();
+        objectReference = null;
+    }
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         // The element id is unique per instance, so several previews can be observed on one page.
         if (firstRender)
-            await JSRuntime.InvokeVoidAsync("observeElementSize", divName, DotNetObjectReference.Create(this));
+        {
+            objectReference = DotNetObjectReference.Create(this);
+            await JSRuntime.InvokeVoidAsync("observeElementSize", divName, objectReference);
+        }
     }
 
     protected override void OnParametersSet()
