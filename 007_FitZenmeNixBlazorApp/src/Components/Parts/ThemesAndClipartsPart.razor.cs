@@ -111,10 +111,10 @@ public class ThemesAndClipartsPart : OrderCreatorViewBase
                 {
                     dir.Create();
                     subDirectories = MainDirectory.GetDirectories().Where(d => !d.Name.Equals("cache", StringComparison.OrdinalIgnoreCase)).ToList();
-                    // The folder has just been created, so the re-read list is expected to hold it
-                    // and First finds it by name.
-                    currentDirectory = subDirectories.First(d => d.Name == dir.Name);
-                    selectedDirName = currentDirectory.FullName;
+                    // The folder has just been created, so the re-read list normally holds it and
+                    // it is found by name. A folder that the list filters out keeps the selection.
+                    currentDirectory = subDirectories.FirstOrDefault(d => d.Name == dir.Name) ?? currentDirectory;
+                    selectedDirName = currentDirectory?.FullName;
                 }
                 else
                 {
@@ -311,6 +311,7 @@ public class ThemesAndClipartsPart : OrderCreatorViewBase
     {
         currentDirectory = subDirectories.First(d => d.FullName == name);
         selectedDirName = currentDirectory.FullName;
+        currentFile = null;
     }
 
     private void SetCurrentDirectory(DirectoryInfo dir)
