@@ -48,8 +48,14 @@ public class ViewBase : FlazorView
             MudGlobal.DialogDefaults.DefaultFocus = DefaultFocus.None;
             var options = new DialogOptions { CloseOnEscapeKey = false, BackdropClick = false, CloseButton = false };
             var dialog = await DialogService.ShowAsync<ProgressDialog>(T["Wait"], options);
-            await Task.WhenAll(task, Task.Delay(400));
-            DialogService.Close(dialog);
+            try
+            {
+                await Task.WhenAll(task, Task.Delay(400));
+            }
+            finally
+            {
+                DialogService.Close(dialog);
+            }
         }
         else
         {
