@@ -81,10 +81,13 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Views
             tempData.Commit();
           }
         }
-        catch { }
+        catch
+        {
+          continue;
+        }
 
-        // The chip and count are added for every file, including names that were skipped and
-        // copies that failed.
+        // The chip and count are added for every file that was not rejected by an error,
+        // including names that were skipped.
         _fileNames.Add(file.Name);
         // Any handled file unblocks the next step.
         await Facade.UserInterface.SetNextStepError(null);
