@@ -15,13 +15,17 @@ public partial class MessageView : OrderCreatorViewBase
   {
     base.OnParametersSet();
 
-    // When there is no image name, imageUrl stays null and the markup shows no image.
+    // When there is no image name, imageUrl is null and the markup shows no image.
     if (this.Message?.ImageName.HasContent() ?? false)
     {
       var imageFile = this.Facade.FileSystem.ImagesDirectory.GetChildFile(this.Message.ImageName).FullName;
       // The full path is escaped so slashes and spaces fit into a single URL segment.
       var encodedUrl = Uri.EscapeDataString(imageFile);
       this.imageUrl = $"/api/files/{encodedUrl}";
+    }
+    else
+    {
+      this.imageUrl = null!;
     }
   }
 }
