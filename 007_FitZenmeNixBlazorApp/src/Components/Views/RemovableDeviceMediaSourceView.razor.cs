@@ -48,7 +48,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Views
                // listed, until it disappears.
                if (OperatingSystem.IsMacOS() == true && device != null)
                {
-                  System.Diagnostics.Process.Start("diskutil", "eject " + device.Name);
+                  System.Diagnostics.Process.Start("diskutil", new[] { "eject", device.Name });
                }
                else if (device == null)
                {
