@@ -31,9 +31,12 @@ public class SetTextView : OrderCreatorViewBase
                 // on blur.
                 content.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Args.OnSet(Facade, value)));
                 content.AddComponentParameter(9, "Counter", Args.Counter);
-                // With no Counter set, MaxLength is passed as 0 rather than null. How the field
-                // treats 0 is decided by MudTextField.
-                content.AddComponentParameter(10, "MaxLength", Args.Counter ?? 0);
+                // With no Counter set, MaxLength is not passed, so MudTextField keeps its own
+                // default.
+                if (Args.Counter is int maxLength)
+                {
+                    content.AddComponentParameter(10, "MaxLength", maxLength);
+                }
                 content.AddComponentParameter(11, "Immediate", true);
                 content.CloseComponent();
             }));
