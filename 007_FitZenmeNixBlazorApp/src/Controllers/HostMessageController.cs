@@ -19,7 +19,11 @@ public class HostMessageController : Controller
     public IActionResult Post(HostMessage message)
     {
         var messageType = Type.GetType(message.PayloadType);
-        var messagePayload = JsonSerializer.Deserialize(message.Payload, messageType!);
+        if (messageType == null || messageType.Namespace?.StartsWith("Fit.ZenmeNix") != true)
+        {
+            return BadRequest();
+        }
+        var messagePayload = JsonSerializer.Deserialize(message.Payload, messageType);
         facade.HostMessageManager.Receive(messagePayload!);
         return Ok();
     }
