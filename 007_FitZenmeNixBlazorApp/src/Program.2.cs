@@ -110,9 +110,8 @@ namespace Fit.ZenmeNix.BlazorApp
                     catch (Exception ex)
                     {
                         logger.Error(ex);
-                        // Swallows the grain exception and completes the call as if it succeeded;
-                        // callers never see the failure, only the log does.
-                        context.Result = Task.CompletedTask;
+                        // Logs the grain exception and passes it on to the caller.
+                        throw;
                     }
                     finally
                     {
