@@ -41,8 +41,8 @@ public record Size(double Width, double Height)
     /// <param name="tolerance">The tolerance for aspect ratio similarity.</param>
     /// <returns>True if the sizes have similar aspect ratios within the given tolerance, otherwise false.</returns>
     public bool HasSimilarAspectRatio(Size otherSize, double tolerance = 0.3)
-        => Math.Abs(Math.Min(AspectRatio - otherSize.AspectRatio,
-                             Transpose().AspectRatio - otherSize.Transpose().AspectRatio)) <= tolerance;
+        => Math.Min(Math.Abs(AspectRatio - otherSize.AspectRatio),
+                    Math.Abs(Transpose().AspectRatio - otherSize.Transpose().AspectRatio)) <= tolerance;
 
     /// <summary>
     /// Returns a Size scaled to the largest size that fits entirely inside this container and has the same aspect ratio as a proportion size.
