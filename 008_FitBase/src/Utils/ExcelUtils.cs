@@ -1,6 +1,7 @@
 using System.Data;
 using System.Reflection;
 using System.ComponentModel;
+using System.Globalization;
 using OfficeOpenXml;
 
 namespace Fit.Base.Utils;
@@ -102,11 +103,12 @@ public static class ExcelUtils
 
                     dataSet.Tables.Add(worksheetData);
 
-                    // Dimension is null on an empty worksheet, so an empty sheet makes this throw.
-                    foreach (var firstRowCell in worksheet.Cells[1, 1, 1, worksheet.Dimension.End.Column])
+                    // Dimension is null on an empty worksheet, so an empty sheet yields an empty table.
+                    if (worksheet.Dimension == null) continue;
+                    for (var columnNumber = 1; columnNumber <= worksheet.Dimension.End.Column; columnNumber++)
                     {
                         // добавляем заголовок в каждый найденный столбец
-                        worksheetData.Columns.Add(firstRowCell.Text.ToLower());
+                        worksheetData.Columns.Add(worksheet.Cells[1, columnNumber].Text.ToLower());
                     }
 
                     for (var rowNumber = 2; rowNumber <= worksheet.Dimension.End.Row; rowNumber++)
@@ -161,12 +163,13 @@ public static class ExcelUtils
                         var collectionPropertyValue = Activator.CreateInstance(collectionPropertyType);
                         // The new collection replaces whatever T's constructor put there.
                         collectionProperty.SetValue(objectToReturn, collectionPropertyValue);
+                        if (worksheet.Dimension == null) continue;
 
                         var columnNames = new List<string>();
-                        foreach (var firstRowCell in worksheet.Cells[1, 1, 1, worksheet.Dimension.End.Column])
+                        for (var columnNumber = 1; columnNumber <= worksheet.Dimension.End.Column; columnNumber++)
                         {
                             // добавляем заголовок в каждый найденный столбец
-                            var columnName = firstRowCell.Text;
+                            var columnName = worksheet.Cells[1, columnNumber].Text;
                             columnNames.Add(columnName);
                         }
 
@@ -187,8 +190,7 @@ public static class ExcelUtils
                             var worksheetRow = worksheet.Cells[rowNumber, 1, rowNumber, worksheet.Dimension.End.Column];
                             foreach (var cell in worksheetRow)
                             {
-                                // A row cell past the last header column would be out of range of
-                                // columnNames.
+                                // columnNames holds one entry per column, blank headers included.
                                 var currentColumnName = columnNames[cell.Start.Column - 1];
                                 var cellValue = cell.Value;
 
@@ -201,8 +203,8 @@ public static class ExcelUtils
                                     if (childObjectProperty != null)
                                     {
                                         // Values of matching type are stored as is; others go
-                                        // through the cell's display text and a type converter, so
-                                        // number formats in the sheet affect what gets parsed.
+                                        // through an invariant rendering of the value (display text
+                                        // for string properties) and a type converter.
                                         if (childObjectProperty.PropertyType == cell.Value.GetType())
                                         {
                                             childObjectProperty.SetValue(collectionPropertyItem, cellValue);
@@ -211,8 +213,15 @@ public static class ExcelUtils
                                         {
                                             var converter =
                                                 TypeDescriptor.GetConverter(childObjectProperty.PropertyType);
+                                            var targetType = Nullable.GetUnderlyingType(childObjectProperty.PropertyType) ??
+                                                             childObjectProperty.PropertyType;
+                                            var invariantText = targetType == typeof(string)
+                                                ? cellText
+                                                : cellValue is double number && targetType == typeof(DateTime)
+                                                    ? DateTime.FromOADate(number).ToString(CultureInfo.InvariantCulture)
+                                                    : Convert.ToString(cellValue, CultureInfo.InvariantCulture);
                                             var convertFromInvariantString =
-                                                converter.ConvertFromInvariantString(cellText);
+                                                converter.ConvertFromInvariantString(invariantText!);
                                             childObjectProperty.SetValue(collectionPropertyItem,
                                                 convertFromInvariantString);
                                         }
