@@ -250,18 +250,29 @@ public class CompositionTest
         var front = Assert.Single(await EditorPages(app, page));
         // The photo fills the card, red on its left and blue on its right; mirrored, it is blue on
         // the left, and twice mirrored red again.
-        await app.Facade.OrderCreator.ModifyFlexyImage([front.FlexyPage!.AllUsedImages.Single().UniqueId], x => x.Correction.Flop = true);
-        await app.WaitFor<OrderCreatorState>(x => x.OrderPages.Values.Single().FlexyPage!.AllUsedImages.Single() is { IsLoading: false } photo && photo.Files.Values.All(f => f.Name.Contains("-F-")));
-        var pdf = Path.Combine(Directory.CreateTempSubdirectory("pdf").FullName, "card.pdf");
-        await app.Facade.OrderCreator.ExportAsPdf(front.OrderCompositionId!, pdf, 96);
+        var imageId = front.FlexyPage!.AllUsedImages.Single().UniqueId;
 
         // The page is the first picture of the file: lines of red, green and blue bytes, deflated.
-        var bytes = File.ReadAllBytes(pdf);
-        var picture = Regex.Match(Encoding.Latin1.GetString(bytes), @"/Width (\d+)\s*/Height (\d+)\s*/ColorSpace /DeviceRGB[^>]*/Length (\d+)>> stream\n");
-        var (width, height) = (int.Parse(picture.Groups[1].Value), int.Parse(picture.Groups[2].Value));
-        var pixels = new MemoryStream();
-        new ZLibStream(new MemoryStream(bytes, picture.Index + picture.Length, int.Parse(picture.Groups[3].Value)), CompressionMode.Decompress).CopyTo(pixels);
-        var left = pixels.ToArray().AsSpan((height / 2 * width + width / 4) * 3, 3).ToArray();
+        async Task<byte[]> LeftOfThePhoto(Action<FlexyImageCorrection> correct)
+        {
+            await app.Facade.OrderCreator.ModifyFlexyImage([imageId], x => correct(x.Correction));
+            await app.WaitFor<OrderCreatorState>(x => x.OrderPages.Values.Single().FlexyPage!.AllUsedImages.Single() is { IsLoading: false } photo && photo.Files.Values.All(f => f.Name.Contains("-F-" + photo.Correction.Hash())));
+            var pdf = Path.Combine(Directory.CreateTempSubdirectory("pdf").FullName, "card.pdf");
+            await app.Facade.OrderCreator.ExportAsPdf(front.OrderCompositionId!, pdf, 96);
+            var bytes = File.ReadAllBytes(pdf);
+            var picture = Regex.Match(Encoding.Latin1.GetString(bytes), @"/Width (\d+)\s*/Height (\d+)\s*/ColorSpace /DeviceRGB[^>]*/Length (\d+)>> stream\n");
+            var (width, height) = (int.Parse(picture.Groups[1].Value), int.Parse(picture.Groups[2].Value));
+            var pixels = new MemoryStream();
+            new ZLibStream(new MemoryStream(bytes, picture.Index + picture.Length, int.Parse(picture.Groups[3].Value)), CompressionMode.Decompress).CopyTo(pixels);
+            return pixels.ToArray().AsSpan((height / 2 * width + width / 4) * 3, 3).ToArray();
+        }
+
+        var left = await LeftOfThePhoto(x => x.Flop = true);
         Assert.True(left[2] > 200 && left[0] < 60, $"the left of the photo is {Convert.ToHexString(left)}, not blue");
+
+        // A warmer colour and then the black and white filter: the photo is grey, as the filter
+        // works on the warmed pixels and keeps them.
+        left = await LeftOfThePhoto(x => (x.Temperature, x.FilterId) = (50, "BlackAndWhite"));
+        Assert.True(Math.Abs(left[0] - left[2]) < 8 && Math.Abs(left[1] - left[2]) < 8, $"the left of the photo is {Convert.ToHexString(left)}, not grey");
     }
 }

@@ -70,6 +70,7 @@ public class MagickImageModifier
 
     public void Brightness(double percentage)
     {
+        EnsureImage();
         az.BrightnessContrast(new Percentage(percentage), new Percentage(0));
     }
 
@@ -80,11 +81,13 @@ public class MagickImageModifier
 
     public void Contrast(double percentage)
     {
+        EnsureImage();
         az.BrightnessContrast(new Percentage(0), new Percentage(percentage));
     }
 
     public void Gamma(double percentage)
     {
+        EnsureImage();
         // Splits the input at 0, mapping -100..0 onto 0.1..1 and 0..100 onto 1..10, so 0 leaves
         // gamma at 1.
         var normalized = MapToRange(percentage, -100, 100, 0, 0.1, 10, 1);
@@ -93,6 +96,7 @@ public class MagickImageModifier
     
     public void Highlights(double percentage)
     {
+        EnsureImage();
         // The input is inverted, so 30 gives a white point of 70 percent and a higher value clips
         // more highlights.
         percentage = 100 - percentage;
@@ -102,6 +106,7 @@ public class MagickImageModifier
 
     public void Rgb(double rPercentage, double gPercentage, double bPercentage)
     {
+        EnsureImage();
         az.BrightnessContrast(new Percentage(rPercentage), new Percentage(0), Channels.Red);
         az.BrightnessContrast(new Percentage(gPercentage), new Percentage(0), Channels.Green);
         az.BrightnessContrast(new Percentage(bPercentage), new Percentage(0), Channels.Blue);
@@ -109,6 +114,7 @@ public class MagickImageModifier
 
     public void Saturation(double percentage)
     {
+        EnsureImage();
         // Maps -100..100 onto 0..200 with 0 at 100, so -100 fully removes saturation, which is how
         // grayscale is produced.
         var mapped = MapToRange(percentage, -100, 100, 0, 0, 200, 100);
@@ -117,6 +123,7 @@ public class MagickImageModifier
 
     public void SepiaToneLevel(double percentage)
     {
+        EnsureImage();
         // Maps 0..100 onto a threshold of 80..100 percent, so even a small value gives a visible
         // tone.
         var mapped = MapToRange(percentage, 0, 100, 80, 100);
@@ -125,6 +132,7 @@ public class MagickImageModifier
 
     public void Shadows(double percentage)
     {
+        EnsureImage();
         var mapped = MapToRange(percentage, 0, 100, 0, 100);
         az.Level(new Percentage(mapped), new Percentage(100));
     }
@@ -138,7 +146,6 @@ public class MagickImageModifier
         EnsureImage();
         var mapped = MapToRange(percentage, 0, 100, 0, 10);
         var mapped2 = MapToRange(percentage, 0, 100, 0, 3);
-        az.Sharpen(mapped, mapped2);
         if (percentage > 0)
         {
             az.Sharpen(mapped, mapped2);
