@@ -21,6 +21,7 @@ public class AsyncGeneratedImagePart:ViewBase
     /// are on one page.
     /// </summary>
     private string divName = $"div{Guid.NewGuid().ToString("N")}";
+    private DotNetObjectReference<AsyncGeneratedImagePart>? objectReference;
     
     public int ActualHeight { get; set; }
     public int ActualWidth { get; set; }
@@ -75,8 +76,15 @@ public class AsyncGeneratedImagePart:ViewBase
     {
         if (firstRender)
         {
-            await JSRuntime.InvokeVoidAsync("observeElementSize", divName, DotNetObjectReference.Create(this));
+            objectReference = DotNetObjectReference.Create(this);
+            await JSRuntime.InvokeVoidAsync("observeElementSize", divName, objectReference);
         }
+    }
+
+    protected override void OnDispose()
+    {
+        objectReference?.Dispose();
+        objectReference = null;
     }
 
     protected override void OnInitialized()

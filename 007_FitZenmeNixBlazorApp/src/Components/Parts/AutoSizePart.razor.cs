@@ -8,7 +8,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Parts;
 /// Fills its container, then pins the content to the container's measured pixel size so the content
 /// can lay itself out to fit.
 /// </summary>
-public class AutoSizePart : ComponentBase
+public class AutoSizePart : ComponentBase, IDisposable
 {
     [Inject] private IJSRuntime? JSRuntime { get; set; }
 
@@ -16,6 +16,7 @@ public class AutoSizePart : ComponentBase
     /// Unique per instance so the size observer targets this element by id.
     /// </summary>
     private readonly string divName = $"div{Guid.NewGuid().ToString("N")}";
+    private DotNetObjectReference<AutoSizePart>? objectReference;
     [Parameter] public RenderFragment ChildContent { get; set; } = null!;
     
     public int ActualHeight { get; set; }
@@ -30,11 +31,18 @@ public class AutoSizePart : ComponentBase
         await InvokeAsync(StateHasChanged);
     }
 
+    public void Dispose()
+    {
+        objectReference?.Dispose();
+        objectReference = null;
+    }
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         if (firstRender)
         {
-            await JSRuntime.InvokeVoidAsync("observeElementSize", divName, DotNetObjectReference.Create(this));
+            objectReference = DotNetObjectReference.Create(this);
+            await JSRuntime.InvokeVoidAsync("observeElementSize", divName, objectReference);
         }
     }
 
