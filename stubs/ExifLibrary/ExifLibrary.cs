@@ -1,5 +1,5 @@
 // Stand-in for the ExifLibNet package (namespace ExifLibrary), which no registry here serves: the
-// members that 003's MediaFileLoader calls (ImageFile.FromFile, Properties.Get, Thumbnail) and the
+// members that Fit.ZenmeNix.Application's MediaFileLoader calls (ImageFile.FromFile, Properties.Get, Thumbnail) and the
 // two tags it reads. The file's metadata is read (without decoding pixels) by Magick.NET, and the
 // values come from its EXIF profile.
 using System.Globalization;

@@ -1,5 +1,5 @@
 // Stand-in for LibUsbDotNet, which no registry here serves: the members that the macOS printer
-// path (001 IxvonoSdk/MacOS) calls. There is no USB device here: the context lists none and finds
+// path (Fit.ZenmeNix.Base.Printing.Ixvono IxvonoSdk/MacOS) calls. There is no USB device here: the context lists none and finds
 // none, so that path reports no printer.
 using LibUsbDotNet.Main;
 
