@@ -146,8 +146,8 @@ public class SinglePhotoProductController : ProductController
                 OrderPageId = page.Id,
                 Quantity = page.Quantity,
                 SupportsQuantity = true,
-                OnIncrementQuantity = cc => cc.OrderCreator.AdjustPrintQuantity([page.Id], 1),
-                OnDecrementQuantity = async c => await c.OrderCreator.AdjustPrintQuantity([page.Id], -1),
+                OnIncrementQuantity = facade => facade.OrderCreator.AdjustPrintQuantity([page.Id], 1),
+                OnDecrementQuantity = async facade => await facade.OrderCreator.AdjustPrintQuantity([page.Id], -1),
 
                 LoadingException = page.MediaFile.LoadingException,
                 IsLoading = page.FlexyPage == null,
@@ -165,15 +165,15 @@ public class SinglePhotoProductController : ProductController
             // multi-selected, so they always act on a single page.
             if (state.ToggledOrderPageIds.Count == 0)
             {
-                p.OnEdit = pi => pi.UserInterface.OpenFlow(new EditSinglePhotoPageFlow(page.Id));
+                p.OnEdit = facade => facade.UserInterface.OpenFlow(new EditSinglePhotoPageFlow(page.Id));
                 // The slideshow pulls its photos from the state it is given at display time, so it
                 // follows later changes to the list.
-                p.OnSlideshow = sp => sp.UserInterface.OpenFlow(new SlideshowFlow((cm) => GetSelectedSlideshowPhotos(cm).ToList().AsReadOnly(), page.Id.ToString()));
+                p.OnSlideshow = facade => facade.UserInterface.OpenFlow(new SlideshowFlow((cm) => GetSelectedSlideshowPhotos(cm).ToList().AsReadOnly(), page.Id.ToString()));
                 p.ContextMenuItems.Add(new("Action.AddVariant", null, facade => facade.UserInterface.OpenFlow(new AddSinglePhotoProductVariantFlow(page.Product, page.ProductOptions, [page.Id]))));
-                p.ContextMenuItems.Add(new("Action.Duplicate", null, cvs => cvs.OrderCreator.ExecuteSinglePhotoProductPageCommand([page.Id], SinglePhotoProductPageCommandType.Duplicate)));
+                p.ContextMenuItems.Add(new("Action.Duplicate", null, facade => facade.OrderCreator.ExecuteSinglePhotoProductPageCommand([page.Id], SinglePhotoProductPageCommandType.Duplicate)));
                 // A null entry in the context menu sits between duplicate and remove.
                 p.ContextMenuItems.Add(null);
-                p.ContextMenuItems.Add(new("Remove", null, cvx => cvx.OrderCreator.ExecuteSinglePhotoProductPageCommand([page.Id], SinglePhotoProductPageCommandType.Remove)));
+                p.ContextMenuItems.Add(new("Remove", null, facade => facade.OrderCreator.ExecuteSinglePhotoProductPageCommand([page.Id], SinglePhotoProductPageCommandType.Remove)));
             }
 
             yield return p;
