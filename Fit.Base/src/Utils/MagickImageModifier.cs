@@ -9,13 +9,13 @@ namespace Fit.Base.Utils;
 /// </summary>
 public class MagickImageModifier
 {
-    private MagickImage az;
+    private MagickImage image;
 
     private byte[] pixelValues;
 
     public MagickImageModifier(MagickImage image)
     {
-        az = image;
+        this.image = image;
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ public class MagickImageModifier
     public void Brightness(double percentage)
     {
         EnsureImage();
-        az.BrightnessContrast(new Percentage(percentage), new Percentage(0));
+        image.BrightnessContrast(new Percentage(percentage), new Percentage(0));
     }
 
     public void Complete()
@@ -82,7 +82,7 @@ public class MagickImageModifier
     public void Contrast(double percentage)
     {
         EnsureImage();
-        az.BrightnessContrast(new Percentage(0), new Percentage(percentage));
+        image.BrightnessContrast(new Percentage(0), new Percentage(percentage));
     }
 
     public void Gamma(double percentage)
@@ -91,7 +91,7 @@ public class MagickImageModifier
         // Splits the input at 0, mapping -100..0 onto 0.1..1 and 0..100 onto 1..10, so 0 leaves
         // gamma at 1.
         var normalized = MapToRange(percentage, -100, 100, 0, 0.1, 10, 1);
-        az.GammaCorrect(normalized);
+        image.GammaCorrect(normalized);
     }
     
     public void Highlights(double percentage)
@@ -101,15 +101,15 @@ public class MagickImageModifier
         // more highlights.
         percentage = 100 - percentage;
         var mapped = MapToRange(percentage, 0, 100, 0, 100);
-        az.Level(new Percentage(0), new Percentage(mapped));
+        image.Level(new Percentage(0), new Percentage(mapped));
     }
 
     public void Rgb(double rPercentage, double gPercentage, double bPercentage)
     {
         EnsureImage();
-        az.BrightnessContrast(new Percentage(rPercentage), new Percentage(0), Channels.Red);
-        az.BrightnessContrast(new Percentage(gPercentage), new Percentage(0), Channels.Green);
-        az.BrightnessContrast(new Percentage(bPercentage), new Percentage(0), Channels.Blue);
+        image.BrightnessContrast(new Percentage(rPercentage), new Percentage(0), Channels.Red);
+        image.BrightnessContrast(new Percentage(gPercentage), new Percentage(0), Channels.Green);
+        image.BrightnessContrast(new Percentage(bPercentage), new Percentage(0), Channels.Blue);
     }
 
     public void Saturation(double percentage)
@@ -118,7 +118,7 @@ public class MagickImageModifier
         // Maps -100..100 onto 0..200 with 0 at 100, so -100 fully removes saturation, which is how
         // grayscale is produced.
         var mapped = MapToRange(percentage, -100, 100, 0, 0, 200, 100);
-        az.Modulate(new Percentage(100), new Percentage(mapped));
+        image.Modulate(new Percentage(100), new Percentage(mapped));
     }
 
     public void SepiaToneLevel(double percentage)
@@ -127,14 +127,14 @@ public class MagickImageModifier
         // Maps 0..100 onto a threshold of 80..100 percent, so even a small value gives a visible
         // tone.
         var mapped = MapToRange(percentage, 0, 100, 80, 100);
-        az.SepiaTone(new Percentage(mapped));
+        image.SepiaTone(new Percentage(mapped));
     }
 
     public void Shadows(double percentage)
     {
         EnsureImage();
         var mapped = MapToRange(percentage, 0, 100, 0, 100);
-        az.Level(new Percentage(mapped), new Percentage(100));
+        image.Level(new Percentage(mapped), new Percentage(100));
     }
 
     /// <summary>
@@ -148,11 +148,11 @@ public class MagickImageModifier
         var mapped2 = MapToRange(percentage, 0, 100, 0, 3);
         if (percentage > 0)
         {
-            az.Sharpen(mapped, mapped2);
+            image.Sharpen(mapped, mapped2);
         }
         else if (percentage < 0)
         {
-            az.Blur(mapped, mapped2);
+            image.Blur(mapped, mapped2);
         }
     }
 
@@ -166,9 +166,9 @@ public class MagickImageModifier
 
         var factor = percentage * 2.55;
 
-        Parallel.For(0, pixelValues.Length / az.ChannelCount, i =>
+        Parallel.For(0, pixelValues.Length / image.ChannelCount, i =>
             {
-                var index = i * az.ChannelCount;
+                var index = i * image.ChannelCount;
                 pixelValues[index] = ClampToByte(pixelValues[index] + factor);
                 pixelValues[index + 2] = ClampToByte(pixelValues[index + 2] - factor);
             }
@@ -183,10 +183,10 @@ public class MagickImageModifier
     {
         EnsureImage();
 
-        var w = az.Width;
-        var h = az.Height;
+        var w = image.Width;
+        var h = image.Height;
 
-        az.Rotate(angle);
+        image.Rotate(angle);
 
         var dims = CalculateConstraintScale(angle, w, h);
 
@@ -195,11 +195,11 @@ public class MagickImageModifier
 
         // Resets the page offset left by rotation so the crop coordinates are measured from the
         // new canvas.
-        az.ResetPage();
-        az.Crop(new MagickGeometry((int)((az.Width / 2) - (nw / 2)), (int)((az.Height / 2) - (nh / 2)), (uint)nw,
+        image.ResetPage();
+        image.Crop(new MagickGeometry((int)((image.Width / 2) - (nw / 2)), (int)((image.Height / 2) - (nh / 2)), (uint)nw,
             (uint)nh));
         // Scales the centred crop back to the original size, so the output keeps its dimensions.
-        az.Resize(w, h);
+        image.Resize(w, h);
     }
 
     private static byte ClampToByte(double value)
@@ -236,7 +236,7 @@ public class MagickImageModifier
     {
         if (pixelValues != null)
         {
-            az.GetPixels().SetArea(0, 0, az.Width, az.Height, pixelValues);
+            image.GetPixels().SetArea(0, 0, image.Width, image.Height, pixelValues);
             pixelValues = null;
         }
     }
@@ -248,7 +248,7 @@ public class MagickImageModifier
     {
         if (pixelValues == null)
         {
-            pixelValues = az.GetPixels().GetArea(0, 0, az.Width, az.Height);
+            pixelValues = image.GetPixels().GetArea(0, 0, image.Width, image.Height);
         }
     }
 

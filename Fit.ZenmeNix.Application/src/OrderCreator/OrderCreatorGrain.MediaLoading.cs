@@ -89,7 +89,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
     {
         var fCorrectionUniqueId = fCorrection.Hash();
 
-        FileInfo getWsFilex(FileInfo mfFile, string fileType)
+        FileInfo GetCorrectedCachedFile(FileInfo mfFile, string fileType)
         {
             var ext = Images.IntermediateFormat;
             // Example: "img.jpg" with type "P" and correction id 42 becomes "img-P-42.jpg" in
@@ -99,7 +99,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             return orderDir.GetChildFile(path);
         }
 
-        if (mediaFile.Files.Any(x => getWsFilex(x.Value, "P").Exists) == false)
+        if (mediaFile.Files.Any(x => GetCorrectedCachedFile(x.Value, "P").Exists) == false)
         {
             // Reads the largest variant whose size key is at most 600; if none exists, the default
             // pair's null value is passed to ReadAsync.
@@ -114,7 +114,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             // further.
             foreach (var pf in mediaFile.Files.OrderByDescending(x => x.Key))
             {
-                var fileDest = getWsFilex(pf.Value, "P");
+                var fileDest = GetCorrectedCachedFile(pf.Value, "P");
                 if (!fileDest.Exists)
                 {
                     // Smaller images are written unscaled rather than enlarged.
@@ -128,7 +128,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             await this.appFacade.OrderCreator!.UpdateImagesCorrections();
         }
 
-        if (mediaFile.Files.All(x => getWsFilex(x.Value, "F").Exists) == false)
+        if (mediaFile.Files.All(x => GetCorrectedCachedFile(x.Value, "F").Exists) == false)
         {
             var loadedFile = mediaFile.Files.OrderByDescending(x => x.Key).First().Value;
 
@@ -139,7 +139,7 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
 
             foreach (var pf in mediaFile.Files.OrderByDescending(x => x.Key))
             {
-                var fileDest = getWsFilex(pf.Value, "F");
+                var fileDest = GetCorrectedCachedFile(pf.Value, "F");
                 if (!fileDest.Exists)
                 {
                     image.Scale((uint)pf.Key, (uint)pf.Key);

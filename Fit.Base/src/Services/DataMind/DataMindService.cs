@@ -16,7 +16,7 @@ namespace Fit.Base.Services.DataMind
     /// </summary>
     public class DataMindService
     {
-        private IDataMindInterface bd;
+        private IDataMindInterface dataMind;
         /// <summary>
         /// One lock is shared by every filter call. The native libraries keep state between calls,
         /// such as detected eyes and shadow rules, so edits must not interleave.
@@ -28,7 +28,7 @@ namespace Fit.Base.Services.DataMind
 
         public DataMindService(IDataMindInterface dmNativeMethods)
         {
-            this.bd = dmNativeMethods;
+            this.dataMind = dmNativeMethods;
             dmSyncObject = new object();
         }
 
@@ -41,10 +41,10 @@ namespace Fit.Base.Services.DataMind
             // was never called, this does nothing.
             if (initialized)
             {
-                bd.JadeDispose();
-                bd.BerylDispose();
-                bd.SquidDispose();
-                bd.ParrotDispose();
+                dataMind.JadeDispose();
+                dataMind.BerylDispose();
+                dataMind.SquidDispose();
+                dataMind.ParrotDispose();
             }
         }
 
@@ -59,14 +59,14 @@ namespace Fit.Base.Services.DataMind
             if (!initialized)
             {
                 this.directory = new DirectoryInfo(dirPath);
-                this.bd.ConfigureDirectory(dirPath);
-                this.bd.JadeInit(
+                this.dataMind.ConfigureDirectory(dirPath);
+                this.dataMind.JadeInit(
                     DirectoryUtils.GetChildFile(this.directory, "haarcascade_frontalface_alt.xml").FullName,
                     DirectoryUtils.GetChildFile(this.directory, "distancesVolume.dmp").FullName);
-                this.bd.BerylInit(
+                this.dataMind.BerylInit(
                     DirectoryUtils.GetChildFile(this.directory, "frontalface.xml").FullName);
-                this.bd.SquidInit();
-                this.bd.ParrotInit();
+                this.dataMind.SquidInit();
+                this.dataMind.ParrotInit();
                 // The flag is set only after every init call has returned. If one of them throws,
                 // a later call retries the whole sequence.
                 this.initialized = true;
@@ -165,18 +165,18 @@ namespace Fit.Base.Services.DataMind
         private void ApplyAntEnhance(MagickImage image, byte[] bytes, DataMindModification.AntEnhanceModification modification)
         {
             // The same array is passed as both input and output, so the filter works in place.
-            this.bd.AntEnhance((int)image.Width, (int)image.Height, bytes, bytes, modification.Intensity);
+            this.dataMind.AntEnhance((int)image.Width, (int)image.Height, bytes, bytes, modification.Intensity);
         }
 
         private void ApplyAntSimplify(MagickImage image, byte[] bytes, DataMindModification.AntSimplifyModification modification)
         {
-            this.bd.AntSimplify((int)image.Width, (int)image.Height, bytes, bytes,
+            this.dataMind.AntSimplify((int)image.Width, (int)image.Height, bytes, bytes,
                     modification.ShapeReduction, modification.EdgeSensibility, modification.ColorSaturation);
         }
 
         private void ApplyAntTiltShift(MagickImage image, byte[] bytes, DataMindModification.AntTiltShiftModification modification)
         {
-            this.bd.AntTiltShift((int)image.Width, (int)image.Height, bytes, bytes,
+            this.dataMind.AntTiltShift((int)image.Width, (int)image.Height, bytes, bytes,
                     modification.SmoothIntensity, modification.Distortion, modification.X0, modification.X1, modification.Y0, modification.Y1);
         }
 
@@ -184,19 +184,19 @@ namespace Fit.Base.Services.DataMind
         {
             // BerylFindEyes stores the detected eyes inside the library. BerylEyesNumber and
             // BerylCorrectEyes read that stored result, so this call must come first.
-            this.bd.BerylFindEyes((int)image.Width, (int)image.Height, bytes);
+            this.dataMind.BerylFindEyes((int)image.Width, (int)image.Height, bytes);
 
             // If no eyes are found, the buffer is left unchanged.
-            if (this.bd.BerylEyesNumber() > 0)
+            if (this.dataMind.BerylEyesNumber() > 0)
             {
-                this.bd.BerylCorrectEyes((int)image.Width, (int)image.Height, bytes, bytes,
+                this.dataMind.BerylCorrectEyes((int)image.Width, (int)image.Height, bytes, bytes,
                   modification.Tolerance, modification.Strength, modification.Intensity);
             }
         }
 
         private void ApplyJade(MagickImage image, byte[] bytes, DataMindModification.JadeModification modification)
         {
-            this.bd.JadeEnhance((int)image.Width, (int)image.Height,
+            this.dataMind.JadeEnhance((int)image.Width, (int)image.Height,
                 bytes, bytes,
                 modification.TransferEnhanceIntensity,
                 modification.TransferEnhanceSigma,
@@ -237,7 +237,7 @@ namespace Fit.Base.Services.DataMind
                     enhance = enhance | 1;
                 }
 
-                this.bd.ParrotTransfer((int)image.Width, (int)image.Height, bytes, bytes,
+                this.dataMind.ParrotTransfer((int)image.Width, (int)image.Height, bytes, bytes,
                     (int)profileImage.Width, (int)profileImage.Height, profileBytes,
                     modification.Intensity, enhance,
                     modification.WhiteEnhance, modification.BlackEnhance,
@@ -250,7 +250,7 @@ namespace Fit.Base.Services.DataMind
         {
             // Shadow rules build up inside the library between calls. Clearing them first stops a
             // previous edit's rules from mixing into this one.
-            this.bd.SquidResetShadowRules();
+            this.dataMind.SquidResetShadowRules();
             // The midpoint of the dark and bright colours. For example, DarkR 20 and BrightR 220
             // give mid1r 120.
             float mid1r = (modification.DarkR + modification.BrightR) * 0.5f;
@@ -259,18 +259,18 @@ namespace Fit.Base.Services.DataMind
 
             // Rules are set at levels 0, 51, 153, 204 and 255. The range 0 to 51 uses the dark
             // colour, 153 uses the bright colour, and 204 to 255 use the midpoint.
-            this.bd.SquidAddShadowRule(0, 1, 0, modification.DarkR, modification.DarkG, modification.DarkB);
-            this.bd.SquidAddShadowRule(51, 1, 0, modification.DarkR, modification.DarkG, modification.DarkB);
-            this.bd.SquidAddShadowRule(153, 1, 0, modification.BrightR, modification.BrightG, modification.BrightB);
-            this.bd.SquidAddShadowRule(204, 1, 0, (float)mid1r, (float)mid1g, (float)mid1b);
-            this.bd.SquidAddShadowRule(255, 1, 0, (float)mid1r, (float)mid1g, (float)mid1b);
+            this.dataMind.SquidAddShadowRule(0, 1, 0, modification.DarkR, modification.DarkG, modification.DarkB);
+            this.dataMind.SquidAddShadowRule(51, 1, 0, modification.DarkR, modification.DarkG, modification.DarkB);
+            this.dataMind.SquidAddShadowRule(153, 1, 0, modification.BrightR, modification.BrightG, modification.BrightB);
+            this.dataMind.SquidAddShadowRule(204, 1, 0, (float)mid1r, (float)mid1g, (float)mid1b);
+            this.dataMind.SquidAddShadowRule(255, 1, 0, (float)mid1r, (float)mid1g, (float)mid1b);
 
-            this.bd.SquidFilter((int)image.Width, (int)image.Height, bytes, bytes,
+            this.dataMind.SquidFilter((int)image.Width, (int)image.Height, bytes, bytes,
                 modification.Border, modification.Center, modification.Intensity);
 
             // Shadows are applied after SquidFilter, so the toning works on the already filtered
             // pixels.
-            this.bd.SquidApplyShadows((int)image.Width, (int)image.Height, bytes, bytes);
+            this.dataMind.SquidApplyShadows((int)image.Width, (int)image.Height, bytes, bytes);
         }
 
         private byte[] ExtractAlphaChannelByteArray(MagickImage image)

@@ -15,7 +15,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 	/// </summary>
 	public class MacOSIxvonoSdkInterface : IIxvonoSdkInterface
 	{
-		private IxvonoSystemOptions du;
+		private IxvonoSystemOptions options;
 
 		private readonly Dictionary<long, PrinterLocalData> localDataByPrinter = new Dictionary<long, PrinterLocalData>();
 
@@ -32,7 +32,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 
 		public MacOSIxvonoSdkInterface(IxvonoSystemOptions options)
 		{
-			du = options;
+			this.options = options;
 			resolution = 300;
 		}
 
@@ -98,8 +98,8 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 				{
 					// The match is on SetMediaSize, the value sent to the printer, not on the
 					// entry Id.
-					var mediaSizeEntry = du.MediaSizes.First(x => x.SetMediaSize == configuration.MediaSize.Value);
-					var rule = du.Rules.First(x => x.MediaSize == mediaSizeEntry.Id);
+					var mediaSizeEntry = options.MediaSizes.First(x => x.SetMediaSize == configuration.MediaSize.Value);
+					var rule = options.Rules.First(x => x.MediaSize == mediaSizeEntry.Id);
 					// Replacing the entry discards any images already queued for this port.
 					localDataByPrinter[lPortNum] = new PrinterLocalData
 					{
@@ -259,7 +259,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 					try
 					{
 						var status = GetStatus(lPortNum);
-						done = du.GetStatus(status).Code == "STATUS_USUALLY_IDLE";
+						done = options.GetStatus(status).Code == "STATUS_USUALLY_IDLE";
 					}
 					catch (Exception) when (!Volatile.Read(ref stopped))
 					{

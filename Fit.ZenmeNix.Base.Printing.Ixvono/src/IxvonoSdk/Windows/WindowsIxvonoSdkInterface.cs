@@ -17,7 +17,7 @@ public class WindowsIxvonoSdkInterface : IIxvonoSdkInterface
     /// <summary>
     /// Used during a firmware update to map a raw status code to a named status.
     /// </summary>
-    private IxvonoSystemOptions dn;
+    private IxvonoSystemOptions options;
 
     private readonly object locker;
     /// <summary>
@@ -37,7 +37,7 @@ public class WindowsIxvonoSdkInterface : IIxvonoSdkInterface
 
     public WindowsIxvonoSdkInterface(IxvonoSystemOptions options)
     {
-        dn = options;
+        this.options = options;
         locker = new object();
         cachedPrinters = new();
     }
@@ -320,15 +320,15 @@ public class WindowsIxvonoSdkInterface : IIxvonoSdkInterface
                 result => result == 1
             );
             Thread.Sleep(TimeSpan.FromSeconds(5));
-            bool spread = false;
+            bool done = false;
             // Polls every 2 seconds until the status maps to STATUS_USUALLY_IDLE. Other errors are
             // swallowed and there is no timeout; only "Stopped" ends the wait.
-            while (!spread)
+            while (!done)
             {
                 try
                 {
                     long status = GetStatus(lPortNum);
-                    spread = dn.GetStatus(status).Code == "STATUS_USUALLY_IDLE";
+                    done = options.GetStatus(status).Code == "STATUS_USUALLY_IDLE";
                 }
                 catch (Exception) when (!Volatile.Read(ref stopped))
                 {
