@@ -37,24 +37,24 @@ public class ChangeMediaEntriesSortingFields : OrderCreatorViewBase
         if (this.State != null)
         {
             __builder.OpenComponent<MudBlazor.MudGrid>(0);
-            __builder.AddComponentParameter(1, "Spacing", (object?)2);
+            __builder.AddComponentParameter(1, "Spacing", 2);
             __builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<MudBlazor.MudItem>(3);
-                __builder2.AddComponentParameter(4, "xs", (object?)6);
+                __builder2.AddComponentParameter(4, "xs", 6);
                 __builder2.AddAttribute(5, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
                 {
                     __builder3.OpenComponent<MudBlazor.MudPaper>(6);
                     __builder3.AddAttribute(7, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder4 =>
                     {
                         __builder4.OpenComponent<MudBlazor.MudSelect<Fit.ZenmeNix.Application.OrderCreator.MediaEntrySortPropertyValue>>(8);
-                        __builder4.AddComponentParameter(9, "Variant", (object?)MudBlazor.Variant.Filled);
-                        __builder4.AddComponentParameter(10, "Label", (object?)"Ordina per");
-                        __builder4.AddComponentParameter(11, "Value", (object?)this.State!.CurrentMediaEntrySortProperty);
+                        __builder4.AddComponentParameter(9, "Variant", MudBlazor.Variant.Filled);
+                        __builder4.AddComponentParameter(10, "Label", "Ordina per");
+                        __builder4.AddComponentParameter(11, "Value", this.State!.CurrentMediaEntrySortProperty);
                         // The new property goes out with the current direction, so changing the
                         // property keeps the ascending or descending choice. Op wraps the facade
                         // call.
-                        __builder4.AddComponentParameter(12, "ValueChanged", (object?)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Fit.ZenmeNix.Application.OrderCreator.MediaEntrySortPropertyValue>((object)this, async (Fit.ZenmeNix.Application.OrderCreator.MediaEntrySortPropertyValue value) => await Op(() => Facade.OrderCreator.ChangeMediaEntriesSorting(value, this.State.CurrentMediaEntrySortByAscending))));
+                        __builder4.AddComponentParameter(12, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Fit.ZenmeNix.Application.OrderCreator.MediaEntrySortPropertyValue>(this, async (Fit.ZenmeNix.Application.OrderCreator.MediaEntrySortPropertyValue value) => await Op(() => Facade.OrderCreator.ChangeMediaEntriesSorting(value, this.State.CurrentMediaEntrySortByAscending))));
                         __builder4.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder5 =>
                         {
                             // One MudSelectItem per entry in properties. The sequence numbers stay
@@ -62,7 +62,7 @@ public class ChangeMediaEntriesSortingFields : OrderCreatorViewBase
                             foreach (var pair in properties)
                             {
                                 __builder5.OpenComponent<MudBlazor.MudSelectItem<Fit.ZenmeNix.Application.OrderCreator.MediaEntrySortPropertyValue>>(14);
-                                __builder5.AddComponentParameter(15, "Value", (object?)pair.Value);
+                                __builder5.AddComponentParameter(15, "Value", pair.Value);
                                 __builder5.AddAttribute(16, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder6 =>
                                 {
                                     __builder6.AddContent(17, pair.Name);
@@ -77,25 +77,25 @@ public class ChangeMediaEntriesSortingFields : OrderCreatorViewBase
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(18, "\r\n    ");
                 __builder2.OpenComponent<MudBlazor.MudItem>(19);
-                __builder2.AddComponentParameter(20, "xs", (object?)6);
+                __builder2.AddComponentParameter(20, "xs", 6);
                 __builder2.AddAttribute(21, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
                 {
                     __builder3.OpenComponent<MudBlazor.MudPaper>(22);
                     __builder3.AddAttribute(23, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder4 =>
                     {
                         __builder4.OpenComponent<MudBlazor.MudSelect<bool>>(24);
-                        __builder4.AddComponentParameter(25, "Variant", (object?)MudBlazor.Variant.Filled);
-                        __builder4.AddComponentParameter(26, "Label", (object?)"Modalità");
-                        __builder4.AddComponentParameter(27, "Value", (object?)this.State!.CurrentMediaEntrySortByAscending);
+                        __builder4.AddComponentParameter(25, "Variant", MudBlazor.Variant.Filled);
+                        __builder4.AddComponentParameter(26, "Label", "Modalità");
+                        __builder4.AddComponentParameter(27, "Value", this.State!.CurrentMediaEntrySortByAscending);
                         // This mirrors the property dropdown. It sends the current property with
                         // the new direction, so only the direction changes.
-                        __builder4.AddComponentParameter(28, "ValueChanged", (object?)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, async (bool value) => await Op(() => Facade.OrderCreator.ChangeMediaEntriesSorting(State.CurrentMediaEntrySortProperty, value))));
+                        __builder4.AddComponentParameter(28, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, async (bool value) => await Op(() => Facade.OrderCreator.ChangeMediaEntriesSorting(State.CurrentMediaEntrySortProperty, value))));
                         __builder4.AddAttribute(29, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder5 =>
                         {
                             foreach (var pair in modalities)
                             {
                                 __builder5.OpenComponent<MudBlazor.MudSelectItem<bool>>(30);
-                                __builder5.AddComponentParameter(31, "Value", (object?)pair.Value);
+                                __builder5.AddComponentParameter(31, "Value", pair.Value);
                                 __builder5.AddAttribute(32, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder6 =>
                                 {
                                     __builder6.AddContent(33, pair.Name);

@@ -91,15 +91,15 @@ public class EditApplicableObjects : OrderCreatorViewBase
         if (item.AsyncImageGenerator != null)
         {
             __builder.OpenComponent<AsyncGeneratedImagePart>(45);
-            __builder.AddComponentParameter(46, "Generator", (object?)item.AsyncImageGenerator);
+            __builder.AddComponentParameter(46, "Generator", item.AsyncImageGenerator);
             __builder.SetKey(item.AsyncImageGenerator.GetKey());
             __builder.CloseComponent();
         }
         else
         {
             __builder.OpenComponent<SvgProviderPart>(47);
-            __builder.AddComponentParameter(48, "SvgProvider", (object?)item.SvgProvider);
-            __builder.AddComponentParameter(49, "GetAsync", (object?)item.GetAsync);
+            __builder.AddComponentParameter(48, "SvgProvider", item.SvgProvider);
+            __builder.AddComponentParameter(49, "GetAsync", item.GetAsync);
             __builder.CloseComponent();
         }
     };
@@ -111,29 +111,29 @@ public class EditApplicableObjects : OrderCreatorViewBase
             __builder.OpenComponent<DockPart>(0);
             // Items.Count() walks the whole sequence. Lists with more than 200 items get an "auto"
             // top height, and smaller ones get "max-content".
-            __builder.AddComponentParameter(1, "TopHeight", (object?)(Items.Count() > 200 ? "auto" : "max-content"));
+            __builder.AddComponentParameter(1, "TopHeight", (Items.Count() > 200 ? "auto" : "max-content"));
             __builder.AddAttribute(2, "Top", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<MudBlazor.MudPaper>(3);
-                __builder2.AddComponentParameter(4, "Elevation", (object?)0);
-                __builder2.AddComponentParameter(5, "Class", (object?)"c-fill mt-n2");
-                __builder2.AddComponentParameter(6, "Style", (object?)"background-color: transparent");
+                __builder2.AddComponentParameter(4, "Elevation", 0);
+                __builder2.AddComponentParameter(5, "Class", "c-fill mt-n2");
+                __builder2.AddComponentParameter(6, "Style", "background-color: transparent");
                 // Move and up are handled on the container rather than each cell. That way a drag
                 // is still tracked after the pointer leaves the cell where it was pressed.
-                __builder2.AddComponentParameter(7, "onmousemove", (object?)EventCallback.Factory.Create<MouseEventArgs>((object)this, MouseMove));
-                __builder2.AddComponentParameter(8, "onmouseup", (object?)EventCallback.Factory.Create<MouseEventArgs>((object)this, MouseUp));
+                __builder2.AddComponentParameter(7, "onmousemove", EventCallback.Factory.Create<MouseEventArgs>(this, MouseMove));
+                __builder2.AddComponentParameter(8, "onmouseup", EventCallback.Factory.Create<MouseEventArgs>(this, MouseUp));
                 __builder2.AddAttribute(9, "ChildContent", (RenderFragment)(__builder3 =>
                 {
                     __builder3.OpenComponent<Virtualize<ApplicableObject[]>>(10);
                     // Chunk(2) pairs the items into rows of two to match the two-column grid. With
                     // an odd count, the last row holds a single item.
-                    __builder3.AddComponentParameter(11, "Items", (object?)Items.Chunk(2).ToList());
+                    __builder3.AddComponentParameter(11, "Items", Items.Chunk(2).ToList());
                     __builder3.AddAttribute(12, "ChildContent", (RenderFragment<ApplicableObject[]>)(rows => __builder4 =>
                     {
                         __builder4.OpenComponent<MudBlazor.MudPaper>(13);
-                        __builder4.AddComponentParameter(14, "Elevation", (object?)0);
-                        __builder4.AddComponentParameter(15, "Class", (object?)"c-fill gap-2 pt-2");
-                        __builder4.AddComponentParameter(16, "Style", (object?)"grid-template-columns: 1fr 1fr; background-color: transparent");
+                        __builder4.AddComponentParameter(14, "Elevation", 0);
+                        __builder4.AddComponentParameter(15, "Class", "c-fill gap-2 pt-2");
+                        __builder4.AddComponentParameter(16, "Style", "grid-template-columns: 1fr 1fr; background-color: transparent");
                         __builder4.AddAttribute(17, "ChildContent", (RenderFragment)(__builder5 =>
                         {
                             foreach (var cell in rows)
@@ -154,16 +154,16 @@ public class EditApplicableObjects : OrderCreatorViewBase
 
                                 __builder5.OpenElement(18, "div");
                                 // The work area's objects have nothing to apply; they are dragged.
-                                __builder5.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, () => cell.OnApply?.Invoke(this.Facade) ?? Task.CompletedTask));
-                                __builder5.AddAttribute(20, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>((object)this, (MouseEventArgs e) => MouseDown(e, id, cell)));
+                                __builder5.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => cell.OnApply?.Invoke(this.Facade) ?? Task.CompletedTask));
+                                __builder5.AddAttribute(20, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => MouseDown(e, id, cell)));
                                 __builder5.AddAttribute(21, "style", "position: relative");
                                 // The key is UniqueId, so Blazor keeps each cell's DOM element
                                 // tied to its object when the list changes.
                                 __builder5.SetKey(cell.UniqueId);
                                 __builder5.OpenComponent<MudBlazor.MudPaper>(22);
-                                __builder5.AddComponentParameter(23, "Class", (object?)"pa-2");
-                                __builder5.AddComponentParameter(24, "Outlined", (object?)true);
-                                __builder5.AddComponentParameter(25, "Style", (object?)style);
+                                __builder5.AddComponentParameter(23, "Class", "pa-2");
+                                __builder5.AddComponentParameter(24, "Outlined", true);
+                                __builder5.AddComponentParameter(25, "Style", style);
                                 __builder5.AddAttribute(26, "ChildContent", (RenderFragment)(__builder6 =>
                                 {
                                     __builder6.OpenElement(27, "div");
@@ -175,12 +175,12 @@ public class EditApplicableObjects : OrderCreatorViewBase
                                     if (cell.BadgeContent.HasContent())
                                     {
                                         __builder6.OpenComponent<MudBlazor.MudBadge>(31);
-                                        __builder6.AddComponentParameter(32, "Content", (object?)cell.BadgeContent);
+                                        __builder6.AddComponentParameter(32, "Content", cell.BadgeContent);
                                         // BadgeColor must be a MudBlazor.Color member name.
                                         // Enum.Parse throws on any other value.
-                                        __builder6.AddComponentParameter(33, "Color", (object?)Enum.Parse<MudBlazor.Color>(cell.BadgeColor));
-                                        __builder6.AddComponentParameter(34, "Origin", (object?)MudBlazor.Origin.TopRight);
-                                        __builder6.AddComponentParameter(35, "Overlap", (object?)true);
+                                        __builder6.AddComponentParameter(33, "Color", Enum.Parse<MudBlazor.Color>(cell.BadgeColor));
+                                        __builder6.AddComponentParameter(34, "Origin", MudBlazor.Origin.TopRight);
+                                        __builder6.AddComponentParameter(35, "Overlap", true);
                                         __builder6.AddAttribute(36, "ChildContent", (RenderFragment)(__builder7 =>
                                         {
                                             __builder7.AddContent(37, Content(cell));
@@ -199,7 +199,7 @@ public class EditApplicableObjects : OrderCreatorViewBase
                                     __builder5.OpenElement(39, "div");
                                     __builder5.AddAttribute(40, "style", "position: absolute; bottom: 0; left: 0; background-color: rgba(0,0,0,0.5); color: white; padding: 2px;");
                                     __builder5.OpenComponent<MudBlazor.MudText>(41);
-                                    __builder5.AddComponentParameter(42, "Typo", (object?)MudBlazor.Typo.button);
+                                    __builder5.AddComponentParameter(42, "Typo", MudBlazor.Typo.button);
                                     __builder5.AddAttribute(43, "ChildContent", (RenderFragment)(__builder6 =>
                                     {
                                         __builder6.AddContent(44, cell.Name);

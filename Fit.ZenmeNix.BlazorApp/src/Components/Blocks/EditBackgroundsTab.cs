@@ -12,7 +12,7 @@ public class EditBackgroundsTab : OrderCreatorViewBase
         if (this.State != null)
         {
             __builder.OpenComponent<EditApplicableObjects>(0);
-            __builder.AddComponentParameter(1, "Items", (object?)this.State.GetCurrentProductController().GetBackgrounds(this.State));
+            __builder.AddComponentParameter(1, "Items", this.State.GetCurrentProductController().GetBackgrounds(this.State));
             __builder.CloseComponent();
         }
     }

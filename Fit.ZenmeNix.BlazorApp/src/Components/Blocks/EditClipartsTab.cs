@@ -12,7 +12,7 @@ public class EditClipartsTab : OrderCreatorViewBase
         if (this.State != null)
         {
             __builder.OpenComponent<EditApplicableObjects>(0);
-            __builder.AddComponentParameter(1, "Items", (object?)this.State.GetCurrentProductController().GetCliparts(this.State));
+            __builder.AddComponentParameter(1, "Items", this.State.GetCurrentProductController().GetCliparts(this.State));
             __builder.CloseComponent();
         }
     }

@@ -29,7 +29,7 @@ public class EditCompositionImagesTab : OrderCreatorViewBase
             __builder.AddAttribute(1, "Top", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<MudBlazor.MudButton>(2);
-                __builder2.AddComponentParameter(3, "OnClick", (object?)EventCallback.Factory.Create<MouseEventArgs>((object)this, AddFiles));
+                __builder2.AddComponentParameter(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddFiles));
                 __builder2.AddAttribute(4, "ChildContent", (RenderFragment)(__builder3 =>
                 {
                     __builder3.AddContent(5, T[(TranslationRequest)"Action.Add"]);
@@ -41,7 +41,7 @@ public class EditCompositionImagesTab : OrderCreatorViewBase
                 __builder2.OpenComponent<EditApplicableObjects>(7);
                 // The picture list is fetched again on every render, so pictures added through the
                 // flow appear at the next render.
-                __builder2.AddComponentParameter(8, "Items", (object?)this.State.GetCurrentCompositionProductController().GetOrderImages(this.State));
+                __builder2.AddComponentParameter(8, "Items", this.State.GetCurrentCompositionProductController().GetOrderImages(this.State));
                 __builder2.CloseComponent();
             }));
             __builder.CloseComponent();

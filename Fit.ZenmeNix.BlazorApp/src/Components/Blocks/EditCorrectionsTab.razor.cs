@@ -126,7 +126,7 @@ public class EditCorrectionsTab : OrderCreatorViewBase
                                     // Sliders, by contrast, use ModifyFlexyImage. Keep each kind
                                     // on its own path when adding controls so both behave the same
                                     // as the existing ones.
-                                    __builder7.AddComponentParameter(47, "OnClick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => {
+                                    __builder7.AddComponentParameter(47, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Func<Task>)(async () => {
                                         await ModifyFlexyImageCorrection(new Action<FlexyImageCorrection>((FlexyImageCorrection x) => {
                                             // Each panel ends with its own end-aligned stack
                                             // holding a single reset button, so the button lines
@@ -234,7 +234,7 @@ public class EditCorrectionsTab : OrderCreatorViewBase
                                 __builder6.AddAttribute(90, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder7) => {
                                     __builder7.OpenComponent<MudButton
                                         >(91);
-                                    __builder7.AddComponentParameter(92, "OnClick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => {
+                                    __builder7.AddComponentParameter(92, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Func<Task>)(async () => {
                                         await ModifyFlexyImageCorrection(new Action<FlexyImageCorrection>((FlexyImageCorrection x) => {
                                             x.ResetLight();
                                         }));
@@ -282,7 +282,7 @@ public class EditCorrectionsTab : OrderCreatorViewBase
                                 __builder6.AddAttribute(111, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder7) => {
                                     __builder7.OpenComponent<MudButton
                                         >(112);
-                                    __builder7.AddComponentParameter(113, "OnClick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => {
+                                    __builder7.AddComponentParameter(113, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Func<Task>)(async () => {
                                         await ModifyFlexyImageCorrection(new Action<FlexyImageCorrection>((FlexyImageCorrection x) => {
                                             x.ResetDetails();
                                         }));
@@ -310,7 +310,7 @@ public class EditCorrectionsTab : OrderCreatorViewBase
                 __builder2.AddAttribute(119, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) => {
                     __builder3.OpenComponent<MudButton
                         >(120);
-                    __builder3.AddComponentParameter(121, "OnClick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => {
+                    __builder3.AddComponentParameter(121, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Func<Task>)(async () => {
                         await ModifyFlexyImageCorrection(new Action<FlexyImageCorrection>((FlexyImageCorrection x) => {
                             x.ResetAll();
                         }));

@@ -28,48 +28,48 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
           if (State.CurrentProduct is Domain.Catalog.Entities.Products.SinglePhotoProduct)
           {
             __builder3.OpenComponent<MudBlazor.MudSwitch<bool>>(3);
-            __builder3.AddComponentParameter(4, "Color", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary)));
-            __builder3.AddComponentParameter(5, "Label", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T["Correction.Uniform"])));
+            __builder3.AddComponentParameter(4, "Color", MudBlazor.Color.Primary);
+            __builder3.AddComponentParameter(5, "Label", this.T["Correction.Uniform"]);
             // The switch is on only for Uniform. UniformToFill and any other stretch mode show it
             // as off.
-            __builder3.AddComponentParameter(6, "Value", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(State.GetCurrentFlexyImage().Stretch == Domain.Catalog.Entities.Flexy.FlexyImageStretch.Uniform)));
+            __builder3.AddComponentParameter(6, "Value", State.GetCurrentFlexyImage().Stretch == Domain.Catalog.Entities.Flexy.FlexyImageStretch.Uniform);
             // The stretch change goes through a page command for just the current page id, not
             // through ModifyFlexyImage. On turns it into Uniform and off turns it into Crop. Op
             // wraps the task that issues the command.
-            __builder3.AddComponentParameter(7, "ValueChanged", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object) this, async (bool value) => await Op((Func<System.Threading.Tasks.Task>) (() => Facade.OrderCreator.ExecuteSinglePhotoProductPageCommand((ICollection<string>) new System.Collections.Generic.List<string>((IEnumerable<string>) new string[1]
+            __builder3.AddComponentParameter(7, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, async (bool value) => await Op((Func<System.Threading.Tasks.Task>) (() => Facade.OrderCreator.ExecuteSinglePhotoProductPageCommand((ICollection<string>) new System.Collections.Generic.List<string>((IEnumerable<string>) new string[1]
             {
               State.GetCurrentOrderPage().Id
-            }), value ? SinglePhotoProductPageCommandType.ApplyUniform : SinglePhotoProductPageCommandType.ApplyUniformToFill)))))));
+            }), value ? SinglePhotoProductPageCommandType.ApplyUniform : SinglePhotoProductPageCommandType.ApplyUniformToFill)))));
             __builder3.CloseComponent();
             __builder3.AddMarkupContent(8, "\r\n      ");
             __builder3.OpenComponent<MudBlazor.MudSwitch<bool>>(9);
-            __builder3.AddComponentParameter(10, "Color", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary)));
-            __builder3.AddComponentParameter(11, "Label", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T["Correction.Flip"])));
-            __builder3.AddComponentParameter(12, "Value", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(State.GetCurrentFlexyImage().Correction.Flop)));
+            __builder3.AddComponentParameter(10, "Color", MudBlazor.Color.Primary);
+            __builder3.AddComponentParameter(11, "Label", this.T["Correction.Flip"]);
+            __builder3.AddComponentParameter(12, "Value", State.GetCurrentFlexyImage().Correction.Flop);
             // The toggle writes its new state straight onto the image's correction through
             // ModifyFlexyImage.
-            __builder3.AddComponentParameter(13, "ValueChanged", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object) this, async (bool value) => await this.ModifyFlexyImage((Action<FlexyImage>) (x => x.Correction.Flop = value))))));
+            __builder3.AddComponentParameter(13, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, async (bool value) => await this.ModifyFlexyImage((Action<FlexyImage>) (x => x.Correction.Flop = value))));
             __builder3.CloseComponent();
             __builder3.AddMarkupContent(14, "\r\n      ");
             __builder3.OpenComponent<MudBlazor.MudSwitch<bool>>(15);
-            __builder3.AddComponentParameter(16, "Color", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary)));
-            __builder3.AddComponentParameter(17, "Label", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T["Correction.Flop"])));
-            __builder3.AddComponentParameter(18, "Value", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(State.GetCurrentFlexyImage().Correction.Flip)));
+            __builder3.AddComponentParameter(16, "Color", MudBlazor.Color.Primary);
+            __builder3.AddComponentParameter(17, "Label", this.T["Correction.Flop"]);
+            __builder3.AddComponentParameter(18, "Value", State.GetCurrentFlexyImage().Correction.Flip);
             // This switch reads and writes Correction.Flip, while the one above uses
             // Correction.Flop. Changing one binding without the other moves the two labels apart.
-            __builder3.AddComponentParameter(19, "ValueChanged", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object) this, async (bool value) => await this.ModifyFlexyImage((Action<FlexyImage>) (x => x.Correction.Flip = value))))));
+            __builder3.AddComponentParameter(19, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, async (bool value) => await this.ModifyFlexyImage((Action<FlexyImage>) (x => x.Correction.Flip = value))));
             __builder3.CloseComponent();
             // Rotate is only offered in UniformToFill. Once Uniform is switched on, the button
             // disappears.
             if (State.GetCurrentFlexyImage().Stretch == Domain.Catalog.Entities.Flexy.FlexyImageStretch.UniformToFill)
             {
               __builder3.OpenComponent<MudBlazor.MudStack>(20);
-              __builder3.AddComponentParameter(21, "AlignItems", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.AlignItems?>(AlignItems.End)));
+              __builder3.AddComponentParameter(21, "AlignItems", AlignItems.End);
               __builder3.AddAttribute(22, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder4 =>
               {
                 __builder4.OpenComponent<MudBlazor.MudButton>(23);
-                __builder4.AddComponentParameter(24, "Variant", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(Variant.Text)));
-                __builder4.AddComponentParameter(25, "OnClick", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object) this, (__arg0 =>
+                __builder4.AddComponentParameter(24, "Variant", Variant.Text);
+                __builder4.AddComponentParameter(25, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (__arg0 =>
                 {
                   // Rotate is a page command on the current page id alone, like the uniform
                   // switch. It does not edit the image in place.
@@ -77,7 +77,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
                   {
                     State.GetCurrentOrderPage().Id
                   }), SinglePhotoProductPageCommandType.RotateCrop)));
-                })))));
+                })));
                 __builder4.AddAttribute(26, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder5 => __builder5.AddContent(27, this.T["Action.Rotate"])));
                 __builder4.CloseComponent();
               }));

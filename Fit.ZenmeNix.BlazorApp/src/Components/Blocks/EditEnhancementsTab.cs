@@ -24,7 +24,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
           __builder2.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder3 =>
           {
             __builder3.OpenComponent<SingleCorrectionPart>(5);
-            __builder3.AddComponentParameter(6, "Text", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T["Correction.JadeEnhance"])));
+            __builder3.AddComponentParameter(6, "Text", this.T["Correction.JadeEnhance"]);
             // Both levels run from 0 to 3. The part is given doubles, but the stored values are
             // ints.
             __builder3.AddComponentParameter(7, "Min", (object) 0.0);
@@ -35,7 +35,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
             __builder3.CloseComponent();
             __builder3.AddMarkupContent(11, "\r\n        ");
             __builder3.OpenComponent<SingleCorrectionPart>(12);
-            __builder3.AddComponentParameter(13, "Text", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T["Correction.Beryl"])));
+            __builder3.AddComponentParameter(13, "Text", this.T["Correction.Beryl"]);
             __builder3.AddComponentParameter(14, "Min", (object) 0.0);
             __builder3.AddComponentParameter(15, "Max", (object) 3.0);
             __builder3.AddComponentParameter(16, "Value", (object) (double) State.GetCurrentFlexyImage().Correction.Beryl);

@@ -14,7 +14,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
       {
         __builder.OpenComponent<EditApplicableObjects>(0);
         // Items are rebuilt on every render, so the list reflects the state at that moment.
-        __builder.AddComponentParameter(1, "Items", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<ApplicableObject>>(State.GetCurrentSinglePhotoProductController().GetFrames(State))));
+        __builder.AddComponentParameter(1, "Items", State.GetCurrentSinglePhotoProductController().GetFrames(State));
         __builder.CloseComponent();
       }
     }

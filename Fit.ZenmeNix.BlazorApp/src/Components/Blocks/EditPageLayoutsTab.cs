@@ -14,7 +14,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
       {
         __builder.OpenComponent<EditApplicableObjects>(0);
         // The list is rebuilt on each render from the current product's controller.
-        __builder.AddComponentParameter(1, "Items", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<ApplicableObject>>(State.GetCurrentProductController().GetPageLayouts(Facade, State))));
+        __builder.AddComponentParameter(1, "Items", State.GetCurrentProductController().GetPageLayouts(Facade, State));
         __builder.CloseComponent();
       }
     }

@@ -25,14 +25,14 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
           __builder2.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder3 =>
           {
             __builder3.OpenComponent<MudBlazor.MudNumericField<int>>(4);
-            __builder3.AddComponentParameter(5, "Label", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T["Copies"])));
-            __builder3.AddComponentParameter(6, "Value", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(State.GetCurrentOrderPage().Quantity)));
+            __builder3.AddComponentParameter(5, "Label", this.T["Copies"]);
+            __builder3.AddComponentParameter(6, "Value", State.GetCurrentOrderPage().Quantity);
             // The field limits copies to 1 through 999. The value is passed to SetPrintQuantity as
             // given, with no further check here.
-            __builder3.AddComponentParameter(7, "Min", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(1)));
-            __builder3.AddComponentParameter(8, "Max", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(999)));
-            __builder3.AddComponentParameter(9, "ValueChanged", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<int>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>((object) this, new System.Func<int, System.Threading.Tasks.Task>(this.OnQuantityChanged)))));
-            __builder3.AddComponentParameter(10, "Variant", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined)));
+            __builder3.AddComponentParameter(7, "Min", 1);
+            __builder3.AddComponentParameter(8, "Max", 999);
+            __builder3.AddComponentParameter(9, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, new System.Func<int, System.Threading.Tasks.Task>(this.OnQuantityChanged)));
+            __builder3.AddComponentParameter(10, "Variant", MudBlazor.Variant.Outlined);
             __builder3.CloseComponent();
             // Combos cover only the options listed in the product's EditOptions. The null first
             // argument is passed to GetOrderPageCombos as it stands.
@@ -46,12 +46,12 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
                 if (combo.OptionValues.Count > 1)
                 {
                   __builder3.OpenComponent<MudBlazor.MudSelect<string>>(11);
-                  __builder3.AddComponentParameter(12, "Label", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.T[combo.OptionKey + ".Label"])));
-                  __builder3.AddComponentParameter(13, "Variant", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined)));
-                  __builder3.AddComponentParameter(14, "Value", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(combo.SelectedValue)));
+                  __builder3.AddComponentParameter(12, "Label", this.T[combo.OptionKey + ".Label"]);
+                  __builder3.AddComponentParameter(13, "Variant", MudBlazor.Variant.Outlined);
+                  __builder3.AddComponentParameter(14, "Value", combo.SelectedValue);
                   // A change goes to every target page id, not just the current page. The copies
                   // field, by contrast, only touches the current page.
-                  __builder3.AddComponentParameter(15, "ValueChanged", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<string>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>((object) this, async (string value) => await this.ChangeSinglePhotoProductOption(State.GetTargetOrderPageIds(), combo.OptionKey, value)))));
+                  __builder3.AddComponentParameter(15, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, async (string value) => await this.ChangeSinglePhotoProductOption(State.GetTargetOrderPageIds(), combo.OptionKey, value)));
                   __builder3.AddAttribute(16, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder4 =>
                   {
                     using (List<ComboOptionValue>.Enumerator enumerator = combo.OptionValues.GetEnumerator())
@@ -60,7 +60,7 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
                       {
                         ComboOptionValue option = enumerator.Current;
                         __builder4.OpenComponent<MudBlazor.MudSelectItem<string>>(17);
-                        __builder4.AddComponentParameter(18, "Value", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(option.Id)));
+                        __builder4.AddComponentParameter(18, "Value", option.Id);
                         // The display text comes from a translation key built from the option key,
                         // value id and title.
                         __builder4.AddAttribute(19, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder5 => __builder5.AddContent(20, this.T[TranslationKeys.OptionValueName(combo.OptionKey, option.Id, option.Title)])));

@@ -25,9 +25,9 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
         __builder.AddAttribute(1, "Top", (Microsoft.AspNetCore.Components.RenderFragment) (__builder2 =>
         {
           __builder2.OpenComponent<MudBlazor.MudStack>(2);
-          __builder2.AddComponentParameter(3, "Justify", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Justify?>(MudBlazor.Justify.Center)));
-          __builder2.AddComponentParameter(4, "AlignItems", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.AlignItems?>(MudBlazor.AlignItems.Stretch)));
-          __builder2.AddComponentParameter(5, "Spacing", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2)));
+          __builder2.AddComponentParameter(3, "Justify", MudBlazor.Justify.Center);
+          __builder2.AddComponentParameter(4, "AlignItems", MudBlazor.AlignItems.Stretch);
+          __builder2.AddComponentParameter(5, "Spacing", 2);
           __builder2.AddComponentParameter(6, "Class", (object) "pa-1");
           __builder2.AddAttribute(7, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder3 =>
           {
@@ -37,23 +37,23 @@ namespace Fit.ZenmeNix.BlazorApp.Components.Blocks
             {
               __builder3.OpenComponent<MudBlazor.MudStack>(8);
               __builder3.AddComponentParameter(9, "Row", (object) true);
-              __builder3.AddComponentParameter(10, "Spacing", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2)));
-              __builder3.AddComponentParameter(11, "StretchItems", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.StretchItems?>(MudBlazor.StretchItems.Start)));
+              __builder3.AddComponentParameter(10, "Spacing", 2);
+              __builder3.AddComponentParameter(11, "StretchItems", MudBlazor.StretchItems.Start);
               __builder3.AddAttribute(12, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder4 =>
               {
                 __builder4.OpenComponent<MudBlazor.MudButton>(13);
-                __builder4.AddComponentParameter(14, "Variant", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled)));
+                __builder4.AddComponentParameter(14, "Variant", MudBlazor.Variant.Filled);
                 // Applying passes null as the first argument and uses the template id. The
                 // callback returns the facade task directly.
-                __builder4.AddComponentParameter(15, "OnClick", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object) this, (__arg0 => this.Facade.OrderCreator.ApplyCompositionTemplate((string) null, template.Id))))));
+                __builder4.AddComponentParameter(15, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (__arg0 => this.Facade.OrderCreator.ApplyCompositionTemplate((string) null, template.Id))));
                 __builder4.AddAttribute(16, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder5 => __builder5.AddContent(17, (object) template.Name)));
                 __builder4.CloseComponent();
                 __builder4.AddMarkupContent(18, "\r\n            ");
                 __builder4.OpenComponent<MudBlazor.MudIconButton>(19);
-                __builder4.AddComponentParameter(20, "Variant", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled)));
+                __builder4.AddComponentParameter(20, "Variant", MudBlazor.Variant.Filled);
                 // Delete asks for confirmation before removing anything.
-                __builder4.AddComponentParameter(21, "OnClick", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object) this, (__arg0 => this.Delete(template.Id))))));
-                __builder4.AddComponentParameter(22, "Icon", (object) (Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>")));
+                __builder4.AddComponentParameter(21, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (__arg0 => this.Delete(template.Id))));
+                __builder4.AddComponentParameter(22, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>");
                 __builder4.CloseComponent();
               }));
               __builder3.CloseComponent();

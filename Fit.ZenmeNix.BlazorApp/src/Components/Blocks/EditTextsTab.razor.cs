@@ -23,10 +23,10 @@ public class EditTextsTab : OrderCreatorViewBase
             __builder.AddAttribute(2, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<MudButton>(3);
-                __builder2.AddComponentParameter(4, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(MudBlazor.Variant.Filled));
+                __builder2.AddComponentParameter(4, "Variant", MudBlazor.Variant.Filled);
                 // The true argument is passed on every click of this button, which only ever adds
                 // a text.
-                __builder2.AddComponentParameter(5, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => AddOrEditText(true))));
+                __builder2.AddComponentParameter(5, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => AddOrEditText(true)));
                 __builder2.AddAttribute(6, "ChildContent", (RenderFragment)(__builder3 =>
                 {
                     __builder3.AddContent(7, T["AddText"]);

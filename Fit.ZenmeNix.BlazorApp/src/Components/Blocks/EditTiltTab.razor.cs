@@ -29,10 +29,10 @@ public class EditTiltTab : OrderCreatorViewBase
                 __builder2.AddAttribute(4, "ChildContent", (RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<SingleCorrectionPart>(5);
-                    __builder3.AddComponentParameter(6, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(T["Correction.TiltAngle"]));
+                    __builder3.AddComponentParameter(6, "Text", T["Correction.TiltAngle"]);
                     // The value is read again on each render, so after a save or a reset the field
                     // shows the stored angle.
-                    __builder3.AddComponentParameter(7, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(State.GetCurrentFlexyImage().Correction.TiltAngle));
+                    __builder3.AddComponentParameter(7, "Value", State.GetCurrentFlexyImage().Correction.TiltAngle);
                     // Edits go through ModifyFlexyImage, which receives the whole image, while the
                     // reset below goes through ModifyFlexyImageCorrection, which receives only its
                     // correction.
@@ -41,13 +41,13 @@ public class EditTiltTab : OrderCreatorViewBase
                     // This markup text is whitespace only and carries no content.
                     __builder3.AddMarkupContent(9, "\r\n        ");
                     __builder3.OpenComponent<MudBlazor.MudStack>(10);
-                    __builder3.AddComponentParameter(11, "AlignItems", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.AlignItems?>(global::MudBlazor.AlignItems.End));
+                    __builder3.AddComponentParameter(11, "AlignItems", global::MudBlazor.AlignItems.End);
                     __builder3.AddAttribute(12, "ChildContent", (RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<MudBlazor.MudButton>(13);
                         // A reset writes exactly 0 to the tilt angle and leaves the other
                         // correction values as they are.
-                        __builder4.AddComponentParameter(14, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ModifyFlexyImageCorrection(x => x.TiltAngle = 0))));
+                        __builder4.AddComponentParameter(14, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ModifyFlexyImageCorrection(x => x.TiltAngle = 0)));
                         __builder4.AddAttribute(15, "ChildContent", (RenderFragment)((__builder5) =>
                         {
                             __builder5.AddContent(16, T["Correction.Reset"]);

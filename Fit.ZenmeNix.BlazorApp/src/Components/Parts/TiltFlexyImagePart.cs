@@ -1,6 +1,5 @@
 using Fit.ZenmeNix.Domain.Catalog.Entities.Flexy;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Fit.ZenmeNix.BlazorApp.Components.Parts;
@@ -17,12 +16,12 @@ public class TiltFlexyImagePart : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<SvgProviderPart>(0);
-        __builder.AddComponentParameter(1, "ShowGridOverlay", RuntimeHelpers.TypeCheck(true));
+        __builder.AddComponentParameter(1, "ShowGridOverlay", true);
         // The cast to FlexyPageItem picks that type's GetSvgProvider; FlexyImage must not be null
         // when rendering, or this throws.
-        __builder.AddComponentParameter(2, "SvgProvider", RuntimeHelpers.TypeCheck(((FlexyPageItem)FlexyImage).GetSvgProvider()));
-        __builder.AddComponentParameter(3, "IsLoading", RuntimeHelpers.TypeCheck(FlexyImage.IsLoading));
-        __builder.AddComponentParameter(4, "Embedded", RuntimeHelpers.TypeCheck(true));
+        __builder.AddComponentParameter(2, "SvgProvider", FlexyImage.GetSvgProvider());
+        __builder.AddComponentParameter(3, "IsLoading", FlexyImage.IsLoading);
+        __builder.AddComponentParameter(4, "Embedded", true);
         __builder.CloseComponent();
     }
 }
