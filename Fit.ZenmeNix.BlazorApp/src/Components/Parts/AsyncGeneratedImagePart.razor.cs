@@ -114,12 +114,7 @@ public class AsyncGeneratedImagePart:ViewBase
             {
                 // A redraw happens only when the key differs from the last drawn one; a missing
                 // key always redraws.
-                var res = State.Refresh[imgId] != lastKey;
-                if (res)
-                {
-                    return true;
-                }
-                return false;
+                return State.Refresh[imgId] != lastKey;
             }
 
             return true;

@@ -159,11 +159,10 @@ public class FlexyText : FlexyPageItem {
                 // Only a line's first run gets an absolute X and a Dy; later runs follow on the
                 // same baseline.
                 if (first) {
-                    var firstSpan = span;
-                    firstSpan.X = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, (float)x) };
+                    span.X = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, (float)x) };
                     // Later lines advance by their own scaled line height, so lines with taller
                     // fallback fonts get more space.
-                    firstSpan.Dy = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, isFirstLine ? (float)firstDy : (float)(line.LineHeight * fit)) };
+                    span.Dy = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, isFirstLine ? (float)firstDy : (float)(line.LineHeight * fit)) };
                     first = false;
                     isFirstLine = false;
                 }
@@ -273,9 +272,8 @@ public class FlexyText : FlexyPageItem {
                 span.SpaceHandling = XmlSpaceHandling.Preserve;
 
                 if (first) {
-                    var firstSpan = span;
-                    firstSpan.X = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, (float)x) };
-                    firstSpan.Dy = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, isFirstLine ? (float)firstDy : (float)(line.LineHeight * fit)) };
+                    span.X = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, (float)x) };
+                    span.Dy = new SvgUnitCollection { new SvgUnit(SvgUnitType.User, isFirstLine ? (float)firstDy : (float)(line.LineHeight * fit)) };
                     first = false;
                     isFirstLine = false;
                 }
