@@ -182,7 +182,7 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 		{
 			try
 			{
-				bool printLastImage = false;
+				// One lock covers queueing and printing, so no image joins a sheet while it is sent.
 				lock (localDataByPrinter)
 				{
 					// Throws when ConfigurePrinter has not yet set a media size for this port; the
@@ -190,11 +190,8 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.MacOS
 					localDataByPrinter[lPortNum].Queue.Add(new MagickImage(bitmap));
 					// A sheet is printed only when the queue count equals PrintsPerSheet exactly;
 					// with PrintsPerSheet 2, the second image triggers the print.
-					printLastImage = localDataByPrinter[lPortNum].PrintsPerSheet - localDataByPrinter[lPortNum].Queue.Count == 0;
-				}
-				if (printLastImage)
-				{
-					lock (localDataByPrinter)
+					bool printLastImage = localDataByPrinter[lPortNum].PrintsPerSheet - localDataByPrinter[lPortNum].Queue.Count == 0;
+					if (printLastImage)
 					{
 						var printerLocalData = localDataByPrinter[lPortNum];
 						try
