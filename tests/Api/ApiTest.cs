@@ -18,7 +18,7 @@ namespace Fit.Test.Api;
 public class ApiTest
 {
     [Fact]
-    public async Task FilesGivesTheFileWhosePathItsAddressCarries()
+    public async Task FilesGivesTheAppsFileWhosePathItsAddressCarries()
     {
         await using var app = new KioskApp();
         var file = app.Facade.FileSystem.ImagesDirectory.GetChildDirectory("Products", false).GetChildFile("Prints.png");
@@ -26,6 +26,11 @@ public class ApiTest
         var bytes = await app.CreateClient().GetByteArrayAsync("/api/files/" + Uri.EscapeDataString(file.FullName));
 
         Assert.Equal(File.ReadAllBytes(file.FullName), bytes);
+
+        // A file outside the app's data folder is not given, whatever way its path takes.
+        var outside = Path.Combine(app.Facade.FileSystem.BaseDirectory.FullName, "..", "outside.txt");
+        File.WriteAllText(outside, "outside");
+        Assert.Equal(HttpStatusCode.NotFound, (await app.CreateClient().GetAsync("/api/files/" + Uri.EscapeDataString(outside))).StatusCode);
     }
 
     [Fact]

@@ -52,7 +52,9 @@ public class FilesController : ControllerBase
             // (%2F, which routing leaves as it is) on the systems whose paths use them
             filePath = Uri.UnescapeDataString(filePath);
         }
-        if(!System.IO.File.Exists(filePath))
+        // Only the app's own files are served: a path outside its data folder is not found.
+        filePath = Path.GetFullPath(filePath);
+        if(!filePath.StartsWith(Path.TrimEndingDirectorySeparator(facade.FileSystem.BaseDirectory.FullName) + Path.DirectorySeparatorChar) || !System.IO.File.Exists(filePath))
         {
             return NotFound();
         }
