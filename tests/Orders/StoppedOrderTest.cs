@@ -2,7 +2,9 @@ using Bunit;
 using Fit.Test.Flows;
 using Fit.ZenmeNix.Application.UserInterface.Steps;
 using Fit.ZenmeNix.BlazorApp.Components.Parts;
+using Fit.ZenmeNix.Data;
 using Fit.ZenmeNix.Domain.Catalog.Entities;
+using Fit.ZenmeNix.Domain.Orders;
 using MudBlazor;
 using UserInterfaceState = Fit.ZenmeNix.Application.UserInterface.State;
 
@@ -28,6 +30,8 @@ public class StoppedOrderTest
         var dialog = await Queue.OpenOrders(page, "Not printed");
         await Queue.Click(dialog, 1);
         await app.WaitFor<UserInterfaceState>(_ => Queue.Pages(app, PrinterQueueDocumentPageStatus.NotPrinted) == 2);
+        // The saved order, printed whole, went through the queue as a confirmed order.
+        Assert.Equal(OrderProcessStatus.Processed, app.Services.GetRequiredService<IDatabaseContext>().Database.GetCollection<Order>().FindAll().Single().ProcessStatus);
         await Queue.Click(dialog, 3);
         await app.WaitFor<UserInterfaceState>(_ => Queue.Pages(app, PrinterQueueDocumentPageStatus.Deleted) == 2);
 

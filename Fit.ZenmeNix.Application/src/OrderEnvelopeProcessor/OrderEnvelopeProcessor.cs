@@ -69,7 +69,7 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
 
                 if (action == ModifyPrintingStatusAction.Print)
                 {
-                    if (order.ProcessStatus == OrderProcessStatus.Completed && orderPageIds.IsNullOrEmpty())
+                    if (order.ProcessStatus == OrderProcessStatus.Completed && addedPageIds)
                     {
                         order.ProcessStatus = OrderProcessStatus.Confirmed;
                         db.GetCollection<Order>().Update(order);
@@ -120,7 +120,7 @@ public class OrderEnvelopeProcessor : FlazorGrain, IOrderEnvelopeProcessor
 
                 else if (action == ModifyPrintingStatusAction.Printed)
                 {
-                    UpdatePrintingPages(Array.Empty<PrinterQueueDocumentPageStatus>(), x => x.Status = PrinterQueueDocumentPageStatus.Printed);
+                    UpdatePrintingPages(new[] { PrinterQueueDocumentPageStatus.NotPrinted, PrinterQueueDocumentPageStatus.SentToThePrinter, PrinterQueueDocumentPageStatus.Paused }, x => x.Status = PrinterQueueDocumentPageStatus.Printed);
                 }
 
                 // Commits only when every step succeeded. On any exception the whole transaction
