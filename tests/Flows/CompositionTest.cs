@@ -125,6 +125,15 @@ public class CompositionTest
         flexyPage = (await Now()).Page;
         Assert.Empty(flexyPage.Items.OfType<FlexyImage>().Single(x => x.UniqueId == photos[0].UniqueId).SourceId);
         Assert.Single(flexyPage.AllUsedImages, x => x.SourceId == photos[1].SourceId && x.UniqueId != photos[0].UniqueId);
+
+        // Brought to front, a photo is drawn over the page's other items, even twice over; sent to
+        // back, under them.
+        var photo = flexyPage.UserImages.First().UniqueId;
+        await app.Facade.OrderCreator.ExecuteFlexyPageItemCommand(photo, FlexyPageItemCommandType.BringToFront);
+        await app.Facade.OrderCreator.ExecuteFlexyPageItemCommand(photo, FlexyPageItemCommandType.BringToFront);
+        Assert.Equal(photo, (await Now()).Page.OrderedItems.Last().UniqueId);
+        await app.Facade.OrderCreator.ExecuteFlexyPageItemCommand(photo, FlexyPageItemCommandType.SendToBack);
+        Assert.Equal(photo, (await Now()).Page.OrderedItems.First(x => x.KnownType is not (FlexyPageItemKnownType.SheetBackground or FlexyPageItemKnownType.ContentBackground)).UniqueId);
     }
 
     [Fact]

@@ -719,7 +719,6 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
             }
             case FlexyPageItemCommandType.BringToFront:
             {
-                // The argument is not read by ResetZIndex.
                 ResetZIndex(int.MaxValue);
                 break;
             }
@@ -745,22 +744,24 @@ public partial class OrderCreatorGrain : FlazorGrain, IOrderCreatorGrain
         
         void ResetZIndex(int width)
         {
-            // If no item sits above the selected one, it gets int.MinValue.
-            var newZIndex = int.MinValue;
+            // An item alone on its page keeps its zIndex.
+            var newZIndex = result.FlexyPageItem.ZIndex;
             const int offsetIndex = 10;
                 
-            // select all flexy page items with zIndex higher than the selected item
-            var flexyPageItemsHigherZIndex = result.FlexyPage.GetAllFlexyPageItems()
-                .Where(x => x.ZIndex > result.FlexyPageItem.ZIndex).ToList();
+            // select all other flexy page items but the backgrounds, which stay behind everything
+            var otherFlexyPageItems = result.FlexyPage.GetAllFlexyPageItems()
+                .Where(x => x != result.FlexyPageItem && x.KnownType is not (FlexyPageItemKnownType.SheetBackground or FlexyPageItemKnownType.ContentBackground)).ToList();
                 
-            // for the first item higher zIndex the resulting zIndex is calculated as the outcome
-            // of their sum with a difference (offsetIndex)
-            if (flexyPageItemsHigherZIndex.Count > 0)
-                newZIndex = flexyPageItemsHigherZIndex.Min(x => x.ZIndex) + offsetIndex;
-            
-            // shift the other flexy page items with higher zIndex
-            foreach (var flexyImage in flexyPageItemsHigherZIndex)
-                flexyImage.ZIndex = flexyImage.ZIndex + offsetIndex;
+            // bring to front (int.MaxValue) puts the item above the highest of them
+            if (otherFlexyPageItems.Count > 0 && width == int.MaxValue)
+                newZIndex = otherFlexyPageItems.Max(x => x.ZIndex) + offsetIndex;
+            // send to back (int.MinValue) gives it the lowest zIndex and shifts them above it
+            else if (otherFlexyPageItems.Count > 0)
+            {
+                newZIndex = otherFlexyPageItems.Min(x => x.ZIndex);
+                foreach (var flexyImage in otherFlexyPageItems)
+                    flexyImage.ZIndex = flexyImage.ZIndex + offsetIndex;
+            }
             
             // apply the new zIndex to the selected flexy page item
             result.FlexyPageItem.ZIndex = newZIndex;
