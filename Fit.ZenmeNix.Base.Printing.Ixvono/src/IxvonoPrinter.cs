@@ -346,13 +346,13 @@ namespace Fit.ZenmeNix.Base.Printing.Ixvono
                     };
                 }
 
-                // Slitter and crease settings are sent only with the front configuration. The back
-                // of a duplex sheet and simplex sheets go without them.
+                // Slitter and crease settings are sent with simplex sheets and with the front of a
+                // duplex sheet; its back goes without them.
                 var printerConfiguration = new IxvonoSdkPrinterConfiguration
                 {
                     MediaSize = groupMediaSize.SetMediaSize,
-                    SlitterPosition = isFront ? slitterPosition : default,
-                    CreaseLines = isFront ? commonCreaseLines : null,
+                    SlitterPosition = isFront || !groupTemplate.Duplex ? slitterPosition : default,
+                    CreaseLines = isFront || !groupTemplate.Duplex ? commonCreaseLines : null,
                     OvercoatFinish = this.systemOptions.OvercoatFinishes.First(x => x.Id == groupTemplate.OvercoatFinish).SetOvercoatFinish,
                     Resolution = groupTemplate.Dpi,
                     RetryControl = 0,

@@ -1,5 +1,7 @@
 using Fit.ZenmeNix.Base.Printing.Ixvono;
 using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk.Virtual;
+using System.Reflection;
+using Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSdk;
 using ImageMagick;
 using static Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoPrinter;
 using static Fit.ZenmeNix.Base.Printing.Ixvono.IxvonoSystemOptions;
@@ -53,5 +55,53 @@ public class VirtualPrinterTest
         var sheet = Assert.Single(output.GetDirectories("V1").Single().GetFiles());
         Assert.EndsWith("---PC---Glossy.jpg", sheet.Name);
         Assert.Equal(101, printer.GetCounterP());
+    }
+
+    [Fact]
+    public async Task ASimplexSheetOnMediaWithASlitterIsConfiguredToBeCut()
+    {
+        var options = Options();
+        options.MediaSizes[0].Slitter = 2.0;
+        var output = Directory.CreateTempSubdirectory();
+        var printers = new List<VirtualIxvonoSdkPrinter> { new() { SerialNo = "V1", DeviceID = 620, Media = "4x6", Status = 0x10001 } };
+        var sdk = DispatchProxy.Create<IIxvonoSdkInterface, ConfigurationRecorder>();
+        ((ConfigurationRecorder)(object)sdk).Sdk = new VirtualIxvonoSdkInterface(() => printers, options, output);
+        var photo = new FileInfo(Path.Combine(output.FullName, "photo.png"));
+        new MagickImage(MagickColors.Red, 60, 90).Write(photo.FullName);
+
+        var printer = new IxvonoService(sdk, options).GetPrinters().Single();
+        printer.VerifyPrinterRestart();
+        await printer.Print([new PrintImage { Id = "p1", MediaSize = printer.MediaSize, OvercoatFinish = "Glossy", Dpi = 300, Compose = () => Task.FromResult(photo) }]);
+
+        // The sheet's configuration (the other sets only the finish) cuts it at 2 inches, in hundredths.
+        Assert.Equal((ushort)200, ((ConfigurationRecorder)(object)sdk).Configurations.Single(x => x.MediaSize != null).SlitterPosition);
+    }
+
+    /// <summary>
+    /// Passes every call on to the SDK and keeps the configurations that the printers are sent.
+    /// </summary>
+    public class ConfigurationRecorder : DispatchProxy
+    {
+        public IIxvonoSdkInterface Sdk { get; set; } = null!;
+        public List<IxvonoSdkPrinterConfiguration> Configurations { get; } = [];
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (method!.Name == nameof(IIxvonoSdkInterface.ConfigurePrinter))
+            {
+                Configurations.Add((IxvonoSdkPrinterConfiguration)args![1]!);
+            }
+            try
+            {
+                // The printers found call the SDK back through this recorder; a printer's port is
+                // its place in the list.
+                var result = method.Invoke(Sdk, args);
+                return result is List<IxvonoSdkPrinter> found ? found.Select((x, i) => new IxvonoSdkPrinter((IIxvonoSdkInterface)(object)this, i, x.DeviceID, 0)).ToList() : result;
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException!;
+            }
+        }
     }
 }
