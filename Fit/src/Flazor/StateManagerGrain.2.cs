@@ -71,8 +71,8 @@ namespace Fit.Flazor
         }
         /// <summary>
         /// Lazily creates a state: the first public constructor is called with each parameter's
-        /// declared default value, so a parameter without one yields a missing value; a type
-        /// without a public constructor starts as null.
+        /// declared default value, or its type's default when it declares none; a type without a
+        /// public constructor starts as null.
         /// </summary>
         private void DoEnsureState(Type stateType)
         {
@@ -81,7 +81,7 @@ namespace Fit.Flazor
                 var constructor = stateType.GetConstructors().FirstOrDefault();
                 if (constructor != null)
                 {
-                    var parameters = constructor.GetParameters().Select(x => x.DefaultValue).ToArray();
+                    var parameters = constructor.GetParameters().Select(x => x.HasDefaultValue ? x.DefaultValue : x.ParameterType.IsValueType ? Activator.CreateInstance(x.ParameterType) : null).ToArray();
                     states[stateType] = Activator.CreateInstance(stateType, parameters);
                 }
                 else

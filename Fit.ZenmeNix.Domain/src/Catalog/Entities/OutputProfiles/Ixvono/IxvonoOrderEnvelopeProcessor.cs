@@ -115,9 +115,10 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.OutputProfiles.Ixvono
             }
             catch
             {
-                // The exception is swallowed after the rollback, so the caller cannot tell that
-                // nothing was saved.
+                // The exception goes on after the rollback, so the caller knows that nothing was
+                // saved.
                 databaseContext.Database.Rollback();
+                throw;
             }
         }
     }

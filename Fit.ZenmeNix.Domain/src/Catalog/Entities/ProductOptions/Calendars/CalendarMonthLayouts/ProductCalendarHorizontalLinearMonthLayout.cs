@@ -49,11 +49,9 @@ namespace Fit.ZenmeNix.Domain.Catalog.Entities.ProductOptions.Calendars.Calendar
             // more rows leave a picture area of zero or negative height.
             var adjHeight = pageArea.Height * 0.2f * (float)Rows;
 
-            // The areas start at 0,0 rather than at the page area's X and Y, unlike the grid
-            // layout.
-            var originalLayoutArea = new Rect(0, 0, pageArea.Width, pageArea.Height - adjHeight);
+            var originalLayoutArea = new Rect(pageArea.X, pageArea.Y, pageArea.Width, pageArea.Height - adjHeight);
             // The month strip sits directly below the picture area and spans the full width.
-            var matchArea = new Rect(0, originalLayoutArea.Height, pageArea.Width, adjHeight);
+            var matchArea = new Rect(pageArea.X, pageArea.Y + originalLayoutArea.Height, pageArea.Width, adjHeight);
 
             // Each strip row is adjHeight divided by Rows tall, one fifth of the page height.
             foreach (var item in matchArea.CreateGrid(Rows, Columns, 0, 0, 0, 0))
