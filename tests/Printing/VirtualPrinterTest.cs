@@ -40,16 +40,8 @@ public class VirtualPrinterTest
     [Fact]
     public async Task PrintingAnImageWritesItsSheetAsAJpegInThePrintersFolder()
     {
-        var options = Options();
         var output = Directory.CreateTempSubdirectory();
-        var printers = new List<VirtualIxvonoSdkPrinter> { new() { SerialNo = "V1", DeviceID = 620, Media = "4x6", Status = 0x10001 } };
-        var service = new IxvonoService(new VirtualIxvonoSdkInterface(() => printers, options, output), options);
-        var photo = new FileInfo(Path.Combine(output.FullName, "photo.png"));
-        new MagickImage(MagickColors.Red, 60, 90).Write(photo.FullName);
-
-        var printer = service.GetPrinters().Single();
-        printer.VerifyPrinterRestart();
-        var printed = await printer.Print([new PrintImage { Id = "p1", MediaSize = printer.MediaSize, OvercoatFinish = "Glossy", Dpi = 300, Compose = () => Task.FromResult(photo) }]);
+        var (printer, printed) = await PrintAPhoto(Options(), output, sdk => sdk);
 
         Assert.Equal(("DS620", "PC", 101L), (printer.Model, printer.MediaSize, printed.Single().ExpectedCounterP));
         var sheet = Assert.Single(output.GetDirectories("V1").Single().GetFiles());
@@ -62,19 +54,27 @@ public class VirtualPrinterTest
     {
         var options = Options();
         options.MediaSizes[0].Slitter = 2.0;
-        var output = Directory.CreateTempSubdirectory();
+        var recorder = DispatchProxy.Create<IIxvonoSdkInterface, ConfigurationRecorder>();
+        await PrintAPhoto(options, Directory.CreateTempSubdirectory(), sdk => { ((ConfigurationRecorder)(object)recorder).Sdk = sdk; return recorder; });
+
+        // The sheet's configuration (the other sets only the finish) cuts it at 2 inches, in hundredths.
+        Assert.Equal((ushort)200, ((ConfigurationRecorder)(object)recorder).Configurations.Single(x => x.MediaSize != null).SlitterPosition);
+    }
+
+    /// <summary>
+    /// Prints a red photo on the virtual printer V1, which writes its sheets into output, through the
+    /// SDK that sdk makes of the virtual one.
+    /// </summary>
+    private static async Task<(IxvonoPrinter Printer, List<PrintedImage> Printed)> PrintAPhoto(IxvonoSystemOptions options, DirectoryInfo output, Func<IIxvonoSdkInterface, IIxvonoSdkInterface> sdk)
+    {
         var printers = new List<VirtualIxvonoSdkPrinter> { new() { SerialNo = "V1", DeviceID = 620, Media = "4x6", Status = 0x10001 } };
-        var sdk = DispatchProxy.Create<IIxvonoSdkInterface, ConfigurationRecorder>();
-        ((ConfigurationRecorder)(object)sdk).Sdk = new VirtualIxvonoSdkInterface(() => printers, options, output);
+        var service = new IxvonoService(sdk(new VirtualIxvonoSdkInterface(() => printers, options, output)), options);
         var photo = new FileInfo(Path.Combine(output.FullName, "photo.png"));
         new MagickImage(MagickColors.Red, 60, 90).Write(photo.FullName);
 
-        var printer = new IxvonoService(sdk, options).GetPrinters().Single();
+        var printer = service.GetPrinters().Single();
         printer.VerifyPrinterRestart();
-        await printer.Print([new PrintImage { Id = "p1", MediaSize = printer.MediaSize, OvercoatFinish = "Glossy", Dpi = 300, Compose = () => Task.FromResult(photo) }]);
-
-        // The sheet's configuration (the other sets only the finish) cuts it at 2 inches, in hundredths.
-        Assert.Equal((ushort)200, ((ConfigurationRecorder)(object)sdk).Configurations.Single(x => x.MediaSize != null).SlitterPosition);
+        return (printer, await printer.Print([new PrintImage { Id = "p1", MediaSize = printer.MediaSize, OvercoatFinish = "Glossy", Dpi = 300, Compose = () => Task.FromResult(photo) }]));
     }
 
     /// <summary>
